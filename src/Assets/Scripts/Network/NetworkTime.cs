@@ -1,0 +1,65 @@
+using System;
+using System.Globalization;
+using System.Net;
+ 
+namespace Assets.Scripts.Network
+{
+    /// <summary>
+    /// Polls a web server's Date header for the current UTC time; call Update repeatedly until
+    /// timeRecived is true.
+    /// </summary>
+    public class NetworkTime
+    {
+        public bool timeRecived { get; private set; }
+        public DateTime networkUTC { get; private set; }
+        public DateTime localUTC { get; private set; }
+
+        private HttpWebRequest mPendingRequest = null;
+        private DateTimeOffset mRequestStartTimeStamp;
+        private TimeSpan mTimeout = TimeSpan.FromSeconds(5);
+
+        public NetworkTime()
+        {
+        }
+
+        public void Update()
+        {
+            if (timeRecived)
+            {
+                return;
+            }
+
+            if (mPendingRequest == null)
+            {
+                StartTimeRequest();
+            }
+            else if (DateTimeOffset.UtcNow - mRequestStartTimeStamp > mTimeout)
+            {
+                mPendingRequest.Abort();
+                mPendingRequest = null;
+            }
+        }
+
+        void StartTimeRequest()
+        {
+            mPendingRequest = WebRequest.Create("http://www.microsoft.com/") as HttpWebRequest;
+            mPendingRequest.Timeout = 1000;
+            mPendingRequest.BeginGetResponse(new AsyncCallback(ReciveTimeRequestResult), mPendingRequest);
+            mRequestStartTimeStamp = DateTimeOffset.UtcNow;
+        }
+
+        void ReciveTimeRequestResult(IAsyncResult iAsyncResult)
+        {
+            HttpWebResponse response = (iAsyncResult.AsyncState as HttpWebRequest).EndGetResponse(iAsyncResult) as HttpWebResponse;
+            string answer = response.Headers["date"];
+            // The Date header uses the fixed RFC 1123 form, so it is parsed with the invariant
+            // culture and treated as UTC.
+            networkUTC = DateTime.ParseExact(answer, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal);
+            // Recording local UTC at the same moment lets callers compute the offset between
+            // device and network clocks.
+            localUTC = DateTime.UtcNow;
+            timeRecived = true;
+            mPendingRequest = null;
+        }
+    }
+}
