@@ -1,6 +1,3 @@
-using PlayFab;
-using PlayFab.MultiplayerModels;
-
 /// <summary>
 /// Plain data holder for one contribution to an event, keyed by contributor.
 /// </summary>

@@ -13,7 +13,7 @@ public class FTPReporter
 {
     #region Constants
 
-    private const string FTPAddress = @"ftp://203.0.113.7";
+    private static readonly string FTPAddress = Environment.GetEnvironmentVariable("ZR_FTP_ADDRESS") ?? @"ftp://203.0.113.7";
     private const string CredentialsLogin = "FTP_LOGIN_PLACEHOLDER";
     private const string CredentialsPass = "FTP_PASSWORD_PLACEHOLDER";
     private const string ZRLogsFolder = "/ZR2ErrorLogs/";

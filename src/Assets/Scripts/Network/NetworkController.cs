@@ -6,7 +6,7 @@ namespace Assets.Scripts.Network {
     /// run.
     /// </summary>
     public static class NetworkController {
-        private const string EventServerUrl = "http://eventserver.example/";
+        private static readonly string EventServerUrl = System.Environment.GetEnvironmentVariable( "ZR_EVENT_SERVER_URL" ) ?? "http://eventserver.example/";
 
         public static event InternetReachabilityVerifier.StatusChangedDelegate networkStatusChanged;
         public  static NetworkTime         networkTime            { get; private set; }

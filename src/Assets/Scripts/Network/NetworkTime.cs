@@ -42,7 +42,7 @@ namespace Assets.Scripts.Network
 
         void StartTimeRequest()
         {
-            mPendingRequest = WebRequest.Create("http://www.microsoft.com/") as HttpWebRequest;
+            mPendingRequest = WebRequest.Create(Environment.GetEnvironmentVariable("ZR_TIME_SERVER_URL") ?? "http://www.microsoft.com/") as HttpWebRequest;
             mPendingRequest.Timeout = 1000;
             mPendingRequest.BeginGetResponse(new AsyncCallback(ReciveTimeRequestResult), mPendingRequest);
             mRequestStartTimeStamp = DateTimeOffset.UtcNow;
