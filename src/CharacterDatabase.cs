@@ -299,4 +299,44 @@ public class CharacterDatabase
 		AnimatorControllerMutant = Resources.Load<RuntimeAnimatorController>(locationMutantBaseSet + "/Base Animation Controller");
 		AnimatorControllerCatch = Resources.Load<RuntimeAnimatorController>(locationCatchBaseSet + "/Base Animation Controller");
 	}
+
+	/// <summary>
+	/// What a character is built from; Instantiate makes a new avatar each call (a MonsterAvatar for
+	/// a Mutant), its renderers sharing the character's material.
+	/// </summary>
+	private class AvatarData {
+		private readonly CharacterData mData;
+		private readonly GameObject mModel;
+		private readonly Material mMaterial;
+		private readonly AnimatorOverrideController mController;
+
+		public AvatarData (CharacterData iData, GameObject iModel, Material iMaterial, AnimatorOverrideController iController) {
+			mData = iData;
+			mModel = iModel;
+			mMaterial = iMaterial;
+			mController = iController;
+		}
+
+		public CharacterAvatar Instantiate () {
+			GameObject instance = UnityEngine.Object.Instantiate(mModel);
+			instance.name = mData.characterName;
+
+			if (mMaterial != null) {
+				foreach (Renderer renderer in instance.GetComponentsInChildren<Renderer>(true)) {
+					renderer.sharedMaterial = mMaterial;
+				}
+			}
+
+			Animator animator = instance.GetComponent<Animator>();
+			if (animator == null) {
+				animator = instance.AddComponent<Animator>();
+			}
+			animator.runtimeAnimatorController = mController;
+
+			if (mData.type == CharacterData.CharacterType.Mutant) {
+				return new MonsterAvatar(mData, instance, mMaterial);
+			}
+			return new CharacterAvatar(mData, instance, mMaterial);
+		}
+	}
 }

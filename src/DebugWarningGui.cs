@@ -31,7 +31,7 @@ public class DebugWarningGui
 		PathDesignerOptions lPathDesignerOptions = PathDesignerOptions.Load();
 
 		// Gameplay mode shows no warning, whatever the sequence-generator flag is.
-		if (lPathDesignerOptions.mMode == PathDesignerOptions.Mode.Gameplay)
+		if (lPathDesignerOptions.mMode == PathDesigner.DesignerMode.Release)
 		{
 			mState = WarningState.None;
 		}

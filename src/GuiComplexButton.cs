@@ -19,11 +19,11 @@ public class GuiComplexButton
 	private InstanceElement[] mInstanceElements;
 
 
-	public GuiComplexButton(GameObject iRoot, ButtonTexture iBackpalte, ButtonConstructionElement[] iConstructionElements)
+	public GuiComplexButton(GameObject iRoot, ButtonTexture iBackpalte, params ButtonConstructionElement[] iConstructionElements)
 		:this(iRoot, iBackpalte, DefaultSize, iConstructionElements)
 	{ }
 
-	public GuiComplexButton(GameObject iRoot, ButtonTexture iBackpalte, float iSize, ButtonConstructionElement[] iConstructionElements)
+	public GuiComplexButton(GameObject iRoot, ButtonTexture iBackpalte, float iSize, params ButtonConstructionElement[] iConstructionElements)
 		:this(iRoot, iBackpalte, iSize, false, iConstructionElements)
 	{ }
 
@@ -369,7 +369,7 @@ public class GuiComplexButton
 
 		private GameObject CreateIcon(GameObject iRoot, IconElement iElement, bool iUseAlphaShader)
 		{
-			GameObject icon = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTextureLocation(iElement.iconType), iUseAlphaShader ? ResourceUtils.MaterialType.GuiAlpha : ResourceUtils.MaterialType.Gui, gameObjectName: "Resource Icon");
+			GameObject icon = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTextureLocation(iElement.iconType), iUseAlphaShader ? ResourceUtils.MaterialType.GuiAlpha : ResourceUtils.MaterialType.Gui, iName: "Resource Icon");
 			icon.layer = GuiLayer;
 			icon.transform.parent = iRoot.transform;
 

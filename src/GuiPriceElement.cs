@@ -164,7 +164,7 @@ public class GuiPriceElement
 
 	private GameObject CreateIcon(GameObject iRoot, Resource iIcon)
 	{
-		GameObject icon = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTexture(iIcon), ResourceUtils.MaterialType.Gui, gameObjectName: "PriceTag CurrencyIcon");
+		GameObject icon = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTexture(iIcon), ResourceUtils.MaterialType.Gui, iName: "PriceTag CurrencyIcon");
 
 		icon.layer = Layer;
 		icon.transform.parent = iRoot.transform;

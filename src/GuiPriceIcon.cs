@@ -132,7 +132,7 @@ public class GuiPriceIcon
 
 	private GameObject LoadIcon(GameObject iRoot, Resource iResource, float iScale, bool iAlphaShader, out MeshRenderer outMeshRenderer)
 	{
-		GameObject meshObject = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTexture(iResource), iAlphaShader ? ResourceUtils.MaterialType.GuiAlpha : ResourceUtils.MaterialType.Gui, gameObjectName: "Gui Price Icon Backpalte");
+		GameObject meshObject = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTexture(iResource), iAlphaShader ? ResourceUtils.MaterialType.GuiAlpha : ResourceUtils.MaterialType.Gui, iName: "Gui Price Icon Backpalte");
 		meshObject.layer = GuiLayer;
 		meshObject.transform.parent = iRoot.transform;
 		meshObject.transform.localPosition = Vector3.zero;

@@ -1,4 +1,4 @@
-using CastleManager;
+using static CastleManager;
 using UnityEngine;
 
 /// <summary>

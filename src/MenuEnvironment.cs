@@ -560,7 +560,7 @@ public class MenuEnvironment
         var runnerAvatar = CommonObjects.runnerController.avatar;
         CharacterData characterAvatarData = runnerAvatar.mData;
 
-        if (characterAvatarData.beltSize == Size.Small)
+        if (characterAvatarData.beltSize == CharacterData.BeltSize.Small)
         {
             activeBeltGo        = mBeltSmallGo;
             activeBeltAnimation = mBeltSmallAnimation;

@@ -380,9 +380,9 @@ public class MonsterModeIndicator
 
     public void OnEnable()
     {
-        // The button is usable only once the tutorial is completed or has reached the Camera
+        // The button is usable only once the tutorial is completed or has reached the Monster
         // stage.
-        if (ProfileManager.profile.tutorialState == TutorialController.TutorialState.Completed || ProfileManager.profile.tutorialState >= TutorialController.TutorialState.Camera )
+        if (ProfileManager.profile.tutorialState == TutorialController.TutorialState.Completed || ProfileManager.profile.tutorialState >= TutorialController.TutorialState.Monster )
         {
             mMonsterBtn.enable = true;
         }

@@ -238,7 +238,7 @@ public class PathDesigner
     {
         string initialTileset = string.Empty;
 
-        if (iLoadedOptions.mMode == DesignerMode.Release || iLoadedOptions.mInitialTileset == PathDesignerOptions.InitialTilesetType.Selected)
+        if (iLoadedOptions.mMode == DesignerMode.Release || iLoadedOptions.mInitialTileset == PathDesignerOptions.InitialTilesetType.Release)
         {
             initialTileset = iLoadedOptions.initialTileset;
         }

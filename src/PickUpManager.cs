@@ -297,7 +297,7 @@ public class PickUpManager
 
 	private void ConsumePickUp(PickUp iPickUp)
 	{
-		var recordType = mScoreBoostEnabled ? SessionStats.RecordType.DoubleScore : SessionStats.RecordType.NonDouble;
+		var recordType = mScoreBoostEnabled ? SessionStats.RecordType.ScoreBoosted : SessionStats.RecordType.Normal;
 		switch (iPickUp.type)
 		{
 			case PickUp.Type.Coin:
@@ -406,7 +406,7 @@ public class PickUpManager
 		{
 			var position = iTarget.position;
 			Release(iTarget);
-			Spawn(new PickupSpawn(PickUp.Type.SuperCoin), position);
+			Spawn(new PickupSpawn(PickUp.Type.SuperCoin, PickupSpawn.Lane.Middle, 0, 0, 0), position);
 		};
 
 		// Convert a coin at a regular distance.

@@ -536,8 +536,8 @@ public class ResurrectionGui
 			
 		TextElement wMainButtonText						= new TextElement(TextManager.GetText("Button_SAVEME"));
 			
-		// mMovieButton has just been set to null, so this always chooses FourButtons.
-		ButtonTexture wButtonTexture	= (mMovieButton != null) ? ButtonTexture.ThreeButtons : ButtonTexture.FourButtons;
+		// mMovieButton has just been set to null, so this always chooses OrangeSuperWide.
+		ButtonTexture wButtonTexture	= (mMovieButton != null) ? ButtonTexture.OrangeWide : ButtonTexture.OrangeSuperWide;
 		mResurrectionButton = new GuiComplexButton(mRoot, wButtonTexture, 0.136f,
 														true,
 														new ButtonConstructionElement[]

@@ -372,7 +372,7 @@ public class RoadRunner
         behaviourState = BehaviourState.Running;
 
         GetNextRail();
-        mSceneCamera.SwitchFog(mActiveTile.Set, immediate: false);
+        mSceneCamera.SwitchFog(mActiveTile.Set, iAnimate: true);
         // After resurrection the runner starts halfway along the first tile.
         mActiveTileLength = mActiveTile.length * 0.5f;
         mAvatar.AnimateRun(true);
@@ -1307,7 +1307,7 @@ public class RoadRunner
         }
 
         var type = CommonObjects.pickupManager.scoreBoostEnabled
-            ? SessionStats.RecordType.ScoreBoost 
+            ? SessionStats.RecordType.ScoreBoosted 
             : SessionStats.RecordType.Normal;
 
         mActiveSessionStats.Record(SessionStats.RecordTarget.Distance, iStep, type);

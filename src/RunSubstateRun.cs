@@ -47,11 +47,11 @@ public class RunSubstateRun : RunSubstate
         mRunGui.enable = true;
         if (initializationParameters != null)
         {
-            // Start and Pause restart the one-second ease-in. EndGame skips it, while Start and
-            // EndGame both play the start panel.
+            // MainMenu and Pause restart the one-second ease-in. EndGame skips it, while MainMenu
+            // and EndGame both play the start panel.
             switch (initializationParameters.startType)
             {
-                case RunSuperState.RunInitializationParameters.StartType.Start:
+                case RunSuperState.RunInitializationParameters.StartType.MainMenu:
                     mTimeDilatationAnimationTime = 0f;
                     mTimeDilatationActive = true;
                     mRunGui.RunStartPanelAnimation();

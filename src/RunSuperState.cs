@@ -36,6 +36,8 @@ public class RunSuperState : BaseGameSuperState
 
 	private RunInitializationParameters mInitializationParameters;
 
+	private Debug_EventServerContributionDisplay mContributionDisplay;
+
 	const SubState InitialGameState = SubState.Run;
 
 
@@ -240,6 +242,13 @@ public class RunSuperState : BaseGameSuperState
 		// Save challenge progression, and Award 
 		CommonObjects.challengeController.ProcessCompletedChallenges();
 		CommonObjects.challengeController.SaveChallengesProgression();
+
+		// The run's contribution goes to the event server; a development build shows its answer.
+		Assets.Scripts.Network.NetworkController.eventServerClient.ProcessContribution(mSessionStats, delegate(bool iSucces, int iContribution) {
+			if (!Debug.isDebugBuild) return;
+			if (mContributionDisplay == null) mContributionDisplay = new GameObject("Debug Event Contribution").AddComponent<Debug_EventServerContributionDisplay>();
+			mContributionDisplay.Set(iSucces, iContribution);
+		});
 
 		// Save in active profile, what isn't saved at the time of the award.
 		ProfileManager.profile.ApplyStats(mSessionStats);

@@ -166,7 +166,7 @@ public static class ShopManager {
         // Returns the first gem product in list order that covers the price, so the list order
         // decides which one is suggested; with products worth 50 and 200 and a price of 80, the
         // 200 product is returned only if it comes before other products of 80 or more.
-        return mInAppServerCommunication.inAppProducts.FirstOrDefault(_item => _item != null && _item.inAppType == InAppProduct.InAppType.Gem && _item.inAppValue >= iGemPrice);
+        return mInAppServerCommunication.inAppProducts.FirstOrDefault(_item => _item != null && _item.inAppType == InAppProduct.InAppType.Gems && _item.inAppValue >= iGemPrice);
     }
     #region InApp Callbacks
     /// <summary>
@@ -176,7 +176,7 @@ public static class ShopManager {
     /// </summary>
     private static void OnInAppPurchaseReceived(InAppProduct iPurchasedProduct) {
         Debug.Log("Received purchased product: " + iPurchasedProduct.name);
-        if(iPurchasedProduct.inAppType == InAppProduct.InAppType.Gem) {
+        if(iPurchasedProduct.inAppType == InAppProduct.InAppType.Gems) {
             mInAppServerCommunication.TryConsumeInApp(iPurchasedProduct);
             return;
         }
@@ -217,7 +217,7 @@ public static class ShopManager {
     /// </summary>
     private static void OnInAppConsumeReceived(InAppProduct iPurchasedProduct) {
         Debug.Log("Received consumed product: " + iPurchasedProduct.name);
-        if(iPurchasedProduct.inAppType == InAppProduct.InAppType.Gem) {
+        if(iPurchasedProduct.inAppType == InAppProduct.InAppType.Gems) {
             ProfileManager.profile.gems += iPurchasedProduct.inAppValue;
             ProfileManager.SaveActiveProfile();
             AnalyticsManager.RecordResource(AnalyticsManager.FlowType.Source, Resource.Gems, iPurchasedProduct.inAppValue, "InApp", iPurchasedProduct.name);
@@ -347,7 +347,7 @@ public static class ShopManager {
         // Set first so every early return leaves the out parameter null.
         outRewardsList = null;
 
-        if(iType == ChestType.Free && freeChestAvailable == false) {
+        if(iType == ChestType.Wood && freeChestAvailable == false) {
             return false;
         }
 
@@ -367,7 +367,7 @@ public static class ShopManager {
             return false;
         }
 
-        if(iType == ChestType.Free) {
+        if(iType == ChestType.Wood) {
             ProfileManager.profile.freeChestCharged = false;
             // The recharge timestamp is reset as the chest is consumed, which starts the cooldown
             // counted by TimeManager.

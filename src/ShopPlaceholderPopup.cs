@@ -1,4 +1,3 @@
-using Assets.Scripts.Gui.Popup;
 using UnityEngine;
 
 

@@ -340,7 +340,7 @@ public class TutorialOverlayGui
 
         private TextMesh  InitializeWarningDisplay(GameObject iRoot)
         {
-            Font font = null;
+            string font = null;
 
             TextMesh textMesh = TextMeshCreator.Create(font);
             textMesh.gameObject.layer = Layer;
@@ -405,7 +405,7 @@ public class TutorialOverlayGui
         private TextMesh CreateTextMesh(GameObject iRoot)
         {
             // TextMesh
-            Font font = null;
+            string font = null;
 
             // init
             TextMesh textMesh = TextMeshCreator.Create(font);

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ProfilePersistence;
+using UnityEngine;
+using Xunit;
+
+public class ProfileTests
+{
+    [Fact]
+    public void EncryptionRoundTripsAndNeverLooksLikePlainXml()
+    {
+        Encryptor lEncryptor = new Encryptor();
+        string lXml = new ProfileSerializer().SerializeProfile(PlayerProfile.Create());
+        Assert.StartsWith("<?xml", lXml);
+
+        string lEncrypted = lEncryptor.Encrypt(lXml);
+        Assert.False(lEncrypted.StartsWith("<?xml"));
+        Assert.DoesNotContain("coins", lEncrypted);
+
+        string lDecrypted;
+        Assert.True(lEncryptor.Decrypt(lEncrypted, out lDecrypted));
+        Assert.Equal(lXml, lDecrypted);
+
+        Assert.False(lEncryptor.Decrypt("not an encrypted profile", out lDecrypted));
+        Assert.Null(lDecrypted);
+        Assert.False(lEncryptor.Decrypt(lEncrypted.Substring(0, 20), out lDecrypted));
+    }
+
+    [Fact]
+    public void SavedProfileLoadsBackWithTimestampsChallengesAndResources()
+    {
+        string lDataPath = Path.Combine(Path.GetTempPath(), "ProfileTests-" + Guid.NewGuid().ToString("N"));
+        string lOldDataPath = Host.persistentDataPath;
+        Host.persistentDataPath = lDataPath;
+        try
+        {
+            PlayerProfile lProfile = PlayerProfile.Create();
+            lProfile.coins = 1234;
+            lProfile.mMonsterRechargeTimestamp = new DateTimeOffset(2024, 5, 6, 7, 8, 9, TimeSpan.FromHours(2)).AddTicks(4321);
+            lProfile.mFreeChestRechargeTimestamp = new DateTimeOffset(2023, 1, 2, 3, 4, 5, TimeSpan.FromHours(-5));
+            RunDistanceChallenge lDistanceChallenge = new RunDistanceChallenge(2500f);
+            lDistanceChallenge.savedAccumulatedValue = 700f;
+            lProfile.challenges = new Challenge[] { new CollectCoinsInARunChallenge(300), lDistanceChallenge, new DestroyObstacels(40) { completed = true } };
+            lProfile.lastRunResources = new List<CastleManager.PriceConstructor> { new CastleManager.PriceConstructor(Resource.Bone, 3) };
+
+            ProfilePersistenceController lController = new ProfilePersistenceController();
+            lController.SaveProfile(lProfile, true);
+
+            string lFileText = File.ReadAllText(Path.Combine(lDataPath, "Profile", "PlayerProfile.zrs"));
+            Assert.False(lFileText.StartsWith("<?xml"));
+
+            ProfileLoadRequest lRequest;
+            lController.LoadProfile(out lRequest);
+            Assert.Equal(ProfileLoadRequest.Status.Completed, lRequest.status);
+            PlayerProfile lLoaded = lRequest.profile;
+
+            Assert.Equal(lProfile.guid, lLoaded.guid);
+            Assert.Equal(1234, lLoaded.coins);
+            Assert.Equal(lProfile.mModificationTimestamp, lLoaded.mModificationTimestamp);
+            Assert.Equal(lProfile.mMonsterRechargeTimestamp, lLoaded.mMonsterRechargeTimestamp);
+            Assert.Equal(TimeSpan.FromHours(2), lLoaded.mMonsterRechargeTimestamp.Offset);
+            Assert.Equal(lProfile.mFreeChestRechargeTimestamp, lLoaded.mFreeChestRechargeTimestamp);
+
+            Assert.Equal(3, lLoaded.challenges.Length);
+            Assert.IsType<CollectCoinsInARunChallenge>(lLoaded.challenges[0]);
+            RunDistanceChallenge lLoadedDistance = Assert.IsType<RunDistanceChallenge>(lLoaded.challenges[1]);
+            Assert.Equal(2500f, lLoadedDistance.targetValue);
+            Assert.Equal(700f, lLoadedDistance.savedAccumulatedValue);
+            Assert.True(Assert.IsType<DestroyObstacels>(lLoaded.challenges[2]).completed);
+
+            Assert.Equal(Resource.Bone, Assert.Single(lLoaded.lastRunResources).resourceType);
+            Assert.Equal(lProfile.purchasedAvatars, lLoaded.purchasedAvatars);
+        }
+        finally
+        {
+            Host.persistentDataPath = lOldDataPath;
+            if (Directory.Exists(lDataPath))
+            {
+                Directory.Delete(lDataPath, true);
+            }
+        }
+    }
+
+    [Fact]
+    public void ApplyStatsAddsCoinsAndDistanceAndRaisesRecordOnlyWhenBeaten()
+    {
+        PlayerProfile lProfile = PlayerProfile.Create();
+        lProfile.coins = 50;
+        lProfile.gems = 7;
+        lProfile.totalDistance = 100f;
+        lProfile.scoreRecord = 1000000;
+
+        SessionStats lStats = new SessionStats(1, lProfile.scoreRecord);
+        lStats.Record(SessionStats.RecordTarget.Coins, 20);
+        lStats.Record(SessionStats.RecordTarget.Distance, 30);
+        lStats.Record(SessionStats.RecordTarget.Gems, 1);
+        lStats.SaveResources(new List<CastleManager.PriceConstructor> { new CastleManager.PriceConstructor(Resource.Wood, 4) });
+
+        lProfile.ApplyStats(lStats);
+        Assert.Equal(70, lProfile.coins);
+        Assert.Equal(160f, lProfile.totalDistance);
+        Assert.Equal(1000000, lProfile.scoreRecord);
+        // Gems are added as they are picked up and resources by ProfileManager.SaveResources.
+        Assert.Equal(7, lProfile.gems);
+        Assert.Equal(0, lProfile.resourcesWood);
+
+        lProfile.scoreRecord = lStats.totalScore - 1;
+        lProfile.ApplyStats(lStats);
+        Assert.Equal(lStats.totalScore, lProfile.scoreRecord);
+    }
+
+    [Fact]
+    public void LoadedDieNeverRollsAZeroWeight()
+    {
+        Host.SeedRandom(7);
+        RewardGenerator.RewardGroup lGroup = new RewardGenerator.RewardGroup(
+            new RewardGenerator.RewardGroup.ConstructorElement(Resource.Wood, 0),
+            new RewardGenerator.RewardGroup.ConstructorElement(Resource.Stone, 5),
+            new RewardGenerator.RewardGroup.ConstructorElement(Resource.Oil, 0));
+
+        for (int i = 0; i < 2000; i++)
+        {
+            Assert.Equal(Resource.Stone, lGroup.Roll());
+        }
+    }
+
+    [Fact]
+    public void LoadedDieRollsInProportionToWeights()
+    {
+        Host.SeedRandom(12345);
+        LoadedDie lDie = new LoadedDie(new[] { 45, 45, 10 });
+        int[] lCounts = new int[3];
+
+        for (int i = 0; i < 20000; i++)
+        {
+            lCounts[lDie.NextValue()]++;
+        }
+
+        Assert.InRange(lCounts[0], 8600, 9400);
+        Assert.InRange(lCounts[1], 8600, 9400);
+        Assert.InRange(lCounts[2], 1700, 2300);
+    }
+}
