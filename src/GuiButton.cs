@@ -26,12 +26,20 @@ public class GuiButton
     }
 
     /// <summary>
-    /// The main texture of the current material; set it after the material.
+    /// The main texture of the current material; set it after the material. A button left without
+    /// a name takes the texture's, as AssamblePlaneGameObject names its planes.
     /// </summary>
     public Texture2D texture
     {
         get { return mRenderer.material.GetTexture("_MainTex") as Texture2D; }
-        set { mRenderer.material.SetTexture("_MainTex", value); }
+        set
+        {
+            mRenderer.material.SetTexture("_MainTex", value);
+            if (mGameObject.name == DefaultName && value != null)
+            {
+                mGameObject.name = value.name;
+            }
+        }
     }
 
     /// <summary>

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ProfilePersistence;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Plays the game through the host program (example), as a player would: one process a game,
+/// commands on its input, what it prints read back. The data folder is kept until disposed.
+/// </summary>
+public sealed class GameDriver : IDisposable
+{
+    private const string Marker = "wait 0";
+
+    private readonly Process mProcess;
+    private readonly BlockingCollection<string> mLines = new BlockingCollection<string>();
+    private readonly List<string> mLog = new List<string>();
+
+    public string dataPath { get; }
+
+    /// <summary>Everything the game has printed so far.</summary>
+    public IReadOnlyList<string> log
+    {
+        get { return mLog; }
+    }
+
+    public GameDriver(params string[] iFlags) : this(null, iFlags)
+    {
+    }
+
+    public GameDriver(string iDataPath, params string[] iFlags)
+    {
+        dataPath = iDataPath ?? Path.Combine(Path.GetTempPath(), "zr-test-" + Guid.NewGuid().ToString("N"));
+        ProcessStartInfo lStart = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+            WorkingDirectory = AppContext.BaseDirectory
+        };
+        lStart.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "example.dll"));
+        lStart.ArgumentList.Add("--data");
+        lStart.ArgumentList.Add(dataPath);
+        foreach (string lFlag in iFlags)
+        {
+            lStart.ArgumentList.Add(lFlag);
+        }
+        mProcess = Process.Start(lStart);
+        mProcess.OutputDataReceived += (iSender, iLine) =>
+        {
+            if (iLine.Data != null)
+            {
+                mLines.Add(iLine.Data);
+            }
+        };
+        mProcess.BeginOutputReadLine();
+    }
+
+    /// <summary>Runs one host command and returns what it printed.</summary>
+    public List<string> Send(string iCommand)
+    {
+        mProcess.StandardInput.WriteLine(iCommand);
+        mProcess.StandardInput.WriteLine(Marker);
+        mProcess.StandardInput.Flush();
+        List<string> lOutput = new List<string>();
+        string lLine;
+        while (mLines.TryTake(out lLine, TimeSpan.FromSeconds(120)))
+        {
+            mLog.Add(lLine);
+            if (lLine == "> " + Marker)
+            {
+                return lOutput;
+            }
+            if (lLine != "> " + iCommand)
+            {
+                lOutput.Add(lLine);
+            }
+        }
+        throw new TimeoutException("the game stopped answering after: " + iCommand);
+    }
+
+    public List<string> Look()
+    {
+        return Send("look");
+    }
+
+    /// <summary>The centre of the first thing `look` shows whose line holds iName, or null.</summary>
+    public Vector2? Find(string iName)
+    {
+        string lLine = Look().FirstOrDefault(iLook => iLook.Contains(iName) && iLook.Contains(" at "));
+        if (lLine == null)
+        {
+            return null;
+        }
+        Match lMatch = Regex.Match(lLine, @" at (-?\d+) (-?\d+) \[");
+        return new Vector2(float.Parse(lMatch.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(lMatch.Groups[2].Value, CultureInfo.InvariantCulture));
+    }
+
+    /// <summary>Taps what `look` shows under iName; fails the test when nothing is there.</summary>
+    public List<string> Tap(string iName)
+    {
+        Vector2? lAt = Find(iName);
+        Assert.True(lAt.HasValue, iName + " is not on screen");
+        return Send(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", lAt.Value.x, lAt.Value.y));
+    }
+
+    /// <summary>The profile the game saved, read by the game's own persistence code.</summary>
+    public PlayerProfile SavedProfile()
+    {
+        string lPrevious = Host.persistentDataPath;
+        Host.persistentDataPath = dataPath;
+        try
+        {
+            ProfileLoadRequest lRequest;
+            new ProfilePersistenceController().LoadProfile(out lRequest);
+            return lRequest.profile;
+        }
+        finally
+        {
+            Host.persistentDataPath = lPrevious;
+        }
+    }
+
+    public void Dispose()
+    {
+        if (!mProcess.HasExited)
+        {
+            mProcess.StandardInput.WriteLine("quit");
+            mProcess.StandardInput.Close();
+            if (!mProcess.WaitForExit(20000))
+            {
+                mProcess.Kill();
+            }
+        }
+        mProcess.Dispose();
+        if (Directory.Exists(dataPath))
+        {
+            Directory.Delete(dataPath, true);
+        }
+    }
+}
