@@ -86,7 +86,7 @@ public static class Program
                 Touch(new Vector2(Number(iWords[1]), Number(iWords[2])), Vector2.zero, Number(iWords[3]));
                 break;
             case "swipe":
-                Vector2 lCentre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+                Vector2 lCentre = iWords.Length > 3 ? new Vector2(Number(iWords[2]), Number(iWords[3])) : new Vector2(Screen.width / 2f, Screen.height / 2f);
                 float lLength = Screen.height / 4f;
                 Vector2 lMove = iWords[1] == "up" ? new Vector2(0f, lLength) : iWords[1] == "down" ? new Vector2(0f, -lLength)
                     : iWords[1] == "left" ? new Vector2(-lLength, 0f) : iWords[1] == "right" ? new Vector2(lLength, 0f)
@@ -112,7 +112,7 @@ public static class Program
                 Look();
                 break;
             default:
-                throw new ArgumentException("commands: wait S, tap X Y, hold X Y S, swipe up|down|left|right, key NAME, tilt X, click X Y, look, quit");
+                throw new ArgumentException("commands: wait S, tap X Y, hold X Y S, swipe up|down|left|right [X Y], key NAME, tilt X, click X Y, look, quit");
         }
     }
 

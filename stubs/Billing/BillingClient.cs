@@ -33,14 +33,16 @@ namespace Billing
     public class BillingClient
     {
         /// <summary>
-        /// The store's products: the gem packs, in the order the shop shows them.
+        /// The store's products: the gem packs, in the order the shop shows them, and the in-app
+        /// character.
         /// </summary>
         private static readonly StoreProduct[] sProducts =
         {
             new StoreProduct { id = "gems_small", title = "Handful of Gems", price = 0.99f, currencyCode = "USD", currencySymbol = "$" },
             new StoreProduct { id = "gems_medium", title = "Pouch of Gems", price = 4.99f, currencyCode = "USD", currencySymbol = "$" },
             new StoreProduct { id = "gems_large", title = "Sack of Gems", price = 9.99f, currencyCode = "USD", currencySymbol = "$" },
-            new StoreProduct { id = "gems_huge", title = "Chest of Gems", price = 19.99f, currencyCode = "USD", currencySymbol = "$" }
+            new StoreProduct { id = "gems_huge", title = "Chest of Gems", price = 19.99f, currencyCode = "USD", currencySymbol = "$" },
+            new StoreProduct { id = "character_zombie_pirate", title = "Pirate Zombie", price = 1.99f, currencyCode = "USD", currencySymbol = "$" }
         };
 
         /// <summary>
