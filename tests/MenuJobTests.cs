@@ -42,14 +42,18 @@ public class MenuJobTests
         Tap(iGame, At(iGame.Look(), iName, iIndex));
     }
 
-    /// <summary>Taps the avatar icon over the (last shown) price tag iPrice, or, with iPrice null, the last icon of the mutant strip.</summary>
-    private static void TapAvatar(GameDriver iGame, string iPrice)
+    /// <summary>
+    /// Taps the avatar icon over the (last shown) price tag iPrice, or, with iPrice null, the
+    /// first or last icon of the mutant strip (the lower one).
+    /// </summary>
+    private static void TapAvatar(GameDriver iGame, string iPrice, bool iFirstMutant = false)
     {
         List<string> lLook = iGame.Look();
         List<Vector2> lIcons = Enumerable.Range(0, lLook.Count(_line => _line.Contains("collider Avatar "))).Select(_index => At(lLook, "collider Avatar ", _index)).ToList();
         if (iPrice == null)
         {
-            Tap(iGame, lIcons.Last());
+            List<Vector2> lMutants = lIcons.Where(_icon => _icon.y < 640).OrderBy(_icon => _icon.x).ToList();
+            Tap(iGame, iFirstMutant ? lMutants.First() : lMutants.Last());
             return;
         }
         Vector2 lTag = At(lLook, iPrice, lLook.Count(_line => _line.Contains(iPrice)) - 1);
@@ -150,7 +154,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void ProfileEditorChangesAndSavesTheProfileAndSkipReplacesAChallenge()
+    public void ProfileEditorChangesAndSavesTheProfile()
     {
         using (GameDriver lGame = Boot("--development"))
         {
@@ -225,7 +229,7 @@ public class MenuJobTests
         using (GameDriver lGame = Boot())
         {
             TapAndWait(lGame, "Button_CharacterSelector_Inactive");
-            TapAndWait(lGame, "collider Avatar", 4);
+            TapAvatar(lGame, null, true);
             Assert.True(Shows(lGame.Look(), "\"Alien\""));
             Assert.True(Shows(lGame.Look(), "text \"CASTLE\""));
             TapAndWait(lGame, "Button_New_OrangeWide");
