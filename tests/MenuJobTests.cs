@@ -401,7 +401,9 @@ public class MenuJobTests
             Assert.True(Shows(lLook, "text \"700\""));
 
             TapAndWait(lGame, "Button_Close_Inactive");
-            Assert.True(Shows(lGame.Look(), "text \"x2\""));
+            lLook = lGame.Look();
+            Assert.True(Shows(lLook, "text \"x2\""));
+            Assert.False(Shows(lLook, "text \"1\""));
         }
     }
 
