@@ -494,7 +494,11 @@ public class MenuJobTests
             lStart.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "EventServer.dll"));
             lStart.ArgumentList.Add(lPort.ToString(CultureInfo.InvariantCulture));
             mProcess = Process.Start(lStart);
-            Assert.StartsWith("Event server listening", mProcess.StandardOutput.ReadLine());
+            if (!(mProcess.StandardOutput.ReadLine() ?? "").StartsWith("Event server listening"))
+            {
+                mProcess.Kill();
+                throw new InvalidOperationException("the event server stand-in did not start");
+            }
             mProcess.StandardOutput.ReadToEndAsync();
             foreach (string lVariable in Variables)
             {
