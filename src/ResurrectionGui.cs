@@ -127,6 +127,7 @@ public class ResurrectionGui
 		mMenuButton.texture 				= Resources.Load("Gui/Prorotype/Buttons/Button_Close_Inactive") as Texture2D;
 		mMenuButton.localPosition 			= new Vector3( -0.21f, -0.506f, 0.0f ) * mScale;
 		mMenuButton.size 					= 0.15f;
+		mMenuButton.layer					= ResurrectionGui.Layer;
 		mMenuButton.material.SetFloat( "_Alpha", 1.0f );
 		
 		// mEnabled starts true, so this really disables the camera and backplate instead of being
@@ -244,8 +245,6 @@ public class ResurrectionGui
 	/// </summary>
 	public void ProcessInput(Touch iTouch)
 	{
-		// mTouchBegan is cleared only on Canceled, so after one Ended touch later Began events do
-		// not overwrite the start position.
 		if ( iTouch.phase == TouchPhase.Began && !mTouchBegan )
 		{
 			mInitialTouchPosition 		= mGuiCamera.ScreenToViewportPoint( iTouch.position );
@@ -254,6 +253,7 @@ public class ResurrectionGui
 		else
 		if ( iTouch.phase == TouchPhase.Ended )
 		{
+			mTouchBegan					= false;
 			Vector3 wInitialPosition 	= mGuiCamera.ScreenToViewportPoint( new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f) );
 						
 			if ( (mInitialTouchPosition - new Vector2(wInitialPosition.x, wInitialPosition.y)).magnitude <= InputMapClickPositionTolerance )
