@@ -473,6 +473,7 @@ public class EndGameWindow : MenuWindow
 						if (mDisplayedChallenges[i].backpalteGroupTransparency < .001f)
 						{
 							    Challenge _challenge = CommonObjects.challengeController.activeChallenges[i];
+								mDisplayedChallenges[i].Destroy();
 								mDisplayedChallenges[i] = new GuiChallengeDisplay(mRoot, _challenge,
 																				  _inEndGame : true, _enablePushButton : false);
 								UpdateGuiPositions();
@@ -614,7 +615,7 @@ public class EndGameWindow : MenuWindow
 			// Closes the count once the clamped progression has reached its 0.6 cap.
 			// OnScoreCountingFinish clears mScoreCountInProgress, and UpdateScoreCounter then
 			// returns early from the next frame on.
-			if (mResourcesIcons == null && System.Math.Abs(progression - 0.6f) < 0.001f)
+			if (mResourcesIcons == null && progression >= 0.6f)
 			{
 				OnScoreCountingFinish();
 			}
