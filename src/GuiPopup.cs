@@ -191,8 +191,8 @@ public abstract class GuiPopup
             return;
         }
 
-        // An ended touch only resets state; it never counts as a click.
-        if (iTouch.phase == TouchPhase.Ended)
+        // A cancelled touch only resets state; it never counts as a click.
+        if (iTouch.phase == TouchPhase.Canceled)
         {
             mTouchBegan = false;
             return;
@@ -209,8 +209,9 @@ public abstract class GuiPopup
             return;
         }
 
-        if (iTouch.phase == TouchPhase.Canceled)
+        if (iTouch.phase == TouchPhase.Ended)
         {
+            mTouchBegan = false;
             // A click fires only when the pointer ends within 0.075 of viewport space from where
             // the touch began; farther counts as a drag.
             var viewPortPointMouse = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
