@@ -92,6 +92,11 @@ public class RunSubstateRun : RunSubstate
 
     private void UpdateTimeScale()
     {
+        // A tutorial hold outlasts a resume from pause: the ease-in is dropped, not run over it.
+        if (CommonObjects.tutorialController.isHoldingTime)
+        {
+            mTimeDilatationActive = false;
+        }
         if (mTimeDilatationActive)
         {
             // Unscaled time keeps the ease-in one real second long, even while it slows the game.
@@ -107,7 +112,9 @@ public class RunSubstateRun : RunSubstate
                 mTimeDilatationActive = false;
             }
         }
-        else
+        // While the tutorial runs it holds and releases time itself, so only the ease-in is
+        // handed back here.
+        else if (TimeScaleController.timeScale == TimeScaleController.TimeScaleType.ManualControl || !CommonObjects.tutorialController.enabled)
         {
             TimeScaleController.timeScale = TimeScaleController.TimeScaleType.Running;
         }

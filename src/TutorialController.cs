@@ -27,6 +27,9 @@ public class TutorialController
     /// </summary>
     public void InitializeSession()
     {
+        // A freeze left pending by a session ended from the pause menu would stop the new run.
+        timeFreeze = TimeFreezeType.None;
+
         // see if there is a chance for a tutorial
         if( ProfileManager.profile.tutorialState == TutorialState.Completed )
         { return; }
@@ -719,6 +722,14 @@ public class TutorialController
     private TimeFreezeType timeFreeze { get; set; }
 
     public bool enabled { get; private set; }
+
+    /// <summary>
+    /// True while a freeze waits for its move; only that move lets time go again.
+    /// </summary>
+    public bool isHoldingTime
+    {
+        get { return timeFreeze != TimeFreezeType.None; }
+    }
 
     
     
