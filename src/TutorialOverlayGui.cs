@@ -48,13 +48,6 @@ public class TutorialOverlayGui
                 mActiveOverlays.RemoveAt(i);
             }
         }
-
-        // Survivors get a second Update with the same delta, so their lifetimes and animations
-        // advance twice per frame: a 4 second lifetime runs out after about 2 seconds of play.
-        foreach (var overlay in mActiveOverlays)
-        {
-            overlay.Update(iDeltaTime);
-        }
     }
 
     public void UpdateGuiPositions()
