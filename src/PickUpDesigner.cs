@@ -185,7 +185,7 @@ public class PickUpDesigner
         {
             possibleTypes.Add((int)PickUp.Type.Shield);
         }
-        if (iSessionConfig.scoreMultiplier > 0)
+        if (iSessionConfig.scoreBoost > 0)
         {
             possibleTypes.Add((int)PickUp.Type.ScoreBoost);
         }
@@ -675,10 +675,7 @@ public class PickUpDesigner
             {
                 float newRatio = 1f - (4 - realYOffsetDecline) * 0.25f; // not dependent on JumpingAnimationCurve!!!!!
 
-                if (newRatio < 0f)
-                {
-                    newRatio = 0f;
-                }
+                newRatio = Mathf.Clamp01(newRatio);
 
                 spawns[iPickUpIndex].xOffset *= newRatio;
 
