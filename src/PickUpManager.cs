@@ -193,7 +193,7 @@ public class PickUpManager
 
 	/// <summary>
 	/// Release already removes from the list; the Clear afterwards only makes sure the list ends
-	/// empty.
+	/// empty. The boosts end with their pickups; their effects are cleaned by the FxManager.
 	/// </summary>
 	public void Clean()
 	{
@@ -202,6 +202,10 @@ public class PickUpManager
 			Release(mActivePickUps[i]);
 		}
 		mActivePickUps.Clear();
+		mCoinEnchanterEnabled = false;
+		mMagnetBoostEnabled = false;
+		mMagnetBoostFx = null;
+		mScoreBoostEnabled = false;
 	}
 
 	private GameObject CreateRoot()
