@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// Reads this frame's touches, or off a touch screen the left mouse button as finger 0, reads a
 /// swipe from each finger's movement and hands every touch with its action and the tilt
-/// (acceleration x) to whichever target is active.
+/// (acceleration x) to whichever target is active; with no touch, a game state gets the tilt
+/// alone.
 /// </summary>
 public class InputProcessor
 {
@@ -43,7 +44,12 @@ public class InputProcessor
 
     public void Update(float iDeltaTime, BaseGameSuperState iGameState)
     {
-        ProcessTouches(iDeltaTime, iGameState.ProcessInput);
+        // The tilt steers without a finger on the screen too: it then comes with a cancelled
+        // touch, which the game states take as no finger down.
+        if (!ProcessTouches(iDeltaTime, iGameState.ProcessInput))
+        {
+            iGameState.ProcessInput(new Touch { fingerId = -1, phase = TouchPhase.Canceled }, InterpretedAction.None, Input.acceleration.x);
+        }
     }
 
     public void Update(float iDeltaTime, PopupManager iPopupManager)
@@ -51,14 +57,20 @@ public class InputProcessor
         ProcessTouches(iDeltaTime, iPopupManager.ProcessInput);
     }
 
-    private void ProcessTouches(float iDeltaTime, Action<Touch, InterpretedAction, float> iProcessInput)
+    /// <summary>
+    /// False when there was no touch to hand over.
+    /// </summary>
+    private bool ProcessTouches(float iDeltaTime, Action<Touch, InterpretedAction, float> iProcessInput)
     {
         float lGyro = Input.acceleration.x;
+        Touch[] lTouches = ReadTouches(iDeltaTime);
 
-        foreach (Touch lTouch in ReadTouches(iDeltaTime))
+        foreach (Touch lTouch in lTouches)
         {
             iProcessInput(lTouch, InterpretSwipe(lTouch), lGyro);
         }
+
+        return lTouches.Length > 0;
     }
 
     /// <summary>

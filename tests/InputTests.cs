@@ -107,11 +107,14 @@ public class InputTests
         Host.SetMouseButton(0, false);
         Host.Frame(FrameTime);
         lProcessor.Update(FrameTime, lState);
-        // No button, no touch.
+        // No button, no touch: the game state gets the tilt alone, with a cancelled touch.
+        Host.acceleration = new Vector3(0.7f, 0f, 0f);
         Host.Frame(FrameTime);
         lProcessor.Update(FrameTime, lState);
+        Host.acceleration = Vector3.zero;
 
-        Assert.Equal(new[] { TouchPhase.Began, TouchPhase.Stationary, TouchPhase.Moved, TouchPhase.Ended }, lState.received.ConvertAll(_item => _item.phase));
+        Assert.Equal(new[] { TouchPhase.Began, TouchPhase.Stationary, TouchPhase.Moved, TouchPhase.Ended, TouchPhase.Canceled }, lState.received.ConvertAll(_item => _item.phase));
         Assert.Equal(InputProcessor.InterpretedAction.TurnRight, lState.received[2].action);
+        Assert.Equal((InputProcessor.InterpretedAction.None, 0.7f), (lState.received[4].action, lState.received[4].gyro));
     }
 }
