@@ -79,6 +79,10 @@ public static class Program
             case "wait":
                 Frames((int)Math.Round(Number(iWords[1]) / FrameTime));
                 break;
+            case "stall":
+                // One frame S seconds long, as the first frame after the application was suspended.
+                Host.Frame(Number(iWords[1]));
+                break;
             case "tap":
                 Touch(new Vector2(Number(iWords[1]), Number(iWords[2])), Vector2.zero, 0f);
                 break;
@@ -112,7 +116,7 @@ public static class Program
                 Look();
                 break;
             default:
-                throw new ArgumentException("commands: wait S, tap X Y, hold X Y S, swipe up|down|left|right, key NAME, tilt X, click X Y, look, quit");
+                throw new ArgumentException("commands: wait S, stall S, tap X Y, hold X Y S, swipe up|down|left|right, key NAME, tilt X, click X Y, look, quit");
         }
     }
 

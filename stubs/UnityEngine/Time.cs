@@ -66,12 +66,15 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Starts a frame of iDeltaTime real seconds.</summary>
+        /// <summary>The longest step deltaTime takes, whatever the frame's real length (Unity's default, 1/3 s).</summary>
+        public static float maximumDeltaTime { get; set; } = 1f / 3f;
+
+        /// <summary>Starts a frame of iDeltaTime real seconds; deltaTime is kept to maximumDeltaTime, the unscaled one is not.</summary>
         internal static void Advance(float iDeltaTime)
         {
             sFrameCount++;
             sUnscaledDeltaTime = iDeltaTime;
-            sDeltaTime = iDeltaTime * sTimeScale;
+            sDeltaTime = System.Math.Min(iDeltaTime, maximumDeltaTime) * sTimeScale;
             sUnscaledTime += iDeltaTime;
             sTime += sDeltaTime;
         }
