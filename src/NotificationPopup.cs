@@ -46,6 +46,14 @@ public class NotificationPopup : GuiPopup
         UpdateGuiPositions();
     }
 
+    /// <summary>
+    /// The backplate's share of the screen height; it spans the full width.
+    /// </summary>
+    protected virtual float backplateHeight
+    {
+        get { return 0.45f; }
+    }
+
     public override void UpdateGuiPositions()
     {
         base.UpdateGuiPositions();
@@ -54,8 +62,7 @@ public class NotificationPopup : GuiPopup
         Vector3 rightDownViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 1, 0));
         float width = Mathf.Abs(leftTopViewportPoint.x - rightDownViewportPoint.x);
 
-        // The backplate spans the full screen width and 45% of the screen height.
-        Vector2 backPlateSize = new Vector2(width, Mathf.Abs(leftTopViewportPoint.y - rightDownViewportPoint.y) * 0.45f);
+        Vector2 backPlateSize = new Vector2(width, Mathf.Abs(leftTopViewportPoint.y - rightDownViewportPoint.y) * backplateHeight);
 
         mBackplate.transform.position = backPlateSize * 0.5f;
         mBackplate.transform.position += new Vector3(0, 0, -0.5f);
@@ -68,6 +75,14 @@ public class NotificationPopup : GuiPopup
         mOkBtn.position = new Vector3(0, -backPlateSize.y * 0.5f, -0.6f);
         mButtonText.transform.position = mOkBtn.position + new Vector3(0f, 0.005f, -0.01f);
         mMessageText.transform.position = new Vector3(0, 0, -0.6f);
+        UpdateContentPositions(backPlateSize);
+    }
+
+    /// <summary>
+    /// Places what a subclass shows on the backplate of the given size.
+    /// </summary>
+    protected virtual void UpdateContentPositions(Vector2 iBackPlateSize)
+    {
     }
 
     protected override void OnInputClick(Ray iTouchRay)
