@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Claims;
+using System.Threading;
+using System.Threading.Tasks;
+using FubarDev.FtpServer;
+using FubarDev.FtpServer.AccountManagement;
+using FubarDev.FtpServer.FileSystem.DotNet;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+/// <summary>
+/// Error reports of a development build reach a real FTP server: FubarDev's FTP server (NuGet) on
+/// 127.0.0.1 with a temp folder as its file system, accepting the login FTPReporter sends.
+/// </summary>
+public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposable
+{
+    private const string FtpVariable = "ZR_FTP_ADDRESS";
+    private static readonly string[] NetworkVariables = { "ZR_REACHABILITY_URL", "ZR_TIME_SERVER_URL", "ZR_EVENT_SERVER_URL" };
+
+    private readonly LocalFtpServer mServer;
+
+    public FtpTests(LocalFtpServer iServer)
+    {
+        mServer = iServer;
+        foreach (string lEntry in Directory.GetFileSystemEntries(mServer.root))
+        {
+            if (Directory.Exists(lEntry))
+            {
+                Directory.Delete(lEntry, true);
+            }
+            else
+            {
+                File.Delete(lEntry);
+            }
+        }
+        Environment.SetEnvironmentVariable(FtpVariable, mServer.address);
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable(FtpVariable, null);
+        foreach (string lVariable in NetworkVariables)
+        {
+            Environment.SetEnvironmentVariable(lVariable, null);
+        }
+    }
+
+    /// <summary>
+    /// A development build on Android whose event server is down: the game logs the failed event
+    /// request as an error, the ExceptionTracker picks it up and FTPReporter uploads the report
+    /// into a fresh root folder, today's folder, and a file named for the minute.
+    /// </summary>
+    [Fact]
+    public void AnErrorInADevelopmentBuildOnAndroidIsUploadedToTheFtpServer()
+    {
+        using (HttpListener lSite = new HttpListener())
+        {
+            // Reachability and network time verify here (every answer 204, with a Date header);
+            // the event server's port has nobody listening.
+            string lSiteUrl = "http://127.0.0.1:" + FreePort() + "/";
+            lSite.Prefixes.Add(lSiteUrl);
+            lSite.Start();
+            Task.Run(() => Answer204(lSite));
+            Environment.SetEnvironmentVariable("ZR_REACHABILITY_URL", lSiteUrl);
+            Environment.SetEnvironmentVariable("ZR_TIME_SERVER_URL", lSiteUrl);
+            Environment.SetEnvironmentVariable("ZR_EVENT_SERVER_URL", "http://127.0.0.1:" + FreePort() + "/");
+
+            DateTime lStart = DateTime.Now;
+            using (GameDriver lGame = new GameDriver(null, "--development", "--platform", "Android"))
+            {
+                // Frames run faster than real time; the HTTP round trips take real time (10 s at most).
+                lGame.Send("wait 1");
+                for (int i = 0; i < 100 && !lGame.log.Any(iLine => iLine.StartsWith("[Error] Event Request error:")); i++)
+                {
+                    Thread.Sleep(100);
+                    lGame.Send("wait 0.1");
+                }
+                Assert.Contains(lGame.log, iLine => iLine.StartsWith("[Error] Event Request error:"));
+                // The next frame hands the error to FTPReporter.
+                lGame.Send("wait 0.1");
+
+                string lText = WaitForFile(iText => iText.Contains("Event Request error:"));
+                DateTime lEnd = DateTime.Now;
+
+                string lFile = Assert.Single(Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories));
+                Assert.Contains(Path.GetRelativePath(mServer.root, lFile), ReportPaths(lStart, lEnd));
+                Assert.Matches(@"^(Recived from IP: \S+|Unable to determine IP\.)\nTime since startup: [0-9.]+\n\nError\nEvent Request error:\n", lText);
+                Assert.Contains("EventServerClient.ProcessEventRequestCallback", lText);
+            }
+            lSite.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The naming rules, by the game's own upload call: with the root folder already there
+    /// (holding another day's folder) today's folder is added beside it, and each further report
+    /// in the same minute gets " (n)" rather than overwriting the first; a text beyond ASCII arrives
+    /// whole (the upload's length is its UTF-8 byte count).
+    /// </summary>
+    [Fact]
+    public void ReportsOfOneMinuteAreNumberedInTodaysFolder()
+    {
+        string lOtherDay = Path.Combine(mServer.root, "ZR2ErrorLogs", "Error Logs on " + DateTime.Now.AddDays(-1).ToString("ddd dd.MM.yyy"));
+        Directory.CreateDirectory(lOtherDay);
+        // FTPReporter reads the address once; this process's first read must be the one set above.
+        Assert.Equal(mServer.address, typeof(FTPReporter).GetField("FTPAddress", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+
+        // All three uploads must fall in one minute (each takes milliseconds here).
+        if (DateTime.Now.Second >= 55)
+        {
+            Thread.Sleep(TimeSpan.FromSeconds(61 - DateTime.Now.Second));
+        }
+        DateTime lNow = DateTime.Now;
+        FTPReporter.UploadErrorLog("first");
+        FTPReporter.UploadErrorLog("second");
+        FTPReporter.UploadErrorLog("third ÿ");
+
+        string lName = ReportPaths(lNow, lNow).Single().Replace(".txt", string.Empty);
+        Assert.Empty(Directory.GetFileSystemEntries(lOtherDay));
+        Assert.Equal(2, Directory.GetDirectories(Path.Combine(mServer.root, "ZR2ErrorLogs")).Length);
+        Assert.Equal("first", File.ReadAllText(Path.Combine(mServer.root, lName + ".txt")));
+        Assert.Equal("second", File.ReadAllText(Path.Combine(mServer.root, lName + " (1).txt")));
+        Assert.Equal("third ÿ", File.ReadAllText(Path.Combine(mServer.root, lName + " (2).txt")));
+        Assert.Equal(3, Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories).Length);
+    }
+
+    /// <summary>
+    /// Where a report made between iStart and iEnd may be, relative to the server's root: the
+    /// names FTPReporter gives, for each minute between.
+    /// </summary>
+    private static List<string> ReportPaths(DateTime iStart, DateTime iEnd)
+    {
+        List<string> lPaths = new List<string>();
+        for (DateTime lMinute = iStart.AddSeconds(-iStart.Second); lMinute <= iEnd; lMinute = lMinute.AddMinutes(1))
+        {
+            lPaths.Add(Path.Combine("ZR2ErrorLogs", "Error Logs on " + lMinute.ToString("ddd dd.MM.yyy"), "Error Log on " + lMinute.ToString("ddd dd.MM.yyy 'At' HH:mm tt") + ".txt"));
+        }
+        return lPaths;
+    }
+
+    /// <summary>The text of the first file on the server that iDone accepts, within 20 s.</summary>
+    private string WaitForFile(Func<string, bool> iDone)
+    {
+        for (int i = 0; i < 200; i++)
+        {
+            foreach (string lFile in Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories))
+            {
+                string lText = File.ReadAllText(lFile);
+                if (iDone(lText))
+                {
+                    return lText;
+                }
+            }
+            Thread.Sleep(100);
+        }
+        throw new TimeoutException("no report reached the FTP server");
+    }
+
+    private static void Answer204(HttpListener iSite)
+    {
+        try
+        {
+            while (iSite.IsListening)
+            {
+                HttpListenerContext lContext = iSite.GetContext();
+                lContext.Response.StatusCode = 204;
+                lContext.Response.Close();
+            }
+        }
+        catch (HttpListenerException)
+        {
+            // Stopped.
+        }
+        catch (ObjectDisposedException)
+        {
+            // Stopped.
+        }
+    }
+
+    private static int FreePort()
+    {
+        TcpListener lProbe = new TcpListener(IPAddress.Loopback, 0);
+        lProbe.Start();
+        int lPort = ((IPEndPoint)lProbe.LocalEndpoint).Port;
+        lProbe.Stop();
+        return lPort;
+    }
+
+    /// <summary>
+    /// FubarDev's FTP server on 127.0.0.1 on a free port, over a temp folder, for this class's
+    /// tests; it lets in only the login FTPReporter sends.
+    /// </summary>
+    public sealed class LocalFtpServer : IDisposable
+    {
+        private readonly ServiceProvider mServices;
+        private readonly IFtpServerHost mHost;
+
+        public string root { get; } = Path.Combine(Path.GetTempPath(), "zr-ftp-" + Guid.NewGuid().ToString("N"));
+        public string address { get; }
+
+        public LocalFtpServer()
+        {
+            Directory.CreateDirectory(root);
+            int lPort = FreePort();
+            address = "ftp://127.0.0.1:" + lPort;
+            ServiceCollection lServices = new ServiceCollection();
+            lServices.Configure<DotNetFileSystemOptions>(iOptions => iOptions.RootPath = root);
+            lServices.Configure<FtpServerOptions>(iOptions =>
+            {
+                iOptions.ServerAddress = "127.0.0.1";
+                iOptions.Port = lPort;
+            });
+            lServices.AddFtpServer(iBuilder => iBuilder.UseDotNetFileSystem());
+            lServices.AddSingleton<IMembershipProvider, ReporterLogin>();
+            mServices = lServices.BuildServiceProvider();
+            mHost = mServices.GetRequiredService<IFtpServerHost>();
+            mHost.StartAsync(CancellationToken.None).Wait(TimeSpan.FromSeconds(10));
+        }
+
+        public void Dispose()
+        {
+            mHost.StopAsync(CancellationToken.None).Wait(TimeSpan.FromSeconds(10));
+            mServices.Dispose();
+            Directory.Delete(root, true);
+        }
+    }
+
+    /// <summary>Lets in the login and password written in FTPReporter, nothing else.</summary>
+    private sealed class ReporterLogin : IMembershipProvider
+    {
+        public Task<MemberValidationResult> ValidateUserAsync(string iName, string iPassword)
+        {
+            if (iName == Constant("CredentialsLogin") && iPassword == Constant("CredentialsPass"))
+            {
+                ClaimsIdentity lIdentity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, iName) }, "custom");
+                return Task.FromResult(new MemberValidationResult(MemberValidationStatus.AuthenticatedUser, new ClaimsPrincipal(lIdentity)));
+            }
+            return Task.FromResult(new MemberValidationResult(MemberValidationStatus.InvalidLogin));
+        }
+
+        private static string Constant(string iName)
+        {
+            return (string)typeof(FTPReporter).GetField(iName, BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
+        }
+    }
+}
