@@ -51,6 +51,8 @@ public sealed class GameDriver : IDisposable
         {
             lStart.ArgumentList.Add(lFlag);
         }
+        // Offline, whatever the machine's network, unless a test points the game at a server.
+        lStart.Environment["ZR_REACHABILITY_URL"] = Environment.GetEnvironmentVariable("ZR_REACHABILITY_URL") ?? "http://127.0.0.1:9/";
         mProcess = Process.Start(lStart);
         mProcess.OutputDataReceived += (iSender, iLine) =>
         {
@@ -82,7 +84,28 @@ public sealed class GameDriver : IDisposable
                 lOutput.Add(lLine);
             }
         }
-        throw new TimeoutException("the game stopped answering after: " + iCommand);
+        throw new TimeoutException("the game stopped answering after: " + iCommand + (mProcess.HasExited ? " (it exited with code " + mProcess.ExitCode + ")" : ""));
+    }
+
+    /// <summary>
+    /// Lets frames and real time pass, up to iSeconds of real time, until `look` shows a line
+    /// holding iText, and returns that look; fails the test when it does not. What comes over the
+    /// network (the reachability check, the store's connection, the event server's answers) comes
+    /// in real time, however fast the frames run.
+    /// </summary>
+    public List<string> WaitInRealTime(string iText, double iSeconds = 30)
+    {
+        Stopwatch lClock = Stopwatch.StartNew();
+        for (List<string> lLook = Look(); ; lLook = Look())
+        {
+            if (lLook.Any(_line => _line.Contains(iText)))
+            {
+                return lLook;
+            }
+            Assert.True(lClock.Elapsed.TotalSeconds < iSeconds, iText + " did not show in " + iSeconds + " s:\n" + string.Join("\n", lLook));
+            System.Threading.Thread.Sleep(100);
+            Send("wait 0.1");
+        }
     }
 
     public List<string> Look()

@@ -277,6 +277,8 @@ public class MenuJobTests
         using (GameDriver lGame = Boot())
         {
             TapAndWait(lGame, "Button_CharacterSelector_Inactive");
+            // The store connects once the reachability check, in real time, has verified the network.
+            lGame.WaitInRealTime("text \"1.99$\"");
             TapAvatar(lGame, "text \"1.99$\"");
             Assert.True(Shows(lGame.Look(), "\"Pirate Zombie\""));
             TapAndWait(lGame, "Button_New_OrangeWide");

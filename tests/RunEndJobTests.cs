@@ -111,7 +111,7 @@ public class RunEndJobTests
             Assert.DoesNotContain(lProfile.challenges, _challenge => _challenge.completed);
 
             Assert.Contains("camera \"End Game Window\" depth 1", lGame.Look());
-            WaitInRealTime(lGame, "gui box \"Event Server Accepted contribution: " + (int)lProfile.totalDistance + "\"");
+            lGame.WaitInRealTime("gui box \"Event Server Accepted contribution: " + (int)lProfile.totalDistance + "\"");
             Func<string, bool> lPatched = _line => _line.StartsWith("PATCH /api/Event -> 200") && _line.Contains("\"ContributorValue\":" + (int)lProfile.totalDistance + "}");
             for (int i = 0; i < 50 && !lServer.output.Any(lPatched); i++)
             {
@@ -416,7 +416,7 @@ public class RunEndJobTests
         if (iOnline)
         {
             Tap(lGame, "Button_DebugNetwork_Inactive");
-            WaitInRealTime(lGame, "gui box \"Event Data:");
+            lGame.WaitInRealTime("gui box \"Event Data:");
             Click(lGame, At(lGame.Look(), "gui button \"Back\"").Value);
             lGame.Send("wait 1");
         }
@@ -443,15 +443,24 @@ public class RunEndJobTests
     }
 
     /// <summary>
-    /// Skips the first challenge in the debug Challenges window until one is a distance in one run,
-    /// then runs unkillable past its target. Returns the target; the run is left going.
+    /// Skips challenges in the debug Challenges window until exactly one is a distance in one run
+    /// and none is coins in one run (the three are drawn at random, and a long run may complete
+    /// those too), then runs unkillable past its target. Returns the target; the run is left going.
     /// </summary>
     private static float RunUntilAChallengeCompletes(GameDriver iGame)
     {
         Tap(iGame, "Button_DebugChallanges_Inactive");
-        for (int i = 0; i < 60 && !iGame.Look().Any(_line => _line.StartsWith("gui box \"Challenge_RunTotalInARun ")); i++)
+        for (int i = 0; i < 60; i++)
         {
-            Click(iGame, At(iGame.Look(), "gui button \"Skip\"").Value);
+            List<string> lRows = iGame.Look().Where(_line => _line.StartsWith("gui box \"Challenge_")).ToList();
+            int lDistance = lRows.FindIndex(_row => _row.StartsWith("gui box \"Challenge_RunTotalInARun "));
+            int lSkip = lDistance < 0 ? 0 : Enumerable.Range(0, lRows.Count).Where(_row => lRows[_row].StartsWith("gui box \"Challenge_CollectCoinsInARun ")
+                || _row > lDistance && lRows[_row].StartsWith("gui box \"Challenge_RunTotalInARun ")).DefaultIfEmpty(-1).First();
+            if (lSkip < 0)
+            {
+                break;
+            }
+            Click(iGame, At(iGame.Look(), "gui button \"Skip\"", lSkip).Value);
         }
         Click(iGame, At(iGame.Look(), "gui button \"Back\"").Value);
         iGame.Send("wait 1");
@@ -557,26 +566,6 @@ public class RunEndJobTests
             iGame.Send("wait 0.5");
         }
         Assert.Fail(iText + " did not show in " + iSeconds + " s");
-        return null;
-    }
-
-    /// <summary>
-    /// Lets frames and real time pass until `look` shows iText: what the game waits for comes over
-    /// HTTP, in real time.
-    /// </summary>
-    private static List<string> WaitInRealTime(GameDriver iGame, string iText)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            List<string> lLook = iGame.Look();
-            if (lLook.Any(_line => _line.Contains(iText)))
-            {
-                return lLook;
-            }
-            Thread.Sleep(100);
-            iGame.Send("wait 0.1");
-        }
-        Assert.Fail(iText + " did not show in 10 s");
         return null;
     }
 
