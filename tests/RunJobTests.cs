@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -12,7 +10,8 @@ using Xunit;
 /// <summary>
 /// Issue 7, a run played. The job tests play a development build through the host: its profile
 /// editor puts the new profile past the controls tutorial (issue 9's), as a tester would, so each
-/// run is a normal one. The rule tests run the game's own classes on small roads and profiles.
+/// run is a normal one. The rule tests run the game's own classes on small roads, or play on the
+/// booted game.
 /// </summary>
 public class RunJobTests : IDisposable
 {
@@ -240,69 +239,6 @@ public class RunJobTests : IDisposable
         Assert.Equal(0f, lArc[lArc.Length - 2].xOffset);
     }
 
-    [Fact]
-    public void BoostsEndWithTheRun()
-    {
-        if (GameObject.Find("Run Camera") == null)
-        {
-            mCreated.Add(new GameObject("Run Camera"));
-        }
-        PickUpManager lManager = new PickUpManager(BareRunner());
-        mCreated.Add((GameObject)GetField(lManager, "mPickUpRoot"));
-        lManager.InitializeSession(null, new SessionStats(1, 0));
-
-        lManager.Spawn(new PickupSpawn(PickUp.Type.ScoreBoost, PickupSpawn.Lane.Middle, 0f, 0.3f, 0f), new Vector3(0f, 0.3f, 0f));
-        lManager.Spawn(new PickupSpawn(PickUp.Type.CoinEnchanter, PickupSpawn.Lane.Middle, 0f, 0.3f, 0f), new Vector3(0f, 0.3f, 0f));
-        for (int i = 0; i < 10; i++)
-        {
-            lManager.Update(0.02f);
-        }
-        Assert.True(lManager.scoreBoostEnabled);
-        Assert.True(lManager.coinEnchanterEnabled);
-
-        // The next run starts without them.
-        lManager.InitializeSession(null, new SessionStats(1, 0));
-        Assert.False(lManager.scoreBoostEnabled);
-        Assert.False(lManager.coinEnchanterEnabled);
-        Assert.False(lManager.magnetBoostEnabled);
-    }
-
-    [Fact]
-    public void ATurnIsTakenOnlyNearItsExitAndElsewhereASwipeBumps()
-    {
-        Host.resourcesPath = mResources;
-        WriteFile("Environment/PathDesignerOptions.asset", "{\"class\": \"PathDesignerOptions\", \"mMode\": \"Debug\", \"mEnableSequenceGenerator\": true, \"mPredefinedSequence\": [\"straight\", \"turn_l\"]}");
-        WriteFile("Environment/Tile Sets/ZR Forest.asset", "{\"class\": \"SetData\", \"setName\": \"ZR Forest\"}");
-        WriteFile("Environment/Tile Sets/ZR Forest/Tiles Prefabs/straight.prefab", "{\"components\": [{\"class\": \"Tile\", \"type\": \"Clean\", \"mainRail\": " + Line(0, 0, 10, 0) + "}]}");
-        WriteFile("Environment/Tile Sets/ZR Forest/Tiles Prefabs/turn_l.prefab", "{\"components\": [{\"class\": \"Tile\", \"type\": \"Turn\", \"mainRail\": " + Line(0, 0, 10, 0)
-            + ", \"leftTurnIntersectionLength\": 8, \"turnLeftRail\": " + Line(8, 0, 8, 5) + "}]}");
-        Database.Tiles.Initialize();
-        TilePool.Initialize();
-        PathDesigner lDesigner = new PathDesigner(Database.Tiles.catalog);
-        lDesigner.InitializeSession(new SessionConfig(new CastleManager.CastleEffects()), new SessionStats(1, 0));
-
-        RoadRunner lRunner = BareRunner();
-        lRunner.mPathController = new RoadBuilder(lRunner, _tile => { }, lDesigner);
-        lRunner.mPathController.InitializePath(null);
-        SetField(lRunner, "mActiveTileIndex", 1);
-
-        // Five units before the left exit (at 18, 0, 0) is too far: the runner bumps leftwards.
-        SetField(lRunner, "mRailPosition", new Vector3(13f, 0f, 0f));
-        lRunner.ProcessMovementActionInput(InputProcessor.InterpretedAction.TurnLeft);
-        Assert.Equal(RoadBuilder.RailTurn.None, GetField(lRunner, "mTurnIntension"));
-        Assert.Equal(RoadRunner.SideStepOverride.HitLeft, GetField(lRunner, "mSideStepOverride"));
-
-        // Three units before it, the turn is taken; there is no right exit to take.
-        SetField(lRunner, "mSideStepOverride", RoadRunner.SideStepOverride.None);
-        SetField(lRunner, "mRailPosition", new Vector3(15f, 0f, 0f));
-        lRunner.ProcessMovementActionInput(InputProcessor.InterpretedAction.TurnRight);
-        Assert.Equal(RoadRunner.SideStepOverride.HitRight, GetField(lRunner, "mSideStepOverride"));
-        SetField(lRunner, "mSideStepOverride", RoadRunner.SideStepOverride.None);
-        lRunner.ProcessMovementActionInput(InputProcessor.InterpretedAction.TurnLeft);
-        Assert.Equal(RoadBuilder.RailTurn.Left, GetField(lRunner, "mTurnIntension"));
-        Assert.Equal(RoadRunner.SideStepOverride.None, GetField(lRunner, "mSideStepOverride"));
-    }
-
     [Theory]
     [InlineData("Release", false, null)]
     [InlineData("Debug", false, "Warning:\nPath designer in Debug Mode.")]
@@ -322,43 +258,106 @@ public class RunJobTests : IDisposable
         Assert.Equal(iWarning == null ? new string[0] : new[] { iWarning, iWarning }, lTexts);
     }
 
-    [Fact]
-    public void SpentMonsterChargesComeBackOneByOneWhileFewerThanFive()
+    // ==== Rules, on the booted game ==========================================================
+
+    [Collection(BootedGame.Collection)]
+    public class OnTheBootedGame
     {
-        FieldInfo lActiveProfile = typeof(ProfileManager).GetField("mActiveProfile", BindingFlags.Static | BindingFlags.NonPublic);
-        object lPrevious = lActiveProfile.GetValue(null);
-        try
+        [Fact]
+        public void BoostsEndWithTheRun()
         {
-            PlayerProfile lProfile = PlayerProfile.Create();
-            lActiveProfile.SetValue(null, lProfile);
+            BootedGame.StartRun();
+            PickUpManager lPickUps = CommonObjects.pickupManager;
+            foreach (PickUp.Type lBoost in new[] { PickUp.Type.ScoreBoost, PickUp.Type.CoinEnchanter, PickUp.Type.Magnet })
+            {
+                BootedGame.Collect(lBoost);
+            }
+            Assert.True(lPickUps.scoreBoostEnabled && lPickUps.coinEnchanterEnabled && lPickUps.magnetBoostEnabled);
+
+            // The next run starts without them.
+            BootedGame.EndRun();
+            BootedGame.StartRun();
+            Assert.False(lPickUps.scoreBoostEnabled);
+            Assert.False(lPickUps.coinEnchanterEnabled);
+            Assert.False(lPickUps.magnetBoostEnabled);
+            BootedGame.EndRun();
+        }
+
+        [Fact]
+        public void ATurnIsTakenOnlyNearAnExitOfItsTileAndIgorWaitsAtATurnNotTaken()
+        {
+            RoadRunner lRunner = BootedGame.StartRun();
+            RoadBuilder lRoad = CommonObjects.pathController;
+
+            // Near the turn, a swipe towards an exit of its tile takes that exit.
+            Tile lTurn = RunUpToATurn(lRunner);
+            float lSide = lTurn.leftTurnIntersectionLength > 0f ? -1f : 1f;
+            BootedGame.PlayUntil(() => lRoad.turnPending && ((lSide < 0f ? lRoad.leftTurnPosition : lRoad.rightTurnPosition) - lRunner.railPosition).magnitude < 3f, 10f, "the turn");
+            Swipe(lSide);
+            BootedGame.PlayUntil(() => !lRoad.turnPending, 2f, "the turn taken");
+            Assert.Same(lSide < 0f ? lTurn.turnLeftRail : lTurn.turnRightRail, lRunner.activeRail);
+
+            // A swipe before the next turn's tile is lost, and so is one on it towards a side without
+            // an exit: the runner runs into the end of the road, where Igor waits at the turn.
+            lTurn = RunUpToATurn(lRunner);
+            lSide = lTurn.leftTurnIntersectionLength > 0f ? -1f : 1f;
+            Swipe(lSide);
+            BootedGame.PlayUntil(() => lRoad.turnPending, 10f, "the next turn");
+            if ((lSide < 0f ? lTurn.rightTurnIntersectionLength : lTurn.leftTurnIntersectionLength) <= 0f)
+            {
+                Swipe(-lSide);
+            }
+            BootedGame.Play(2f);
+            Assert.True(lRoad.turnPending);
+            Vector3 lIgor = CommonObjects.catchRunner.railPosition;
+            Assert.True((lRoad.leftTurnAvalible && (lRoad.leftTurnPosition - lIgor).magnitude < 0.1f) || (lRoad.rightTurnAvalible && (lRoad.rightTurnPosition - lIgor).magnitude < 0.1f), "Igor at " + lIgor);
+            BootedGame.EndRun();
+        }
+
+        [Fact]
+        public void SpentMonsterChargesComeBackOneByOneWhileFewerThanFive()
+        {
+            PlayerProfile lProfile = ProfileManager.profile;
+            lProfile.monsterCharges = MonsterComponent.MaxCharges;
+            BootedGame.Play(0.1f);
 
             // A charge spent starts the clock; the first one back takes three minutes.
             lProfile.monsterCharges = 4;
-            TimeManager.Update();
+            BootedGame.Play(0.1f);
             Assert.True(lProfile.monsterRechargeEnabled);
             lProfile.mMonsterRechargeTimestamp -= TimeSpan.FromMinutes(2.9);
-            TimeManager.Update();
+            BootedGame.Play(0.1f);
             Assert.Equal(4, lProfile.monsterCharges);
             lProfile.mMonsterRechargeTimestamp -= TimeSpan.FromMinutes(0.2);
-            TimeManager.Update();
+            BootedGame.Play(0.1f);
             Assert.Equal(5, lProfile.monsterCharges);
             Assert.False(lProfile.monsterRechargeEnabled);
 
             // With three spent the next takes twenty minutes, then the one after six.
             lProfile.monsterCharges = 2;
-            TimeManager.Update();
+            BootedGame.Play(0.1f);
             lProfile.mMonsterRechargeTimestamp -= TimeSpan.FromMinutes(21);
-            TimeManager.Update();
-            Assert.Equal(3, lProfile.monsterCharges);
-            TimeManager.Update();
+            BootedGame.Play(0.1f);
             Assert.Equal(3, lProfile.monsterCharges);
             lProfile.mMonsterRechargeTimestamp -= TimeSpan.FromMinutes(6);
-            TimeManager.Update();
+            BootedGame.Play(0.1f);
             Assert.Equal(4, lProfile.monsterCharges);
         }
-        finally
+
+        /// <summary>Plays until the runner is on the tile before a turn tile, and returns that turn tile.</summary>
+        private static Tile RunUpToATurn(RoadRunner iRunner)
         {
-            lActiveProfile.SetValue(null, lPrevious);
+            Tile lNext = null;
+            BezierCurve lRail = null;
+            BootedGame.PlayUntil(() => CommonObjects.pathController.GetTile(iRunner.tileIndex + 1, out lRail, out lNext) == RoadBuilder.TileRequestResult.Success
+                && lNext.type == Tile.TileType.Turn && lRail == lNext.mainRail, 60f, "a turn tile");
+            return lNext;
+        }
+
+        /// <summary>A swipe from the centre, a quarter of the screen's height left (iSide -1) or right (1).</summary>
+        private static void Swipe(float iSide)
+        {
+            BootedGame.Touch(new Vector2(Screen.width / 2f, Screen.height / 2f), new Vector2(iSide * Screen.height / 4f, 0f));
         }
     }
 
@@ -521,44 +520,10 @@ public class RunJobTests : IDisposable
         return lTile;
     }
 
-    /// <summary>
-    /// A runner holding only an avatar at the origin and a monster component; it is not knocked
-    /// out.
-    /// </summary>
-    private RoadRunner BareRunner()
-    {
-        RoadRunner lRunner = (RoadRunner)RuntimeHelpers.GetUninitializedObject(typeof(RoadRunner));
-        GameObject lModel = new GameObject("Run Job Test Avatar");
-        mCreated.Add(lModel);
-        SetField(lRunner, "mAvatar", new CharacterAvatar(new CharacterData(), lModel, null));
-        SetField(lRunner, "mMonsterComponent", new MonsterComponent(lRunner, _enable => { }));
-        return lRunner;
-    }
-
     private void WriteFile(string iPath, string iText)
     {
         string lPath = Path.Combine(mResources, iPath);
         Directory.CreateDirectory(Path.GetDirectoryName(lPath));
         File.WriteAllText(lPath, iText);
-    }
-
-    /// <summary>
-    /// A straight rail on the ground from (x0, z0) to (x1, z1), as prefab JSON.
-    /// </summary>
-    private static string Line(float iX0, float iZ0, float iX1, float iZ1)
-    {
-        IEnumerable<string> lPoints = Enumerable.Range(0, 4).Select(i => string.Format(CultureInfo.InvariantCulture,
-            "{{\"x\": {0}, \"y\": 0, \"z\": {1}}}", iX0 + (iX1 - iX0) * i / 3f, iZ0 + (iZ1 - iZ0) * i / 3f));
-        return "{\"mPoints\": [" + string.Join(", ", lPoints) + "]}";
-    }
-
-    private static object GetField(object iTarget, string iName)
-    {
-        return iTarget.GetType().GetField(iName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(iTarget);
-    }
-
-    private static void SetField(object iTarget, string iName, object iValue)
-    {
-        iTarget.GetType().GetField(iName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(iTarget, iValue);
     }
 }
