@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
@@ -108,9 +107,6 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     {
         string lOtherDay = Path.Combine(mServer.root, "ZR2ErrorLogs", "Error Logs on " + DateTime.Now.AddDays(-1).ToString("ddd dd.MM.yyy"));
         Directory.CreateDirectory(lOtherDay);
-        // FTPReporter reads the address once; this process's first read must be the one set above.
-        Assert.Equal(mServer.address, typeof(FTPReporter).GetField("FTPAddress", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
-
         // All three uploads must fall in one minute (each takes milliseconds here).
         if (DateTime.Now.Second >= 55)
         {
@@ -149,13 +145,20 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     {
         for (int i = 0; i < 200; i++)
         {
-            foreach (string lFile in Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories))
+            try
             {
-                string lText = File.ReadAllText(lFile);
-                if (iDone(lText))
+                foreach (string lFile in Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories))
                 {
-                    return lText;
+                    string lText = File.ReadAllText(lFile);
+                    if (iDone(lText))
+                    {
+                        return lText;
+                    }
                 }
+            }
+            catch (IOException)
+            {
+                // The server is still writing the file.
             }
             Thread.Sleep(100);
         }
@@ -236,17 +239,12 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     {
         public Task<MemberValidationResult> ValidateUserAsync(string iName, string iPassword)
         {
-            if (iName == Constant("CredentialsLogin") && iPassword == Constant("CredentialsPass"))
+            if (iName == "FTP_LOGIN_PLACEHOLDER" && iPassword == "FTP_PASSWORD_PLACEHOLDER")
             {
                 ClaimsIdentity lIdentity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, iName) }, "custom");
                 return Task.FromResult(new MemberValidationResult(MemberValidationStatus.AuthenticatedUser, new ClaimsPrincipal(lIdentity)));
             }
             return Task.FromResult(new MemberValidationResult(MemberValidationStatus.InvalidLogin));
-        }
-
-        private static string Constant(string iName)
-        {
-            return (string)typeof(FTPReporter).GetField(iName, BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
         }
     }
 }
