@@ -97,6 +97,8 @@ public class MenuSuperState : BaseGameSuperState
 
 	// If conflict has been resolved, gui is in the reset state.
 	private void OnProfileReload() {
+		// The castle's nodes and effects come first, so the reinitialized gui shows them.
+		CastleManager.UpdateNodeStatus();
 		// Force cleanup of the active menu items.
 		mMainMenuGui.enable = false;
 		
@@ -107,7 +109,6 @@ public class MenuSuperState : BaseGameSuperState
 		Debug.Log(ProfileManager.profile.activeCharacterAvatar);
 		CommonObjects.runnerController.characterAvatar=ProfileManager.profile.activeCharacterAvatar;
 		CommonObjects.runnerController.monsterAvatar=ProfileManager.profile.activeMonsterAvatar;
-		CastleManager.UpdateNodeStatus();
 	}
 	
 	public override void ProcessInput( Touch iTouch, InputProcessor.InterpretedAction iInterpretedAction, float iGyro)

@@ -150,6 +150,14 @@ public sealed class GameDriver : IDisposable
         }
     }
 
+    /// <summary>Closes the game as a player does; the data folder stays until disposed.</summary>
+    public void Quit()
+    {
+        mProcess.StandardInput.WriteLine("quit");
+        mProcess.StandardInput.Flush();
+        Assert.True(mProcess.WaitForExit(20000), "the game did not quit");
+    }
+
     public void Dispose()
     {
         if (!mProcess.HasExited)

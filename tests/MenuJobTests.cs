@@ -158,13 +158,26 @@ public class MenuJobTests
     {
         using (GameDriver lGame = Boot("--development"))
         {
-            EditProfile(lGame, ("Coins", 2), ("Keys", 3));
+            EditProfile(lGame, ("Coins", 2), ("Keys", 3), ("Brain", 1), ("Monster Charges", 1));
+            TapAndWait(lGame, "Button_Castle_Inactive");
+            TapAndWait(lGame, "text \"BUILD\"");
+            TapAndWait(lGame, "Button_Close_Inactive");
             TapAndWait(lGame, "Button_DebugNetwork_Inactive", 1);
-            Click(lGame, At(lGame.Look(), "gui button \"Save Profile\""));
+            List<string> lLook = lGame.Look();
+            // The tutorial state button's label goes on to its second line, the state's.
+            foreach (string lButton in new[] { "Controls\"", "gui button \"Reset Avatars\"", "gui button \"Reset Castle\"", "gui button \"Save Profile\"" })
+            {
+                Click(lGame, At(lLook, lButton));
+            }
             lGame.Send("wait 0.5");
             PlayerProfile lSaved = lGame.SavedProfile();
-            Assert.Equal(2000, lSaved.coins);
+            Assert.Equal(1900, lSaved.coins);
             Assert.Equal(3, lSaved.keys);
+            Assert.Equal(10, lSaved.resourcesBrain);
+            Assert.Equal(6, lSaved.monsterCharges);
+            Assert.Equal(TutorialController.TutorialState.Resurrection, lSaved.tutorialState);
+            Assert.Null(lSaved.purchasedAvatars);
+            Assert.Null(lSaved.builtNodes);
         }
     }
 

@@ -83,6 +83,78 @@ public class ProfileTests
     }
 
     [Fact]
+    public void SavesRotateIntoTheBackupAndALoadTakesThePlainOrEncryptedFileElseTheBackup()
+    {
+        string lDataPath = Path.Combine(Path.GetTempPath(), "ProfileTests-" + Guid.NewGuid().ToString("N"));
+        string lOldDataPath = Host.persistentDataPath;
+        Host.persistentDataPath = lDataPath;
+        try
+        {
+            ProfilePersistenceController lController = new ProfilePersistenceController();
+            string lMainFile = Path.Combine(lDataPath, "Profile", "PlayerProfile.zrs");
+            ProfileLoadRequest lRequest;
+            lController.LoadProfile(out lRequest);
+            Assert.Equal(ProfileLoadRequest.Status.Failed, lRequest.status);
+            Assert.Equal(ProfilePersistenceController.LoadResult.FileMissing, lRequest.failReason);
+
+            foreach (int lCoins in new[] { 1, 2, 3 })
+            {
+                PlayerProfile lProfile = PlayerProfile.Create();
+                lProfile.coins = lCoins;
+                lController.SaveProfile(lProfile, true);
+            }
+            lController.LoadProfile(out lRequest);
+            Assert.Equal(3, lRequest.profile.coins);
+            Assert.False(lRequest.isBackup);
+
+            File.WriteAllText(lMainFile, "spoilt");
+            lController.LoadProfile(out lRequest);
+            Assert.Equal(2, lRequest.profile.coins);
+            Assert.True(lRequest.isBackup);
+
+            PlayerProfile lPlain = PlayerProfile.Create();
+            lPlain.coins = 5;
+            File.WriteAllText(lMainFile, new ProfileSerializer().SerializeProfile(lPlain));
+            lController.LoadProfile(out lRequest);
+            Assert.Equal(5, lRequest.profile.coins);
+            Assert.False(lRequest.isBackup);
+
+            File.WriteAllText(lMainFile, "spoilt");
+            File.WriteAllText(lMainFile + ".backup", "spoilt");
+            lController.LoadProfile(out lRequest);
+            Assert.Equal(ProfileLoadRequest.Status.Failed, lRequest.status);
+            Assert.Equal(ProfilePersistenceController.LoadResult.FileCorrupted, lRequest.failReason);
+            Assert.Null(lRequest.profile);
+        }
+        finally
+        {
+            Host.persistentDataPath = lOldDataPath;
+            if (Directory.Exists(lDataPath))
+            {
+                Directory.Delete(lDataPath, true);
+            }
+        }
+    }
+
+    [Fact]
+    public void ACloudFileIsReadPlainOrEncryptedAndOtherwiseFailsWithItsReason()
+    {
+        ProfilePersistenceController lController = new ProfilePersistenceController();
+        PlayerProfile lProfile = PlayerProfile.Create();
+        lProfile.coins = 7;
+        string lXml = new ProfileSerializer().SerializeProfile(lProfile);
+        Encryptor lEncryptor = new Encryptor();
+
+        Assert.Equal(7, lController.ParseCloudFile(lXml).profile.coins);
+        Assert.Equal(7, lController.ParseCloudFile(lEncryptor.Encrypt(lXml)).profile.coins);
+        Assert.Equal(ProfilePersistenceController.LoadResult.FileMissing, lController.ParseCloudFile(null).failReason);
+        Assert.Equal(ProfilePersistenceController.LoadResult.FileCorrupted, lController.ParseCloudFile("spoilt").failReason);
+        ProfileLoadRequest lNotAProfile = lController.ParseCloudFile(lEncryptor.Encrypt("<?xml version=\"1.0\"?><Other />"));
+        Assert.Equal(ProfileLoadRequest.Status.Failed, lNotAProfile.status);
+        Assert.Equal(ProfilePersistenceController.LoadResult.UnableToSerialize, lNotAProfile.failReason);
+    }
+
+    [Fact]
     public void ApplyStatsAddsCoinsAndDistanceAndRaisesRecordOnlyWhenBeaten()
     {
         PlayerProfile lProfile = PlayerProfile.Create();
