@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -11,7 +13,7 @@ using Xunit.Abstractions;
 /// <summary>
 /// The game booted in this process as the host program boots it (example/Program.cs): a
 /// development build whose one object holds RootGameScript, run by frames of 1/60 s, on a new
-/// profile put past the tutorials. The game's statics allow one boot a process, so the tests of the
+/// profile put past the tutorials, online with the event server stand-in. The game's statics allow one boot a process, so the tests of the
 /// collection "Booted game" all play on it, one at a time, each from the main menu and back to it.
 /// </summary>
 public static class BootedGame
@@ -19,8 +21,12 @@ public static class BootedGame
     public const string Collection = "Booted game";
     private const float FrameTime = 1f / 60f;
 
+    /// <summary>The event server stand-in the booted game is online with, from its start.</summary>
+    public static readonly LocalServer server = new LocalServer();
+
     static BootedGame()
     {
+        AppDomain.CurrentDomain.ProcessExit += (iSender, iArgs) => server.Dispose();
         string lData = Path.Combine(Path.GetTempPath(), "zr-booted-" + Guid.NewGuid().ToString("N"));
         Host.developmentBuild = true;
         Host.persistentDataPath = lData;
@@ -46,6 +52,18 @@ public static class BootedGame
     public static void PlayUntil(Func<bool> iDone, float iSeconds, string iWhat)
     {
         PlayUntil(iDone, iSeconds, () => iWhat);
+    }
+
+    /// <summary>Plays on as real time passes until iDone holds, for what comes over the network; fails the test after 20 s.</summary>
+    public static void WaitInRealTime(Func<bool> iDone, string iWhat)
+    {
+        Stopwatch lClock = Stopwatch.StartNew();
+        while (!iDone())
+        {
+            Assert.True(lClock.Elapsed.TotalSeconds < 20, "Waited 20 s in vain for " + iWhat);
+            Play(0.1f);
+            Thread.Sleep(20);
+        }
     }
 
     private static void PlayUntil(Func<bool> iDone, float iSeconds, Func<string> iWhat)

@@ -359,6 +359,29 @@ public class MenuJobTests
     }
 
     [Fact]
+    public void ChestsAndCastleBuildsReachTheAnalyticsAsSourcesAndSinks()
+    {
+        using (GameDriver lGame = Boot("--development"))
+        {
+            EditProfile(lGame, ("Coins", 1), ("Keys", 5), ("Gems", 10));
+            TapAndWait(lGame, "Button_Castle_Inactive");
+            TapAndWait(lGame, "text \"BUILD\"");
+            TapAndWait(lGame, "Button_Close_Inactive");
+            TapAndWait(lGame, "Button_Crate_Inactive");
+            // The free chest, then the silver one in its place and the gold one below it.
+            foreach (int lChest in new[] { 0, 0, 1 })
+            {
+                TapAndWait(lGame, "Button_New_Green", lChest);
+                TapAndWait(lGame, "Button_SmallGreen_Inactive");
+            }
+            foreach (string lEvent in new[] { "Sink Coins 100 (Castle Upgrade, Castle Lv1)", "(Chest, Wood)", "Sink Keys 5 (Chest, Open Silver)", "(Chest, Silver)", "Sink Gems 100 (Chest, Open Gold)", "(Chest, Gold)" })
+            {
+                Assert.Contains(lGame.log, _line => _line.StartsWith("[Log] GameAnalytics: resource " + (lEvent.StartsWith("(") ? "Source " : "")) && _line.EndsWith(lEvent));
+            }
+        }
+    }
+
+    [Fact]
     public void GemPackOfflineShowsTheNotification()
     {
         using (GameDriver lGame = Boot())
@@ -488,48 +511,5 @@ public class MenuJobTests
     private static PlayerProfile ProfileOrNew(GameDriver iGame)
     {
         return iGame.SavedProfile() ?? PlayerProfile.Create();
-    }
-
-    /// <summary>
-    /// The event server stand-in on a free port, and the game's three addresses pointed at it for
-    /// the games started meanwhile, so the reachability check verifies and the store connects.
-    /// </summary>
-    private sealed class LocalServer : IDisposable
-    {
-        private static readonly string[] Variables = { "ZR_REACHABILITY_URL", "ZR_EVENT_SERVER_URL", "ZR_TIME_SERVER_URL" };
-        private readonly Process mProcess;
-
-        public LocalServer()
-        {
-            TcpListener lProbe = new TcpListener(IPAddress.Loopback, 0);
-            lProbe.Start();
-            int lPort = ((IPEndPoint)lProbe.LocalEndpoint).Port;
-            lProbe.Stop();
-            ProcessStartInfo lStart = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            lStart.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "EventServer.dll"));
-            lStart.ArgumentList.Add(lPort.ToString(CultureInfo.InvariantCulture));
-            mProcess = Process.Start(lStart);
-            if (!(mProcess.StandardOutput.ReadLine() ?? "").StartsWith("Event server listening"))
-            {
-                mProcess.Kill();
-                throw new InvalidOperationException("the event server stand-in did not start");
-            }
-            mProcess.StandardOutput.ReadToEndAsync();
-            foreach (string lVariable in Variables)
-            {
-                Environment.SetEnvironmentVariable(lVariable, "http://127.0.0.1:" + lPort + "/");
-            }
-        }
-
-        public void Dispose()
-        {
-            foreach (string lVariable in Variables)
-            {
-                Environment.SetEnvironmentVariable(lVariable, null);
-            }
-            mProcess.Kill();
-            mProcess.WaitForExit();
-            mProcess.Dispose();
-        }
     }
 }

@@ -54,7 +54,7 @@ namespace Assets.Scripts.Network
             string answer = response.Headers["date"];
             // The Date header uses the fixed RFC 1123 form, so it is parsed with the invariant
             // culture and treated as UTC.
-            networkUTC = DateTime.ParseExact(answer, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal);
+            networkUTC = DateTime.ParseExact(answer, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
             // Recording local UTC at the same moment lets callers compute the offset between
             // device and network clocks.
             localUTC = DateTime.UtcNow;
