@@ -36,7 +36,7 @@ public sealed class GameDriver : IDisposable
 
     public GameDriver(string iDataPath, params string[] iFlags)
     {
-        dataPath = iDataPath ?? Path.Combine(Path.GetTempPath(), "zr-test-" + Guid.NewGuid().ToString("N"));
+        dataPath = iDataPath ?? NewDataPath();
         ProcessStartInfo lStart = new ProcessStartInfo("dotnet")
         {
             RedirectStandardInput = true,
@@ -62,6 +62,12 @@ public sealed class GameDriver : IDisposable
             }
         };
         mProcess.BeginOutputReadLine();
+    }
+
+    /// <summary>A new folder name under the temporary folder, for a game's data.</summary>
+    public static string NewDataPath()
+    {
+        return Path.Combine(Path.GetTempPath(), "zr-test-" + Guid.NewGuid().ToString("N"));
     }
 
     /// <summary>Runs one host command and returns what it printed.</summary>
@@ -136,8 +142,14 @@ public sealed class GameDriver : IDisposable
     /// <summary>The profile the game saved, read by the game's own persistence code.</summary>
     public PlayerProfile SavedProfile()
     {
+        return SavedProfile(dataPath);
+    }
+
+    /// <summary>The profile saved in iDataPath, read by the game's own persistence code.</summary>
+    public static PlayerProfile SavedProfile(string iDataPath)
+    {
         string lPrevious = Host.persistentDataPath;
-        Host.persistentDataPath = dataPath;
+        Host.persistentDataPath = iDataPath;
         try
         {
             ProfileLoadRequest lRequest;
@@ -148,6 +160,35 @@ public sealed class GameDriver : IDisposable
         {
             Host.persistentDataPath = lPrevious;
         }
+    }
+
+    /// <summary>
+    /// In a development build, adds iClicks steps of each resource in the debug Profile window (not
+    /// saved) and goes back.
+    /// </summary>
+    public void EditProfile(params (string label, int clicks)[] iSteps)
+    {
+        // The second of the two debug buttons opens the Profile window.
+        Send("tap " + Position(Look().Where(_line => _line.Contains("Button_DebugNetwork_Inactive")).ElementAt(1)));
+        Send("wait 0.5");
+        List<string> lLook = Look();
+        foreach ((string label, int clicks) lStep in iSteps)
+        {
+            int lLabel = lLook.FindIndex(_line => _line.Contains("\" " + lStep.label + ":"));
+            string lPlus = Position(lLook.Skip(lLabel).First(_line => _line.Contains("gui button \" + \"")));
+            for (int i = 0; i < lStep.clicks; i++)
+            {
+                Send("click " + lPlus);
+            }
+        }
+        Send("click " + Position(lLook.First(_line => _line.Contains("gui button \"Back\""))));
+        Send("wait 0.5");
+    }
+
+    /// <summary>"X Y" of the centre a `look` line gives.</summary>
+    private static string Position(string iLine)
+    {
+        return Regex.Match(iLine, @" at (-?\d+ -?\d+) \[").Groups[1].Value;
     }
 
     /// <summary>Closes the game as a player does; the data folder stays until disposed.</summary>

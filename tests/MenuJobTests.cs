@@ -65,24 +65,6 @@ public class MenuJobTests
         iGame.Send(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", iAt.x, iAt.y));
     }
 
-    /// <summary>In the development build, adds iClicks steps of a resource in the profile editor and goes back.</summary>
-    private static void EditProfile(GameDriver iGame, params (string label, int clicks)[] iSteps)
-    {
-        TapAndWait(iGame, "Button_DebugNetwork_Inactive", 1);
-        List<string> lLook = iGame.Look();
-        foreach ((string label, int clicks) lStep in iSteps)
-        {
-            int lLabel = lLook.FindIndex(_line => _line.Contains("\" " + lStep.label + ":"));
-            Vector2 lPlus = At(lLook.Skip(lLabel).ToList(), "gui button \" + \"");
-            for (int i = 0; i < lStep.clicks; i++)
-            {
-                Click(iGame, lPlus);
-            }
-        }
-        Click(iGame, At(lLook, "gui button \"Back\""));
-        iGame.Send("wait 0.5");
-    }
-
     private static GameDriver Boot(params string[] iFlags)
     {
         GameDriver lGame = new GameDriver(iFlags);
@@ -158,7 +140,7 @@ public class MenuJobTests
     {
         using (GameDriver lGame = Boot("--development"))
         {
-            EditProfile(lGame, ("Coins", 2), ("Keys", 3), ("Brain", 1), ("Monster Charges", 1));
+            lGame.EditProfile(("Coins", 2), ("Keys", 3), ("Brain", 1), ("Monster Charges", 1));
             TapAndWait(lGame, "Button_Castle_Inactive");
             TapAndWait(lGame, "text \"BUILD\"");
             TapAndWait(lGame, "Button_Close_Inactive");
@@ -188,7 +170,7 @@ public class MenuJobTests
     {
         using (GameDriver lGame = Boot("--development"))
         {
-            EditProfile(lGame, ("Coins", 5), ("Gems", 5));
+            lGame.EditProfile(("Coins", 5), ("Gems", 5));
             TapAndWait(lGame, "Button_CharacterSelector_Inactive");
 
             // The player strip: the gem-priced Disco Zombie; the mutant strip: Brute for coins.
@@ -343,7 +325,7 @@ public class MenuJobTests
             TapAndWait(lGame, "Button_SmallGreen_Inactive");
             TapAndWait(lGame, "Button_Close_Inactive");
 
-            EditProfile(lGame, ("Keys", 5), ("Gems", 10));
+            lGame.EditProfile(("Keys", 5), ("Gems", 10));
             TapAndWait(lGame, "Button_Crate_Inactive");
             TapAndWait(lGame, "Button_New_Green", 1);
             Assert.True(Shows(lGame.Look(), "text \"Chest Opened\""));
@@ -363,7 +345,7 @@ public class MenuJobTests
     {
         using (GameDriver lGame = Boot("--development"))
         {
-            EditProfile(lGame, ("Coins", 1), ("Keys", 5), ("Gems", 10));
+            lGame.EditProfile(("Coins", 1), ("Keys", 5), ("Gems", 10));
             TapAndWait(lGame, "Button_Castle_Inactive");
             TapAndWait(lGame, "text \"BUILD\"");
             TapAndWait(lGame, "Button_Close_Inactive");
@@ -421,7 +403,7 @@ public class MenuJobTests
     {
         using (GameDriver lGame = Boot("--development"))
         {
-            EditProfile(lGame, ("Coins", 1));
+            lGame.EditProfile(("Coins", 1));
             Assert.True(Shows(lGame.Look(), "text \"1\""));
             TapAndWait(lGame, "Button_Castle_Inactive");
             Assert.True(Shows(lGame.Look(), "text \"Castle Level 1\""));

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using ProfilePersistence;
 using UnityEngine;
 using Xunit;
@@ -42,16 +40,11 @@ public class ProfileJobTests
         return Path.Combine(iDataPath, "Saved Games", "Profile.sav");
     }
 
-    private static string NewDataPath()
-    {
-        return Path.Combine(Path.GetTempPath(), "zr-test-" + Guid.NewGuid().ToString("N"));
-    }
-
     /// <summary>Saves iProfile with the game's own persistence code, stamped now, and moves the file to iFile.</summary>
     private static void WriteProfile(PlayerProfile iProfile, string iFile)
     {
         string lPrevious = Host.persistentDataPath;
-        Host.persistentDataPath = NewDataPath();
+        Host.persistentDataPath = GameDriver.NewDataPath();
         try
         {
             new ProfilePersistenceController().SaveProfile(iProfile, true);
@@ -63,21 +56,6 @@ public class ProfileJobTests
         {
             Host.persistentDataPath = lPrevious;
         }
-    }
-
-    /// <summary>In the development build, 1000 coins more from the debug Profile window, not saved.</summary>
-    private static void AddCoins(GameDriver iGame)
-    {
-        // The lower of the two debug buttons opens the Profile window.
-        string lButton = iGame.Look().Last(_line => _line.Contains("Button_DebugNetwork_Inactive"));
-        iGame.Send("tap " + Regex.Match(lButton, @" at (-?\d+ -?\d+) \[").Groups[1].Value);
-        iGame.Send("wait 0.5");
-        foreach (string lName in new[] { "gui button \" + \"", "gui button \"Back\"" })
-        {
-            Vector2 lAt = iGame.Find(lName).Value;
-            iGame.Send(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", lAt.x, lAt.y));
-        }
-        iGame.Send("wait 0.5");
     }
 
     /// <summary>The free chest in the shop, opened and closed: a save whose chest counts down.</summary>
@@ -97,7 +75,7 @@ public class ProfileJobTests
             OpenFreeChest(lGame);
             string lFirstSave = File.ReadAllText(ProfileFile(lGame.dataPath));
             Assert.False(lFirstSave.StartsWith("<?xml"));
-            AddCoins(lGame);
+            lGame.EditProfile(("Coins", 1));
             TapAndWait(lGame, "Button_Castle_Inactive");
             TapAndWait(lGame, "text \"BUILD\"");
             Assert.Equal(lFirstSave, File.ReadAllText(ProfileFile(lGame.dataPath) + ".backup"));
@@ -131,7 +109,7 @@ public class ProfileJobTests
         using (GameDriver lGame = Boot(null, "--development"))
         {
             OpenFreeChest(lGame);
-            AddCoins(lGame);
+            lGame.EditProfile(("Coins", 1));
             TapAndWait(lGame, "Button_Castle_Inactive");
             TapAndWait(lGame, "text \"BUILD\"");
             lCloudSave = File.ReadAllText(CloudFile(lGame.dataPath));
@@ -140,7 +118,7 @@ public class ProfileJobTests
 
         foreach (bool lConfirm in new[] { true, false })
         {
-            string lDataPath = NewDataPath();
+            string lDataPath = GameDriver.NewDataPath();
             Directory.CreateDirectory(Path.GetDirectoryName(CloudFile(lDataPath)));
             File.WriteAllText(CloudFile(lDataPath), lCloudSave);
             using (GameDriver lGame = Boot(lDataPath))
@@ -170,7 +148,7 @@ public class ProfileJobTests
     [InlineData(false, 800f, "left")]
     public void TheSameProfileInTheCloudIsTakenOfferedOrLeftByFreshnessAndDistance(bool iCloudFresher, float iCloudDistance, string iOutcome)
     {
-        string lDataPath = NewDataPath();
+        string lDataPath = GameDriver.NewDataPath();
         PlayerProfile lLocal = PlayerProfile.Create();
         lLocal.scoreRecord = 111;
         lLocal.totalDistance = 500f;

@@ -7,6 +7,26 @@ using Xunit;
 
 public class ProfileTests
 {
+    /// <summary>Runs iTest with the game's data folder set to a new one, removed afterwards.</summary>
+    private static void InNewDataFolder(Action<string> iTest)
+    {
+        string lDataPath = Path.Combine(Path.GetTempPath(), "ProfileTests-" + Guid.NewGuid().ToString("N"));
+        string lOldDataPath = Host.persistentDataPath;
+        Host.persistentDataPath = lDataPath;
+        try
+        {
+            iTest(lDataPath);
+        }
+        finally
+        {
+            Host.persistentDataPath = lOldDataPath;
+            if (Directory.Exists(lDataPath))
+            {
+                Directory.Delete(lDataPath, true);
+            }
+        }
+    }
+
     [Fact]
     public void EncryptionRoundTripsAndNeverLooksLikePlainXml()
     {
@@ -30,10 +50,7 @@ public class ProfileTests
     [Fact]
     public void SavedProfileLoadsBackWithTimestampsChallengesAndResources()
     {
-        string lDataPath = Path.Combine(Path.GetTempPath(), "ProfileTests-" + Guid.NewGuid().ToString("N"));
-        string lOldDataPath = Host.persistentDataPath;
-        Host.persistentDataPath = lDataPath;
-        try
+        InNewDataFolder(lDataPath =>
         {
             PlayerProfile lProfile = PlayerProfile.Create();
             lProfile.coins = 1234;
@@ -71,24 +88,13 @@ public class ProfileTests
 
             Assert.Equal(Resource.Bone, Assert.Single(lLoaded.lastRunResources).resourceType);
             Assert.Equal(lProfile.purchasedAvatars, lLoaded.purchasedAvatars);
-        }
-        finally
-        {
-            Host.persistentDataPath = lOldDataPath;
-            if (Directory.Exists(lDataPath))
-            {
-                Directory.Delete(lDataPath, true);
-            }
-        }
+        });
     }
 
     [Fact]
     public void SavesRotateIntoTheBackupAndALoadTakesThePlainOrEncryptedFileElseTheBackup()
     {
-        string lDataPath = Path.Combine(Path.GetTempPath(), "ProfileTests-" + Guid.NewGuid().ToString("N"));
-        string lOldDataPath = Host.persistentDataPath;
-        Host.persistentDataPath = lDataPath;
-        try
+        InNewDataFolder(lDataPath =>
         {
             ProfilePersistenceController lController = new ProfilePersistenceController();
             string lMainFile = Path.Combine(lDataPath, "Profile", "PlayerProfile.zrs");
@@ -125,15 +131,7 @@ public class ProfileTests
             Assert.Equal(ProfileLoadRequest.Status.Failed, lRequest.status);
             Assert.Equal(ProfilePersistenceController.LoadResult.FileCorrupted, lRequest.failReason);
             Assert.Null(lRequest.profile);
-        }
-        finally
-        {
-            Host.persistentDataPath = lOldDataPath;
-            if (Directory.Exists(lDataPath))
-            {
-                Directory.Delete(lDataPath, true);
-            }
-        }
+        });
     }
 
     [Fact]

@@ -6,7 +6,6 @@ using Assets.Scripts.Network;
 using Billing;
 using GameAnalyticsSDK;
 using Network.Api.Data;
-using ProfilePersistence;
 using UnityEngine;
 using Xunit;
 
@@ -46,13 +45,6 @@ public class ServiceJobTests
     [Collection(BootedGame.Collection)]
     public class OnTheBootedGame
     {
-        private static PlayerProfile Saved()
-        {
-            ProfileLoadRequest lRequest;
-            new ProfilePersistenceController().LoadProfile(out lRequest);
-            return lRequest.profile;
-        }
-
         [Fact]
         public void APurchaseTheStoreLetsThroughCreditsTheGemsOrOwnsTheCharacterAndIsSaved()
         {
@@ -62,7 +54,7 @@ public class ServiceJobTests
             BillingClient.AcceptNextPurchase();
             BootedGame.Tap("0.99$");
             Assert.Equal(lGems + 50, ProfileManager.profile.gems);
-            Assert.Equal(lGems + 50, Saved().gems);
+            Assert.Equal(lGems + 50, GameDriver.SavedProfile(Host.persistentDataPath).gems);
             Assert.Contains(GameAnalytics.events, _event => _event.flowType == GAResourceFlowType.Source && _event.currency == "Gems" && _event.amount == 50 && _event.itemType == "InApp");
             BootedGame.Tap("Button_Close_Inactive");
 
@@ -76,7 +68,7 @@ public class ServiceJobTests
             BillingClient.AcceptNextPurchase();
             BootedGame.Tap("Button_New_OrangeWide");
             Assert.True(ProfileManager.GetAvatarPurchased("Zombie_Pirate"));
-            Assert.Contains("Zombie_Pirate", Saved().purchasedAvatars);
+            Assert.Contains("Zombie_Pirate", GameDriver.SavedProfile(Host.persistentDataPath).purchasedAvatars);
             BootedGame.Tap("Button_Close_Inactive");
         }
 
