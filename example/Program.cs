@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Runtime.ExceptionServices;
 using UnityEngine;
 
 /// <summary>
@@ -43,6 +44,13 @@ public static class Program
             }
         }
         Directory.CreateDirectory(Host.persistentDataPath);
+        // As Unity does, an exception left on a thread the game started is printed and the game
+        // goes on; not through the log callbacks, which would report it again (ExceptionTracker).
+        ExceptionHandling.SetUnhandledExceptionHandler(iException =>
+        {
+            Console.Out.WriteLine("[Exception] " + iException.GetType().Name + ": " + iException.Message);
+            return true;
+        });
 
         new GameObject("Root").AddComponent<RootGameScript>();
         Frames(1);

@@ -23,9 +23,22 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     private static readonly string[] NetworkVariables = { "ZR_REACHABILITY_URL", "ZR_TIME_SERVER_URL", "ZR_EVENT_SERVER_URL" };
 
     private readonly LocalFtpServer mServer;
+    private readonly HttpListener mSite = new HttpListener();
 
+    /// <summary>
+    /// Reachability and network time verify at a local site (every answer 204, with a Date header);
+    /// the event server's port has nobody listening, so a game's event request logs an error.
+    /// </summary>
     public FtpTests(LocalFtpServer iServer)
     {
+        string lSiteUrl = "http://127.0.0.1:" + FreePort() + "/";
+        mSite.Prefixes.Add(lSiteUrl);
+        mSite.Start();
+        Task.Run(() => Answer204(mSite));
+        Environment.SetEnvironmentVariable("ZR_REACHABILITY_URL", lSiteUrl);
+        Environment.SetEnvironmentVariable("ZR_TIME_SERVER_URL", lSiteUrl);
+        Environment.SetEnvironmentVariable("ZR_EVENT_SERVER_URL", "http://127.0.0.1:" + FreePort() + "/");
+
         mServer = iServer;
         foreach (string lEntry in Directory.GetFileSystemEntries(mServer.root))
         {
@@ -43,6 +56,7 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
 
     public void Dispose()
     {
+        mSite.Stop();
         Environment.SetEnvironmentVariable(FtpVariable, null);
         foreach (string lVariable in NetworkVariables)
         {
@@ -58,41 +72,52 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     [Fact]
     public void AnErrorInADevelopmentBuildOnAndroidIsUploadedToTheFtpServer()
     {
-        using (HttpListener lSite = new HttpListener())
+        DateTime lStart = DateTime.Now;
+        using (GameDriver lGame = new GameDriver(null, "--development", "--platform", "Android"))
         {
-            // Reachability and network time verify here (every answer 204, with a Date header);
-            // the event server's port has nobody listening.
-            string lSiteUrl = "http://127.0.0.1:" + FreePort() + "/";
-            lSite.Prefixes.Add(lSiteUrl);
-            lSite.Start();
-            Task.Run(() => Answer204(lSite));
-            Environment.SetEnvironmentVariable("ZR_REACHABILITY_URL", lSiteUrl);
-            Environment.SetEnvironmentVariable("ZR_TIME_SERVER_URL", lSiteUrl);
-            Environment.SetEnvironmentVariable("ZR_EVENT_SERVER_URL", "http://127.0.0.1:" + FreePort() + "/");
-
-            DateTime lStart = DateTime.Now;
-            using (GameDriver lGame = new GameDriver(null, "--development", "--platform", "Android"))
+            // Frames run faster than real time; the HTTP round trips take real time (10 s at most).
+            lGame.Send("wait 1");
+            for (int i = 0; i < 100 && !lGame.log.Any(iLine => iLine.StartsWith("[Error] Event Request error:")); i++)
             {
-                // Frames run faster than real time; the HTTP round trips take real time (10 s at most).
-                lGame.Send("wait 1");
-                for (int i = 0; i < 100 && !lGame.log.Any(iLine => iLine.StartsWith("[Error] Event Request error:")); i++)
-                {
-                    Thread.Sleep(100);
-                    lGame.Send("wait 0.1");
-                }
-                Assert.Contains(lGame.log, iLine => iLine.StartsWith("[Error] Event Request error:"));
-                // The next frame hands the error to FTPReporter.
+                Thread.Sleep(100);
                 lGame.Send("wait 0.1");
-
-                string lText = WaitForFile(iText => iText.Contains("Event Request error:"));
-                DateTime lEnd = DateTime.Now;
-
-                string lFile = Assert.Single(Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories));
-                Assert.Contains(Path.GetRelativePath(mServer.root, lFile), ReportPaths(lStart, lEnd));
-                Assert.Matches(@"^(Recived from IP: \S+|Unable to determine IP\.)\nTime since startup: [0-9.]+\n\nError\nEvent Request error:\n", lText);
-                Assert.Contains("EventServerClient.ProcessEventRequestCallback", lText);
             }
-            lSite.Stop();
+            Assert.Contains(lGame.log, iLine => iLine.StartsWith("[Error] Event Request error:"));
+            // The next frame hands the error to FTPReporter.
+            lGame.Send("wait 0.1");
+
+            string lText = WaitForFile(iText => iText.Contains("Event Request error:"));
+            DateTime lEnd = DateTime.Now;
+
+            string lFile = Assert.Single(Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories));
+            Assert.Contains(Path.GetRelativePath(mServer.root, lFile), ReportPaths(lStart, lEnd));
+            Assert.Matches(@"^(Recived from IP: \S+|Unable to determine IP\.)\nTime since startup: [0-9.]+\n\nError\nEvent Request error:\n", lText);
+            Assert.Contains("EventServerClient.ProcessEventRequestCallback", lText);
+        }
+    }
+
+    /// <summary>
+    /// The same report to an FTP address where nobody listens: the upload thread's exception is
+    /// printed once, as Unity logs it, not sent again as a new error, and the game goes on.
+    /// </summary>
+    [Fact]
+    public void AReportThatCantReachTheFtpServerLeavesTheGameRunning()
+    {
+        Environment.SetEnvironmentVariable(FtpVariable, "ftp://127.0.0.1:" + FreePort());
+        using (GameDriver lGame = new GameDriver(null, "--development", "--platform", "Android"))
+        {
+            lGame.Send("wait 1");
+            for (int i = 0; i < 100 && !lGame.log.Any(iLine => iLine.StartsWith("[Exception] WebException")); i++)
+            {
+                Thread.Sleep(100);
+                lGame.Send("wait 0.1");
+            }
+            // Time for a report of the report, were one sent.
+            lGame.Send("wait 2");
+
+            Assert.Single(lGame.log, iLine => iLine.StartsWith("[Exception] WebException"));
+            Assert.Single(lGame.log, iLine => iLine.StartsWith("[Error]"));
+            Assert.Contains(lGame.Look(), iLine => iLine.Contains("Button_StartRun"));
         }
     }
 
