@@ -99,6 +99,7 @@ public class MenuSuperState : BaseGameSuperState
 	private void OnProfileReload() {
 		// The castle's nodes and effects come first, so the reinitialized gui shows them.
 		CastleManager.UpdateNodeStatus();
+		SoundSystem.SubscribeToProfile();
 		// Force cleanup of the active menu items.
 		mMainMenuGui.enable = false;
 		

@@ -33,15 +33,21 @@ public static class SoundSystem {
         mGameManger = iGameManager;
         InitializeSoundSource();
 
-        // Subscribes event for OnChange
+        SubscribeToProfile();
+
+        mInitilized = true;
+    }
+
+    /// <summary>
+    /// Subscribes event for OnChange of the profile now in use; called again when ProfileManager
+    /// takes another profile.
+    /// </summary>
+    public static void SubscribeToProfile() {
         if(ProfileManager.profile != null) {
-            // Subscribed only to the profile present now; a profile loaded later is not tracked.
             ProfileManager.profile.audioOptions.Changed += OnAudioOptionsChanged;
         } else {
             Debug.LogError("SoundSystem: Unable to subscribe to audioOptions. profile is null.");
         }
-
-        mInitilized = true;
     }
 
     public static void Shutdown() {

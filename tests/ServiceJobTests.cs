@@ -6,6 +6,7 @@ using Assets.Scripts.Network;
 using Billing;
 using GameAnalyticsSDK;
 using Network.Api.Data;
+using ProfilePersistence;
 using UnityEngine;
 using Xunit;
 
@@ -70,6 +71,34 @@ public class ServiceJobTests
             Assert.True(ProfileManager.GetAvatarPurchased("Zombie_Pirate"));
             Assert.Contains("Zombie_Pirate", GameDriver.SavedProfile(Host.persistentDataPath).purchasedAvatars);
             BootedGame.Tap("Button_Close_Inactive");
+        }
+
+        /// <summary>
+        /// A fresher cloud save of the profile in use, with more distance, is taken at the next
+        /// sign-in; the pause screen's music button then stops and starts the run's music.
+        /// </summary>
+        [Fact]
+        public void TheMusicButtonActsOnAProfileTakenFromTheCloud()
+        {
+            BootedGame.WaitInRealTime(() => PlatformGameService.isPlayerConnected, "the sign-in");
+            ProfileManager.SaveActiveProfile();
+            PlayerProfile lStarted = ProfileManager.profile;
+            lStarted.mModificationTimestamp = lStarted.mModificationTimestamp.AddDays(-1);
+            lStarted.totalDistance -= 1f;
+            PlatformGameService.Initialize();
+            BootedGame.Play(1.5f);
+            Assert.NotSame(lStarted, ProfileManager.profile);
+
+            BootedGame.StartRun();
+            AudioSource lMusic = GameObject.Find("Music Source").GetComponent<AudioSource>();
+            Assert.True(lMusic.isPlaying);
+            BootedGame.Tap("Gui Stats Indicator Pause Button");
+            BootedGame.Tap("Button_Music_Off");
+            Assert.False(lMusic.isPlaying);
+            BootedGame.Tap("Button_Music_Off");
+            Assert.True(lMusic.isPlaying);
+            BootedGame.Tap("CONTINUE");
+            BootedGame.EndRun();
         }
 
         [Fact]
