@@ -357,8 +357,8 @@ public class TutorialController
 
         // Searches the whole instruction array, not only the active instruction, since the trigger
         // tile may be reached after the instruction that built it has already been completed by
-        // later path generation.
-        OverrideInstruction lInstruction = mInstructions.FirstOrDefault( _instruction => 
+        // later path generation; then the active one, which a skip takes from outside the array.
+        OverrideInstruction lInstruction = mInstructions.Append( mActiveOverrideInstruction ).FirstOrDefault( _instruction => 
                 _instruction.imbedTileTrigger
                 && _instruction.tileTriggerId == iId );
 

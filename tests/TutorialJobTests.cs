@@ -234,11 +234,15 @@ public class TutorialJobTests
         return null;
     }
 
-    /// <summary>Skips the controls tutorial; the runner then dies on the forest jump.</summary>
+    /// <summary>
+    /// Skips the controls tutorial; the forest exit it leads to says the tutorial is completed, and
+    /// the runner then dies on the forest jump.
+    /// </summary>
     private static void SkipToResurrectionTutorial(GameDriver iGame)
     {
         Assert.NotNull(PlayUntil(iGame, "\"Skip\"", 20));
         iGame.Tap("\"Skip\"");
+        Assert.NotNull(PlayUntil(iGame, "Controls Tutorial\\nCompleted", 10));
         Assert.NotNull(PlayUntil(iGame, "Resurrection Tutorial", 60));
     }
 
