@@ -6,7 +6,6 @@ using Assets.Scripts.Network;
 using Billing;
 using GameAnalyticsSDK;
 using Network.Api.Data;
-using ProfilePersistence;
 using UnityEngine;
 using Xunit;
 
