@@ -79,7 +79,8 @@ public class ServiceJobTests
         [Fact]
         public void TheMusicButtonActsOnAProfileTakenFromTheCloud()
         {
-            BootedGame.WaitInRealTime(() => PlatformGameService.isPlayerConnected, "the sign-in");
+            // The cloud save carries the event, which the profile taken from it then keeps.
+            BootedGame.WaitInRealTime(() => PlatformGameService.isPlayerConnected && ProfileManager.profile.eventData != null, "the sign-in and the event");
             ProfileManager.SaveActiveProfile();
             PlayerProfile lStarted = ProfileManager.profile;
             lStarted.mModificationTimestamp = lStarted.mModificationTimestamp.AddDays(-1);
