@@ -256,8 +256,8 @@ public class RunEndJobTests
             Assert.Contains(lGame.Look(), _line => _line.Contains("NEW RECORD!"));
             int lRecord = lGame.SavedProfile().scoreRecord;
 
-            Tap(lGame, "Button_StartRun_Inactive");
-            lGame.Send("wait 1");
+            // Ended at once, before any distance or coin, the second run cannot beat the first.
+            Tap(lGame, "Button_StartRun_Inactive", 0, 0.05f);
             EndFromPause(lGame);
             lGame.Send("wait 4");
             Assert.Contains("camera \"End Game Window\" depth 1", lGame.Look());
