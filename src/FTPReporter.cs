@@ -14,8 +14,8 @@ public class FTPReporter
     #region Constants
 
     private static readonly string FTPAddress = Environment.GetEnvironmentVariable("ZR_FTP_ADDRESS") ?? @"ftp://203.0.113.7";
-    private const string CredentialsLogin = "FTP_LOGIN_PLACEHOLDER";
-    private const string CredentialsPass = "FTP_PASSWORD_PLACEHOLDER";
+    private static readonly string CredentialsLogin = Environment.GetEnvironmentVariable("ZR_FTP_LOGIN") ?? "FTP_LOGIN_PLACEHOLDER";
+    private static readonly string CredentialsPass = Environment.GetEnvironmentVariable("ZR_FTP_PASSWORD") ?? "FTP_PASSWORD_PLACEHOLDER";
     private const string ZRLogsFolder = "/ZR2ErrorLogs/";
 
     #endregion
@@ -133,18 +133,19 @@ public class FTPReporter
 
         try
         {
-            FtpWebResponse lResponse = (FtpWebResponse) lRequest.GetResponse();
+            lRequest.GetResponse().Close();
         }
         catch (WebException iException)
         {
             FtpWebResponse lException = (FtpWebResponse) iException.Response;
-            // Only status 550 means absent; any other failure is treated as present, which moves
-            // the loop on to the next numbered name.
-            if (lException.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+            // Only status 550 means absent; any other failure (a refused command or login, or no
+            // answer at all) is thrown on, as a failed create or upload is.
+            if (lException != null && lException.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
             {
                 // status code 550 (ActionNotTakenFileUnavailable) - the requested file could not be found.
                 return false;
             }
+            throw;
         }
 
         return true;

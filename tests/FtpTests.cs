@@ -9,18 +9,20 @@ using System.Threading;
 using System.Threading.Tasks;
 using FubarDev.FtpServer;
 using FubarDev.FtpServer.AccountManagement;
+using FubarDev.FtpServer.Commands;
 using FubarDev.FtpServer.FileSystem.DotNet;
+using FubarDev.FtpServer.ServerCommands;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 /// <summary>
 /// Error reports of a development build reach a real FTP server: FubarDev's FTP server (NuGet) on
-/// 127.0.0.1 with a temp folder as its file system, accepting the login FTPReporter sends.
+/// 127.0.0.1 with a temp folder as its file system, accepting the login the settings name.
 /// </summary>
 public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposable
 {
     private const string FtpVariable = "ZR_FTP_ADDRESS";
-    private static readonly string[] NetworkVariables = { "ZR_REACHABILITY_URL", "ZR_TIME_SERVER_URL", "ZR_EVENT_SERVER_URL" };
+    private static readonly string[] NetworkVariables = { "ZR_REACHABILITY_URL", "ZR_TIME_SERVER_URL", "ZR_EVENT_SERVER_URL", "ZR_FTP_LOGIN", "ZR_FTP_PASSWORD" };
 
     private readonly LocalFtpServer mServer;
     private readonly HttpListener mSite = new HttpListener();
@@ -57,6 +59,7 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     public void Dispose()
     {
         mSite.Stop();
+        mServer.sizeRefused = false;
         Environment.SetEnvironmentVariable(FtpVariable, null);
         foreach (string lVariable in NetworkVariables)
         {
@@ -67,11 +70,14 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     /// <summary>
     /// A development build on Android whose event server is down: the game logs the failed event
     /// request as an error, the ExceptionTracker picks it up and FTPReporter uploads the report
-    /// into a fresh root folder, today's folder, and a file named for the minute.
+    /// into a fresh root folder, today's folder, and a file named for the minute, logged in with
+    /// the login and password that the settings name.
     /// </summary>
     [Fact]
     public void AnErrorInADevelopmentBuildOnAndroidIsUploadedToTheFtpServer()
     {
+        Environment.SetEnvironmentVariable("ZR_FTP_LOGIN", "reporter");
+        Environment.SetEnvironmentVariable("ZR_FTP_PASSWORD", "reports-" + Guid.NewGuid().ToString("N"));
         DateTime lStart = DateTime.Now;
         using (GameDriver lGame = new GameDriver(null, "--development", "--platform", "Android"))
         {
@@ -152,6 +158,22 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
     }
 
     /// <summary>
+    /// A server without the size command (it answers 502): the upload ends at once with that
+    /// answer, writing no file, rather than probing one numbered name after another.
+    /// </summary>
+    [Fact]
+    public void AServerThatRefusesTheSizeProbeEndsTheUploadWithItsAnswer()
+    {
+        mServer.sizeRefused = true;
+        Task lUpload = Task.Run(() => FTPReporter.UploadErrorLog("refused"));
+
+        Assert.True(Task.WhenAny(lUpload, Task.Delay(TimeSpan.FromSeconds(10))).Result == lUpload, "the upload still probes");
+        WebException lError = Assert.IsType<WebException>(lUpload.Exception.InnerException);
+        Assert.Equal(FtpStatusCode.CommandNotImplemented, ((FtpWebResponse)lError.Response).StatusCode);
+        Assert.Empty(Directory.GetFiles(mServer.root, "*", SearchOption.AllDirectories));
+    }
+
+    /// <summary>
     /// Where a report made between iStart and iEnd may be, relative to the server's root: the
     /// names FTPReporter gives, for each minute between.
     /// </summary>
@@ -222,7 +244,7 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
 
     /// <summary>
     /// FubarDev's FTP server on 127.0.0.1 on a free port, over a temp folder, for this class's
-    /// tests; it lets in only the login FTPReporter sends.
+    /// tests; it lets in only the login the settings name.
     /// </summary>
     public sealed class LocalFtpServer : IDisposable
     {
@@ -231,6 +253,9 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
 
         public string root { get; } = Path.Combine(Path.GetTempPath(), "zr-ftp-" + Guid.NewGuid().ToString("N"));
         public string address { get; }
+
+        /// <summary>While set, the server answers the size command 502, as a server without it does.</summary>
+        public bool sizeRefused { get; set; }
 
         public LocalFtpServer()
         {
@@ -246,6 +271,7 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
             });
             lServices.AddFtpServer(iBuilder => iBuilder.UseDotNetFileSystem());
             lServices.AddSingleton<IMembershipProvider, ReporterLogin>();
+            lServices.AddSingleton<IFtpCommandMiddleware>(new SizeRefusal(this));
             mServices = lServices.BuildServiceProvider();
             mHost = mServices.GetRequiredService<IFtpServerHost>();
             mHost.StartAsync(CancellationToken.None).Wait(TimeSpan.FromSeconds(10));
@@ -259,17 +285,40 @@ public sealed class FtpTests : IClassFixture<FtpTests.LocalFtpServer>, IDisposab
         }
     }
 
-    /// <summary>Lets in the login and password written in FTPReporter, nothing else.</summary>
+    /// <summary>
+    /// Lets in the login and password the settings name (ZR_FTP_LOGIN, ZR_FTP_PASSWORD), else those
+    /// written in FTPReporter, nothing else.
+    /// </summary>
     private sealed class ReporterLogin : IMembershipProvider
     {
         public Task<MemberValidationResult> ValidateUserAsync(string iName, string iPassword)
         {
-            if (iName == "FTP_LOGIN_PLACEHOLDER" && iPassword == "FTP_PASSWORD_PLACEHOLDER")
+            if (iName == (Environment.GetEnvironmentVariable("ZR_FTP_LOGIN") ?? "FTP_LOGIN_PLACEHOLDER") && iPassword == (Environment.GetEnvironmentVariable("ZR_FTP_PASSWORD") ?? "FTP_PASSWORD_PLACEHOLDER"))
             {
                 ClaimsIdentity lIdentity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, iName) }, "custom");
                 return Task.FromResult(new MemberValidationResult(MemberValidationStatus.AuthenticatedUser, new ClaimsPrincipal(lIdentity)));
             }
             return Task.FromResult(new MemberValidationResult(MemberValidationStatus.InvalidLogin));
+        }
+    }
+
+    /// <summary>Answers the size command 502 while the server's sizeRefused is set.</summary>
+    private sealed class SizeRefusal : IFtpCommandMiddleware
+    {
+        private readonly LocalFtpServer mServer;
+
+        public SizeRefusal(LocalFtpServer iServer)
+        {
+            mServer = iServer;
+        }
+
+        public Task InvokeAsync(FtpExecutionContext iContext, FtpCommandExecutionDelegate iNext)
+        {
+            if (mServer.sizeRefused && iContext.Command.Name == "SIZE")
+            {
+                return iContext.ServerCommandWriter.WriteAsync(new SendResponseServerCommand(new FtpResponse(502, "SIZE not implemented")), iContext.CommandAborted).AsTask();
+            }
+            return iNext(iContext);
         }
     }
 }
