@@ -68,7 +68,16 @@ public class ExceptionTracker : MonoBehaviour
         {
             return null;
         }
-        IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
+        IPHostEntry hostEntry;
+        try
+        {
+            hostEntry = Dns.GetHostEntry(Dns.GetHostName());
+        }
+        catch (SocketException)
+        {
+            // This host's name does not resolve: the report goes without an IP.
+            return null;
+        }
         // First IPv4 address of this host, or null if it has none.
         return (from ip in hostEntry.AddressList
                 where ip.AddressFamily == AddressFamily.InterNetwork
