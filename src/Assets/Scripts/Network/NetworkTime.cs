@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Net;
+using System.Threading;
  
 namespace Assets.Scripts.Network
 {
@@ -50,8 +51,21 @@ namespace Assets.Scripts.Network
 
         void ReciveTimeRequestResult(IAsyncResult iAsyncResult)
         {
-            HttpWebResponse response = (iAsyncResult.AsyncState as HttpWebRequest).EndGetResponse(iAsyncResult) as HttpWebResponse;
-            string answer = response.Headers["date"];
+            HttpWebRequest request = iAsyncResult.AsyncState as HttpWebRequest;
+            string answer;
+            try
+            {
+                using (HttpWebResponse response = request.EndGetResponse(iAsyncResult) as HttpWebResponse)
+                {
+                    answer = response.Headers["date"];
+                }
+            }
+            catch (WebException)
+            {
+                // A failed or aborted request: Update aborts it once mTimeout has passed and starts
+                // a new one.
+                return;
+            }
             // The Date header uses the fixed RFC 1123 form, so it is parsed with the invariant
             // culture and treated as UTC.
             networkUTC = DateTime.ParseExact(answer, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
@@ -59,7 +73,8 @@ namespace Assets.Scripts.Network
             // device and network clocks.
             localUTC = DateTime.UtcNow;
             timeRecived = true;
-            mPendingRequest = null;
+            // Only this request is forgotten; a newer one that Update started meanwhile is kept.
+            Interlocked.CompareExchange(ref mPendingRequest, null, request);
         }
     }
 }
