@@ -10,7 +10,7 @@ public class SoundDatabase {
 	private bool mInitialized = false;
 
 	public void Initialize () {
-		// Can be null if no clips load, and then GetAudioClip would throw on lookup.
+		// Null if no clips load; GetAudioClip then finds no clip.
 		this.mAudioClipsDictionary = this.LoadAudioClipsResourcesDict ();
 
 		AudioClipsManifestReader reader = new AudioClipsManifestReader ();
@@ -33,7 +33,7 @@ public class SoundDatabase {
 			return null;
 		}
 
-		if (this.mAudioClipsDictionary.ContainsKey(iClipName)) {
+		if (this.mAudioClipsDictionary != null && this.mAudioClipsDictionary.ContainsKey(iClipName)) {
 			return this.mAudioClipsDictionary[iClipName];
 		}
 

@@ -54,6 +54,9 @@ public static class SoundSystem {
         if(mInitilized == false)
             return;
 
+        if(ProfileManager.profile != null)
+            ProfileManager.profile.audioOptions.Changed -= OnAudioOptionsChanged;
+
         // The music object is a child of mSoundSourceGO, so destroying that object removes it too.
         mAudioListener = null;
         mAudioSource = null;
