@@ -161,14 +161,14 @@ public class CharacterDatabase
 
 		Func<string, AnimationClip> retrieveNewClip = delegate(string iContainedString)
 		{
-			// Matches on a substring, first hit wins: "Run" also matches "Run_Start", and "Punch"
-			// matches "Punch_03_*", so resource order decides which clip is used. Throws if a set
-			// is null, e.g. when the base set failed to load.
-			AnimationClip returnClip = iOverrideAnimationSet.FirstOrDefault( _clip => _clip.name.Contains(iContainedString));
+			// Matches on a substring, and of the names holding it the shortest wins, whatever the
+			// resource order: "Run" also matches "Run_Start", and "Punch" matches "Punch_03_*".
+			// A base set that failed to load (null) gives nothing.
+			AnimationClip returnClip = iOverrideAnimationSet.Where( _clip => _clip.name.Contains(iContainedString)).OrderBy( _clip => _clip.name.Length).FirstOrDefault();
 
-			if (returnClip == null)
+			if (returnClip == null && iBaseAnimationsSet != null)
 			{
-				returnClip = iBaseAnimationsSet.FirstOrDefault( _clip => _clip.name.Contains(iContainedString));
+				returnClip = iBaseAnimationsSet.Where( _clip => _clip.name.Contains(iContainedString)).OrderBy( _clip => _clip.name.Length).FirstOrDefault();
 			}
 
 			return returnClip;
@@ -282,7 +282,7 @@ public class CharacterDatabase
 			UnityEngine.Object[] loadedResources = Resources.LoadAll(iPath, typeof(AnimationClip));
 			if (loadedResources == null || loadedResources.Length == 0) {
 				Debug.LogWarning("Unable to load BaseAnimations at path " + iPath);
-				// Null rather than empty, which CreateOverrideAnimationController does not handle.
+				// Null rather than empty; CreateOverrideAnimationController then takes no base clip.
 				return null;
 			}
 
