@@ -51,8 +51,7 @@ public class RootGameScript : MonoBehaviour
         if ( mState == State.PopupManager ) {
             mPopupManager.Update( lUnscaledDeltaTime );
         }
-
-        if ( mState == State.GameManager ) {
+        else if ( mState == State.GameManager ) {
             mGameManager.Update( lDeltaTime );
         }
         

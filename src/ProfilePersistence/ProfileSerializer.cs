@@ -6,6 +6,10 @@ using System.Xml.Serialization;
 
 namespace ProfilePersistence {
 	public class ProfileSerializer {
+
+		// Built once: a serializer with extra types compiles and loads a new assembly each time it
+		// is constructed.
+		private static XmlSerializer mSerializer;
 		
 		public ProfileSerializer() { }
 
@@ -17,7 +21,7 @@ namespace ProfilePersistence {
 #if NETFX_CORE
 				var serializer = new XmlSerializer(typeof(PlayerProfile));
 #else
-				XmlSerializer serializer = new XmlSerializer(typeof (PlayerProfile), fileContentTypes);
+				XmlSerializer serializer = mSerializer ?? (mSerializer = new XmlSerializer(typeof (PlayerProfile), fileContentTypes));
 #endif
 				using (TextReader reader = new StringReader(iFileString)) {
 					outSerializedProfile = serializer.Deserialize(reader) as PlayerProfile;
@@ -44,7 +48,7 @@ namespace ProfilePersistence {
 #if NETFX_CORE
 				var serializer = new XmlSerializer(typeof(PlayerProfile));
 #else
-				XmlSerializer serializer = new XmlSerializer (typeof (PlayerProfile), fileContentTypes);
+				XmlSerializer serializer = mSerializer ?? (mSerializer = new XmlSerializer (typeof (PlayerProfile), fileContentTypes));
 #endif
 				using (StringWriter writter = new StringWriter()) {
 					serializer.Serialize(writter, iProfile);
