@@ -469,6 +469,25 @@ public class MenuJobTests
         }
     }
 
+    [Fact]
+    public void CastleNodeTappedStraightAfterAnotherIsShown()
+    {
+        using (GameDriver lGame = Boot())
+        {
+            TapAndWait(lGame, "Button_Castle_Inactive");
+            List<string> lLook = lGame.Look();
+            // No frame without a finger between the two taps: the second is measured from its own start.
+            foreach (Vector2 lNode in new[] { At(lLook, "collider Gui Node", 1), At(lLook, "collider Gui Node", 0) })
+            {
+                lGame.Send(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", lNode.x, lNode.y));
+            }
+            lGame.Send("wait 0.5");
+            lLook = lGame.Look();
+            Assert.True(Shows(lLook, "text \"Castle Level 1\""));
+            Assert.False(Shows(lLook, "text \"Wombie\""));
+        }
+    }
+
     // ---- Texts ----
 
     [Fact]
