@@ -43,9 +43,8 @@ public class GuiPriceElement
 				return;
 
 			mValue = value;
-			// Changing value does not re-run layout, so a different digit count leaves the stored
-			// width and text position stale; textOverride does re-run it.
 			mTextMesh.text = value.ToString();
+			UpdateGuiPosition();
 		}
 	}
 
@@ -84,7 +83,8 @@ public class GuiPriceElement
 	}
 
 	/// <summary>
-	/// Width is measured in world bounds at layout time and then multiplied by the current scale.
+	/// Width is measured in the root's own units at layout time and then multiplied by the current
+	/// scale.
 	/// </summary>
 	public float width { get { return mWidth * mScale; } private set { mWidth = value; } }
 
@@ -206,6 +206,9 @@ public class GuiPriceElement
 	{
 		Bounds iconBounds = mIconGo.GetComponent<MeshRenderer>().bounds;
 		Bounds textBounds = mTextMesh.GetComponent<MeshRenderer>().bounds;
+		// World bounds include the root's scale; the layout below is in the root's own units.
+		iconBounds.size /= mScale;
+		textBounds.size /= mScale;
 		float foreheadGap = 0.01f;
 		float textTopGap = 0.005f;
 		// Icon width plus text width plus a 0.01 gap; the text itself sits only 0.005 past the
