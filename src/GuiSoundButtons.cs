@@ -30,7 +30,7 @@ public class GuiSoundButtons
     private ButtonState       mSoundState;
     private ButtonState       mMusicState;
 
-    private bool mEnabled;
+    private bool mEnabled = true;
 
     public bool enabled
     {
