@@ -69,7 +69,8 @@ public class MenuResourceIndicator
 
 		mCloseButton.colliderSizeMuliplyer = 1.3f;
 
-		// mEnable starts true, so this assignment really runs the setter and deactivates the root.
+		// mEnable starts true, so this assignment really runs the setter and deactivates the root
+		// and the close button.
 		// Setting it to true here would do nothing.
 		enable = false;
     }
@@ -109,6 +110,7 @@ public class MenuResourceIndicator
 
             mEnable           = value;
             mRoot.SetActive(value);
+            mCloseButton.enabled = value;
 
             // Update runs first so the counters step from their previous values. The direct
             // assignments then jump all three straight to the saved totals, so opening the overlay
