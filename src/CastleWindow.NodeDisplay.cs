@@ -270,7 +270,7 @@ public partial class CastleWindow : MenuWindow
         {
             // A coin price adds a potion icon and the coin amount to the button, shown in red when
             // the player cannot afford it.
-            if (iValue.mNode.price.coins > 0)
+            if (iValue.mNode.price != null && iValue.mNode.price.coins > 0)
             {
                 mBuildButton = new GuiComplexButton(mRoot,
                                                     ButtonTexture.GreenExtraSuperWide,
@@ -390,6 +390,7 @@ public partial class CastleWindow : MenuWindow
 
             mNodeNameText.text = string.Empty;
             mHeaderText.text = string.Empty;
+            mHeaderTextSuffix.text = string.Empty;
             enableCheck = false;
             // Empty status returns after clearing the texts, with no icons and the check mark
             // hidden.
