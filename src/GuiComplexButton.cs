@@ -219,7 +219,8 @@ public class GuiComplexButton
 		bool shouldRescaleElements = buttonWidth - totalMinSpaceWidth < allElementsWidth;
 		if (shouldRescaleElements)
 		{
-			float availableSpaceAfterPadding = buttonWidth - totalMinSpaceWidth - unrescaledElementsWidth;
+			// Never below zero, as fixed elements may leave less than the minimum padding.
+			float availableSpaceAfterPadding = Math.Max(0f, buttonWidth - totalMinSpaceWidth - unrescaledElementsWidth);
 			// Example: button 0.5, padding 0.06, fixed 0.1, rescalable 0.5 gives 0.34 / 0.5 =
 			// 0.68. If no element allows rescaling this divides by zero.
 			float rescaleMult = availableSpaceAfterPadding / rescaledElementsWidth;

@@ -51,7 +51,7 @@ public class GuiFlyingKey
 			}
 			
 			mTransparency = iValue;
-			mKeyRenderer.material.SetFloat("_Alpha", value);			
+			mKeyRenderer.material.SetFloat("_Alpha", iValue);			
 		}
 	}
 	

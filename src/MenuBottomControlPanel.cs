@@ -34,6 +34,7 @@ using UnityEngine;
 		public MenuBottomControlPanel(Camera iCamera, PanelState iPanelState = PanelState.Displayed)
 		{
 			mCamera = iCamera;
+			mPanelState = iPanelState;
 			var wCommonButtonSize = 0.32f;
 			
 			mStartSessionButton = LoadButton(iCamera, wCommonButtonSize * 1.2f, "Gui/Prorotype/Buttons/Button_StartRun_Inactive");

@@ -249,8 +249,7 @@ public static class ResourceUtils {
         if (lFont == null)
         {
             Debug.LogError("CreateTextMesh: Unable to Load Font at " + iFontLocation);
-            // Only the TextMesh component is destroyed; its GameObject remains in the scene.
-            GameObject.Destroy(lTextMesh);
+            GameObject.Destroy(lGameObject);
             return null;
         }
 

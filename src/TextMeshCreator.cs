@@ -31,10 +31,8 @@ public static class TextMeshCreator
             lFont = Resources.Load(iFontOverridelocation) as Font;
             if (lFont == null)
             {
-                // Only the TextMesh component is destroyed on failure; its GameObject stays in the
-                // scene.
                 Debug.LogError("CreateTextMesh: Unable to Load Font at GUI/Fonts/" + iFontOverridelocation);
-                GameObject.Destroy(lTextMesh);
+                GameObject.Destroy(lGameObject);
                 return null;
             }
         }
