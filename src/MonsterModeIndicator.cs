@@ -124,8 +124,9 @@ public class MonsterModeIndicator
 		float lLength = Mathf.Abs(lLeftAnchore.x - lRightAnchore.x);
 		
 		// The backplate mesh is rebuilt to the full screen width each call, so its length follows
-		// the current aspect ratio.
+		// the current aspect ratio; the mesh it replaces is destroyed.
 		mBackplate.transform.position = lLeftAnchore + new Vector3(0.0f, mPanelShift, 0.0f);
+		UnityEngine.Object.Destroy(mBackplateMeshFilter.sharedMesh);
 		mBackplateMeshFilter.mesh = GenerateBackplateMesh(lLength);
 
         float lFrontplateSeparatorSizeY = 0.0f;
@@ -200,9 +201,9 @@ public class MonsterModeIndicator
 		
 		if (lSeparatorEnabled == true)
 		{
-			// Puts the separator at the right edge of the frontplate. It uses the anchor cached by
-			// UpdateGuiPositions, so it ignores mPanelShift.
-			mFrontplateSeparator.transform.position = mLeftAnchore + new Vector3(lFrontplateScaleX, 0.0f, -0.2f);
+			// Puts the separator at the right edge of the frontplate, shifted with the panel from
+			// the anchor cached by UpdateGuiPositions.
+			mFrontplateSeparator.transform.position = mLeftAnchore + new Vector3(lFrontplateScaleX, mPanelShift, -0.2f);
 		}
 		
 		mMonsterBtn.ready = lReady;

@@ -23,6 +23,7 @@ public class MonsterTapFxGui
 	private float mTargetAlpha;
 	
 	private float mAlpha = 1.0f;
+	private float mMaterialAlpha = 1.0f;
 	
 	private bool mEnabled = true;
 	
@@ -37,11 +38,13 @@ public class MonsterTapFxGui
 		
 		set
 		{
-			// Changes smaller than 0.01 are ignored, so a fade that is nearly finished stops
-			// updating the material.
-			if (Math.Abs(mAlpha - value) >= 0.01f)
+			// Changes smaller than 0.01 from the alpha last written leave the material as it is,
+			// so a fade that is nearly finished stops updating it; the alpha itself takes every
+			// step, so a fade in small steps (a high frame rate) still gets below 0.03.
+			mAlpha = value;
+			if (Math.Abs(mMaterialAlpha - value) >= 0.01f)
 			{
-				mAlpha = value;
+				mMaterialAlpha = value;
 				mOverlayMaterial.SetFloat("_Alpha", value * MaxAlpha);
 				
 				// The overlays are deactivated below 0.03 alpha, so they are not drawn once faded
