@@ -92,8 +92,9 @@ public class TutorialOverlayGui
         }
 
         // Backwards so removing a due overlay does not skip the next one; several overlays due in
-        // the same frame are shown in reverse order of arrival.
-        for(int i = mScheduledOverlays.Count - 1; i >= 0; --i)
+        // the same frame are shown in reverse order of arrival. A due cleaner empties the schedule,
+        // which ends the loop.
+        for(int i = mScheduledOverlays.Count - 1; i >= 0 && i < mScheduledOverlays.Count; --i)
         {
             var overlay = mScheduledOverlays[i];
             // Example: received at 12.0 with an offset of 1.5, it is shown on the first frame
@@ -311,8 +312,7 @@ public class TutorialOverlayGui
         public override void Destroy()
         {
             mButton.Destroy();
-            // Only the TextMesh component is destroyed here, not the GameObject that holds it.
-            UnityEngine.Object.Destroy(mTextMesh);
+            UnityEngine.Object.Destroy(mTextMesh.gameObject);
         }
 
         #region INFRASTRUCTURE
