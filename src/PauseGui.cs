@@ -47,12 +47,16 @@ public class PauseGui
 
 	private TextMesh mPausedText;
 	private TextMesh mScoreText;
-	private int mDisplayedScore;
+	/// <summary>
+	/// The score and the distance start at -1, which is never shown, so their first values, 0 too,
+	/// set their texts.
+	/// </summary>
+	private int mDisplayedScore = -1;
 
 	private TextMesh mScoreHeaderText;
 
 	private TextMesh mDistanceText;
-	private int mDisplayedDistance;
+	private int mDisplayedDistance = -1;
 
 	private GameObject mDistanceIcon;
 

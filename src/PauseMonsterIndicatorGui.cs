@@ -48,9 +48,11 @@ public class PauseMonsterIndicatorGui
 		mChargedText.alignment = TextAlignment.Center;
 		mChargedText.anchor = TextAnchor.MiddleCenter;
 		mChargedText.transform.localScale = Vector3.one * 0.01440445f;
-		mChargedText.gameObject.SetActive(false);
 
+		// The text is fitted while it is still active: an inactive renderer has no bounds to
+		// measure.
 		UpdateGuiPosition();
+		mChargedText.gameObject.SetActive(false);
 	}
 
 	public Vector3 localPosition
