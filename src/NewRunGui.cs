@@ -208,9 +208,7 @@ public class NewRunGui
         }
         else if (iTouch.phase == TouchPhase.Ended)
         {
-
-            // The end position comes from Input.mousePosition, not iTouch.position.
-            Vector3 lInputPoint = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f));
+            Vector3 lInputPoint = mGuiCamera.ScreenToViewportPoint(iTouch.position);
 
             if ((mInitialTouchPosition - new Vector2(lInputPoint.x, lInputPoint.y)).magnitude <= InputMapClickPositionTolerance)
             {

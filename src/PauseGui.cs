@@ -258,9 +258,7 @@ public class PauseGui
 		else if (iTouch.phase == TouchPhase.Ended)
 		{
 			mTouchBegan = false;
-			// The end point is read from Input.mousePosition rather than from the touch, while the
-			// ray below uses the touch position.
-			Vector3 lEndTouchPos = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
+			Vector3 lEndTouchPos = mGuiCamera.ScreenToViewportPoint(iTouch.position);
 			// A release more than the tolerance away from its start is treated as a drag, and no
 			// button fires.
 			if ((mInitialTouchPosition - new Vector2(lEndTouchPos.x, lEndTouchPos.y)).magnitude > InputMapClickPositionTolerance)

@@ -240,8 +240,7 @@ public class ResurrectionGui
 	}
 	
 	/// <summary>
-	/// A tap counts only if the release lies within 0.175 viewport units of the press. The release
-	/// point is read from Input.mousePosition, not from the touch.
+	/// A tap counts only if the release lies within 0.175 viewport units of the press.
 	/// </summary>
 	public void ProcessInput(Touch iTouch)
 	{
@@ -254,7 +253,7 @@ public class ResurrectionGui
 		if ( iTouch.phase == TouchPhase.Ended )
 		{
 			mTouchBegan					= false;
-			Vector3 wInitialPosition 	= mGuiCamera.ScreenToViewportPoint( new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f) );
+			Vector3 wInitialPosition 	= mGuiCamera.ScreenToViewportPoint( iTouch.position );
 						
 			if ( (mInitialTouchPosition - new Vector2(wInitialPosition.x, wInitialPosition.y)).magnitude <= InputMapClickPositionTolerance )
 			{
