@@ -47,12 +47,16 @@ public class PauseGui
 
 	private TextMesh mPausedText;
 	private TextMesh mScoreText;
-	private int mDisplayedScore;
+	/// <summary>
+	/// The score and the distance start at -1, which is never shown, so their first values, 0 too,
+	/// set their texts.
+	/// </summary>
+	private int mDisplayedScore = -1;
 
 	private TextMesh mScoreHeaderText;
 
 	private TextMesh mDistanceText;
-	private int mDisplayedDistance;
+	private int mDisplayedDistance = -1;
 
 	private GameObject mDistanceIcon;
 
@@ -254,9 +258,7 @@ public class PauseGui
 		else if (iTouch.phase == TouchPhase.Ended)
 		{
 			mTouchBegan = false;
-			// The end point is read from Input.mousePosition rather than from the touch, while the
-			// ray below uses the touch position.
-			Vector3 lEndTouchPos = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
+			Vector3 lEndTouchPos = mGuiCamera.ScreenToViewportPoint(iTouch.position);
 			// A release more than the tolerance away from its start is treated as a drag, and no
 			// button fires.
 			if ((mInitialTouchPosition - new Vector2(lEndTouchPos.x, lEndTouchPos.y)).magnitude > InputMapClickPositionTolerance)
