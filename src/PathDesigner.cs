@@ -468,13 +468,14 @@ public class PathDesigner
 
                     GetTilesetGenerationParametersFromSequenceString(lNextSetString, out lNextSetName, out _lChunkLenght);
 
-                    string lRequestedTransitionSet = null;
+                    string lRequestedTransitionSet = lNextSetName;
 
                     int _nextIndex;
 
                     // The target of the closing transition is taken from the following entry,
                     // wrapping to the first entry at the end of the sequence, since the sequence
-                    // replays each time the queue empties.
+                    // replays each time the queue empties. A following Random entry or unknown
+                    // name names no set, and the transition leads back into this one.
                     if (_index + 1 < mLoadedOptions.mPredefinedSequence.Length)
                     {
                         _nextIndex = _index + 1;
@@ -697,9 +698,10 @@ public class PathDesigner
         }
 
         // Keeps redrawing while the tile repeats the last id or is flagged
-        // shouldNotSpawnWithTransition. If every tile of this type in the set carries that flag,
-        // this loop never exits.
-        while ( (mLastSpawnedTileID[(int)iType] == lTile.Id) || (lTile.shouldNotSpawnWithTransition) )
+        // shouldNotSpawnWithTransition. The last id may repeat when it is the only unflagged tile
+        // of this type, and a flagged tile is taken when every tile of this type carries the flag.
+        int lUnflaggedTiles = mTileCatalog.sets[iActiveTileSet][iType].Count(_tile => !_tile.shouldNotSpawnWithTransition);
+        while ( (lUnflaggedTiles > 1 && mLastSpawnedTileID[(int)iType] == lTile.Id) || (lUnflaggedTiles > 0 && lTile.shouldNotSpawnWithTransition) )
         {
             lTile = mTileCatalog.sets[iActiveTileSet].Random(iType);
         }

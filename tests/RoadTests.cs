@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -104,6 +105,47 @@ public class RoadTests : IDisposable
         Assert.Equal(2, lStats.GetSetLoopCount("A"));
         Assert.Equal(1, lStats.GetSetLoopCount("B"));
         Assert.Equal(0, lStats.GetSetLoopCount("C"));
+    }
+
+    [Fact]
+    public void ARunStartsAgainOnTheOnlyCleanTileFitForATransition()
+    {
+        WriteSet(Forest);
+        WriteTile(Forest, "open", "\"type\": \"Clean\", \"mainRail\": " + Line(0, 0, 1, 0));
+        WriteTile(Forest, "flagged", "\"type\": \"Clean\", \"shouldNotSpawnWithTransition\": true, \"mainRail\": " + Line(0, 0, 1, 0));
+        WriteFile("Environment/PathDesignerOptions.asset", "{\"class\": \"PathDesignerOptions\"}");
+        Database.Tiles.Initialize();
+        PathDesigner lDesigner = new PathDesigner(Database.Tiles.catalog);
+
+        // The game keeps one designer: the second run's first tile is the first run's again.
+        Task lRuns = Task.Run(() =>
+        {
+            lDesigner.InitializeSession(new SessionConfig(new CastleManager.CastleEffects()), new SessionStats(1, 0));
+            lDesigner.Shutdown();
+            lDesigner.InitializeSession(new SessionConfig(new CastleManager.CastleEffects()), new SessionStats(1, 0));
+        });
+        Assert.True(lRuns.Wait(TimeSpan.FromSeconds(10)), "the second run's first tile is never drawn");
+        Assert.Equal("open", Database.Tiles.GetTile(lDesigner.GetNextDesignInstruction().Id).name);
+    }
+
+    [Fact]
+    public void ADebugSequenceOfASetBeforeARandomEntryTransitionsBackIntoThatSet()
+    {
+        WriteFile("Environment/PathDesignerOptions.asset", "{\"class\": \"PathDesignerOptions\", \"mMode\": \"Debug\", \"mEnableSequenceGenerator\": true, "
+            + "\"mPredefinedSequence\": [\"tileset:" + Forest + ":1\", \"Random\"]}");
+        WriteSet(Forest);
+        WriteTile(Forest, "straight", "\"type\": \"Clean\", \"mainRail\": " + Line(0, 0, 1, 0));
+        Database.Tiles.Initialize();
+        PathDesigner lDesigner = new PathDesigner(Database.Tiles.catalog);
+        lDesigner.InitializeSession(new SessionConfig(new CastleManager.CastleEffects()), new SessionStats(1, 0));
+
+        ChangeTilesetInstruction lTransition = null;
+        for (int i = 0; i < 30 && lTransition == null; i++)
+        {
+            Instruction[] lInstructions = lDesigner.GetNextDesignInstruction().Instructions;
+            lTransition = lInstructions == null ? null : lInstructions.OfType<ChangeTilesetInstruction>().FirstOrDefault();
+        }
+        Assert.Equal(Forest, lTransition.TilesetName);
     }
 
     [Collection(BootedGame.Collection)]
