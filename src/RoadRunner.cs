@@ -852,9 +852,9 @@ public class RoadRunner
             bool tileChanged = mActiveTile != nextTile;
             mActiveTile = nextTile;
             mActiveRail = nextRail;
-            // Stepping backward starts near the end of the previous tile. The leftover is negative
-            // here, so subtracting it moves the runner back from that end.
-            mActiveTileLength = mActiveTile.length - iLeftowerStep;
+            // Stepping backward starts near the end of the previous rail. The leftover is negative
+            // here, so adding it moves the runner back from that end.
+            mActiveTileLength = mActiveRail.mLength + iLeftowerStep;
             mActiveTileIndex--;
             if (tileChanged)
             {
@@ -1028,7 +1028,7 @@ public class RoadRunner
         }
 
         // If backward inertia runs past the tile start, the runner steps onto the previous tile.
-        // The negative remainder is subtracted from that tile's length.
+        // The negative remainder is taken off that rail's length.
         if (mActiveTileLength < 0)
         {
             float leftoverFromCurrentTile = mActiveTileLength;

@@ -243,6 +243,37 @@ public class RunnerTests : IDisposable
             }
         }
 
+        [Fact]
+        public void AWallHitJustPastATurnsExitThrowsTheRunnerBackOntoTheExitRail()
+        {
+            RoadRunner lRunner = BootedGame.StartRun();
+            lRunner.mAutoTurn = true;
+            // The exit rail is longer than its turn tile's main rail.
+            BezierCurve lExit = null;
+            Tile lTurn = null;
+            BootedGame.PlayUntil(() => CommonObjects.pathController.GetTile(lRunner.tileIndex, out lExit, out lTurn) == RoadBuilder.TileRequestResult.Success
+                && lTurn.type == Tile.TileType.Turn && lExit != lTurn.mainRail, 60f, "a turn's exit");
+            int lIndex = lRunner.tileIndex;
+            BootedGame.PlayUntil(() => lRunner.tileIndex > lIndex, 10f, "the rail after the exit");
+
+            // Killable for this run (the next run takes the debug control again).
+            lRunner.mUnkillable = false;
+            GameObject lWall = new GameObject("Wall");
+            lWall.AddComponent<BoxCollider>();
+            lWall.AddComponent<TestObstacle>().impactType = Obstacle.ImpactType.Wall;
+            lWall.transform.position = lRunner.avatarPosition;
+            BootedGame.Play(1f);
+            GameObject.Destroy(lWall);
+
+            // Thrown back a little way, he lies near the end of the exit.
+            Assert.True(lRunner.knockedOut);
+            Assert.Same(lExit, lRunner.activeRail);
+            Assert.InRange(lRunner.tileLength, lExit.mLength - 0.5f, lExit.mLength - 0.1f);
+            BootedGame.Tap("Gui Resurrection Menu Button");
+            BootedGame.Tap("Button_Close_Inactive");
+            BootedGame.Play(1f);
+        }
+
         /// <summary>Three quick taps on the monster button fill its charge.</summary>
         private static void TurnIntoTheMonster(RoadRunner iRunner)
         {
