@@ -84,8 +84,8 @@ public partial class SceneCamera
         mCameraPresets = LoadPresets();
         mRunnerPointTransformer = LoadTransformPoint(mCameraRootGO);
 
-        // With no presets, the dive and knock-out settings stay at their defaults and the dive
-        // curve stays null.
+        // With no presets, the default setup gives the run its camera place, field of view and
+        // dive curve; the dive and knock-out settings stay at their defaults.
         if (mCameraPresets == null || mCameraPresets.Length == 0)
         {
             LoadDefaultCameraSetup();
@@ -544,6 +544,12 @@ public partial class SceneCamera
         mCamera.transform.localPosition = new Vector3(-2.3555f, 2.0f, 0.0f);
         mCamera.transform.localEulerAngles = new Vector3(22.00001f, 90.0f, 0.0f);
         mCamera.fieldOfView = 46;
+
+        // The run places the camera from these, as from a preset's.
+        mPresetPosition = mCamera.transform.localPosition;
+        mPresetRotation = mCamera.transform.localEulerAngles;
+        mPresetFieldOfView = mCamera.fieldOfView;
+        mDiveAnimationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 
         mPresetName = "Default";
     }

@@ -258,6 +258,31 @@ public class RunJobTests : IDisposable
         Assert.Equal(iWarning == null ? new string[0] : new[] { iWarning, iWarning }, lTexts);
     }
 
+    [Fact]
+    public void WithoutCameraPresetsTheCameraTakesTheDefaultPlaceAndFieldOfView()
+    {
+        Host.resourcesPath = mResources;
+        const string Bone = "Various/CameraMenuRunBlendBone/CameraMenuRunBlendBone.prefab";
+        WriteFile(Bone, File.ReadAllText(Path.Combine(mPreviousResources, Bone)));
+        SceneCamera lSceneCamera = new SceneCamera();
+        mCreated.Add(lSceneCamera.cameraTransform.parent.gameObject);
+        Camera lCamera = lSceneCamera.cameraTransform.GetComponent<Camera>();
+
+        // The menu widens the default 46 degrees by 2.
+        lSceneCamera.state = SceneCamera.State.Menu;
+        for (int i = 0; i < 60; i++)
+        {
+            lSceneCamera.Update(1f / 60f);
+        }
+        Assert.InRange(lCamera.fieldOfView, 47.5f, 48f);
+
+        // In the run it looks over the runner's shoulder from behind and above.
+        lSceneCamera.UpdateRunnerPosition(new Vector3(10f, 0f, 0f), 0f);
+        lSceneCamera.state = SceneCamera.State.Run;
+        lSceneCamera.Update(1f / 60f);
+        Assert.True((lSceneCamera.cameraTransform.position - new Vector3(7.6445f, 2f, 0f)).magnitude < 0.001f, "camera at " + lSceneCamera.cameraTransform.position);
+    }
+
     // ==== Rules, on the booted game ==========================================================
 
     [Collection(BootedGame.Collection)]
