@@ -38,8 +38,9 @@ public class ShieldBoost : Boost
 
 		// swirl around position of spawn
 		var orbitRadius = Mathf.Cos(liveTime * 6) * 0.04f + 0.02f;
-		// The angle goes straight to Cos and Sin, which read it as radians.
-		var offset = new Vector3(Mathf.Cos(spinAngle), 0, Mathf.Sin(spinAngle)) * orbitRadius;
+		// The angle goes straight to Cos and Sin, which read it as radians; it turns with the live
+		// time, so the pickup circles its spawn point.
+		var offset = new Vector3(Mathf.Cos(spinAngle + liveTime * 6), 0, Mathf.Sin(spinAngle + liveTime * 6)) * orbitRadius;
 
 		position += new Vector3(0, yOffset, 0) + offset;
 

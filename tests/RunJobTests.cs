@@ -283,6 +283,25 @@ public class RunJobTests : IDisposable
         Assert.True((lSceneCamera.cameraTransform.position - new Vector3(7.6445f, 2f, 0f)).magnitude < 0.001f, "camera at " + lSceneCamera.cameraTransform.position);
     }
 
+    [Fact]
+    public void AShieldPickupSwirlsAroundItsSpawnPoint()
+    {
+        mCreated.Add(new GameObject("Run Camera"));
+        GameObject lRoot = new GameObject("Run Job Test PickUps");
+        mCreated.Add(lRoot);
+        PickUp lShield = PickUp.Create(lRoot, PickUp.Type.Shield);
+        lShield.OnSpawn(Vector3.zero, Vector3.zero, 0f);
+
+        // Spawned at the angle 0, it goes off that line to both sides.
+        List<float> lSides = new List<float>();
+        for (int i = 0; i < 60; i++)
+        {
+            lShield.UpdatePickUp(1f / 60f);
+            lSides.Add(lShield.position.z);
+        }
+        Assert.True(lSides.Min() < -0.01f && lSides.Max() > 0.01f, "from " + lSides.Min() + " to " + lSides.Max());
+    }
+
     // ==== Rules, on the booted game ==========================================================
 
     [Collection(BootedGame.Collection)]
