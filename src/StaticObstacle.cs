@@ -162,6 +162,11 @@ public class StaticObstacle : Obstacle
         // rely on mMainPart.
         if (mObstacleGO == null || mMainPart == null)
         {
+            // A prefab without its main part is replaced, not left beside the new one.
+            if (mObstacleGO != null)
+            {
+                Destroy(mObstacleGO);
+            }
             mObstacleGO = LoadObstacle(type);
             
             Debug.Log(mObstacleGO);
@@ -214,9 +219,8 @@ public class StaticObstacle : Obstacle
 
         mMainPartLightmapUv = Bake(mMainPart);
         mDebrisPartLightmapUv = Bake(mDebrisPart);
-        // Sizes the array from mDynamicDebrisParts before the null check, so a null debris list
-        // fails here rather than being skipped.
-        mDynamicDebrisLighmapUvs = new SerializableArray[mDynamicDebrisParts.Length];
+        // A null debris list bakes no debris UVs.
+        mDynamicDebrisLighmapUvs = mDynamicDebrisParts == null ? null : new SerializableArray[mDynamicDebrisParts.Length];
         if (mDynamicDebrisParts != null)
         {
             for (var i = 0; i < mDynamicDebrisParts.Length; i++)
