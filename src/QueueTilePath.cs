@@ -63,7 +63,8 @@ public class QueueTilePath
         //demagnitize tiles & prefabs logic
         foreach (TileRailPair _pair in mTiles)
         {
-            if (_pair != null && _pair.tile != null)
+            // A tile stored for several rails (a turn and its exit) is updated once, at its newest.
+            if (_pair != null && _pair.tile != null && Array.Find(mTiles, _other => _other != null && _other.tile == _pair.tile) == _pair)
             {
                 _pair.tile.TileUpdate(iDeltaTime);
             }
@@ -224,6 +225,7 @@ public class QueueTilePath
     {
         // Shifting references to back obtaining empty zero possition.
         Array.Copy(mTiles, 1, mTiles, 0, mTiles.Length - 1);
+        mTiles[mTiles.Length - 1] = null;
         mHeadIndex--;
     }
 
