@@ -51,11 +51,10 @@ public class DebugGui_RunnerControls : MonoBehaviour
 		if(CommonObjects.sceneCamera != null)
 		{
 			SceneCamera lCamera = CommonObjects.sceneCamera;
-	        if (GUI.Button(new Rect(lPosition, lPositionY, 300, lSizeY), "Camera Preset:\n" + lCamera.mPresetName))
+	        // Without presets the button cycles nothing; the rest of the overlay is still drawn.
+	        if (GUI.Button(new Rect(lPosition, lPositionY, 300, lSizeY), "Camera Preset:\n" + lCamera.mPresetName)
+	            && lCamera.mCameraPresets != null && lCamera.mCameraPresets.Length > 0)
 	        {
-	            if (lCamera.mCameraPresets == null || lCamera.mCameraPresets.Length == 0)
-	                return;
-
 	            // If the current name is in no preset, FindIndex gives -1, so the next step picks
 	            // preset 0.
 	            int index = Array.FindIndex(lCamera.mCameraPresets, w => w.name.Equals(lCamera.mPresetName));
