@@ -310,8 +310,8 @@ internal class FxMagnetBoost : FxBase
     public override void OnEnable(FxManager.FxWorkParameters iWorkParameters)
     {
         base.OnEnable(iWorkParameters);
-        // Entering AnimateIn resets the state timer and plays the magnet sound. If state is
-        // already AnimateIn, neither the reset nor the sound happens.
+        // Entering AnimateIn resets the state timer and plays the magnet sound; OnDisable leaves
+        // the state at None, so an effect released while fading in starts afresh.
         state = State.AnimateIn;
         mRoot.SetActive(true);
     }
@@ -319,6 +319,7 @@ internal class FxMagnetBoost : FxBase
     public override void OnDisable()
     {
         base.OnDisable();
+        state = State.None;
         mRoot.SetActive(false);
     }
 }
