@@ -40,7 +40,7 @@ public class MonsterComponent
     private readonly RoadRunner mRoadRunner;
     private readonly Action<bool>   SetMonsterAvatar;
     /// <summary>
-    /// When set, each transform attempt adds a charge first, so the charge spent is given back.
+    /// When set, a transformation spends no charge.
     /// </summary>
     public bool TempMonsterTransforFree;
 
@@ -325,9 +325,6 @@ public class MonsterComponent
     // Methods
     public void  TransformInToMonster()
     {
-		if(TempMonsterTransforFree)
-		{ charges += 1; }
-		
         // Needs a full charge in Ready state.
         if (state != State.Ready || mChargeTimer < ChargeTime)
         {
@@ -340,7 +337,10 @@ public class MonsterComponent
         }
 
 
-        charges--;
+        if (!TempMonsterTransforFree)
+        {
+            charges--;
+        }
         state = State.Active;
         mChargeTimer = 0f;
 
