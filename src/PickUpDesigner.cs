@@ -595,10 +595,17 @@ public class PickUpDesigner
                     curLength = iLastSpawnConfiguration.leftowerStep;
                 }
             }
-            else
+            else if (_possibleLanes[(int)iLastSpawnConfiguration.lane])
             {
                 lane = iLastSpawnConfiguration.lane;
                 curLength = iLastSpawnConfiguration.leftowerStep;
+            }
+            else
+            {
+                // No room to leave a lane whose obstacle cannot be jumped.
+                outConfiguration.leftowerStep = 0f;
+                outConfiguration.result = SpawnResult.TileSkipped;
+                return;
             }
         }
 
