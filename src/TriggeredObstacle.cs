@@ -132,14 +132,14 @@ public class TriggeredObstacle : Obstacle
 
         UpdateObsticlePosition();
 
+        Reset();
+
         if (Application.isPlaying)
         {
-            // This runs one check at spawn, so a trap that is already in range fires without
-            // waiting for the next update.
+            // This runs one check at spawn, after the reset, so a trap that is already in range
+            // fires without waiting for the next update.
             ObsticleUpdate(0);
         }
-
-        Reset();
     }
 
     public override Obstacle.ObstacleType genericType
