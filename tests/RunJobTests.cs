@@ -258,6 +258,50 @@ public class RunJobTests : IDisposable
         Assert.Equal(iWarning == null ? new string[0] : new[] { iWarning, iWarning }, lTexts);
     }
 
+    [Fact]
+    public void WithoutCameraPresetsTheCameraTakesTheDefaultPlaceAndFieldOfView()
+    {
+        Host.resourcesPath = mResources;
+        const string Bone = "Various/CameraMenuRunBlendBone/CameraMenuRunBlendBone.prefab";
+        WriteFile(Bone, File.ReadAllText(Path.Combine(mPreviousResources, Bone)));
+        SceneCamera lSceneCamera = new SceneCamera();
+        mCreated.Add(lSceneCamera.cameraTransform.parent.gameObject);
+        Camera lCamera = lSceneCamera.cameraTransform.GetComponent<Camera>();
+
+        // The menu widens the default 46 degrees by 2.
+        lSceneCamera.state = SceneCamera.State.Menu;
+        for (int i = 0; i < 60; i++)
+        {
+            lSceneCamera.Update(1f / 60f);
+        }
+        Assert.InRange(lCamera.fieldOfView, 47.5f, 48f);
+
+        // In the run it looks over the runner's shoulder from behind and above.
+        lSceneCamera.UpdateRunnerPosition(new Vector3(10f, 0f, 0f), 0f);
+        lSceneCamera.state = SceneCamera.State.Run;
+        lSceneCamera.Update(1f / 60f);
+        Assert.True((lSceneCamera.cameraTransform.position - new Vector3(7.6445f, 2f, 0f)).magnitude < 0.001f, "camera at " + lSceneCamera.cameraTransform.position);
+    }
+
+    [Fact]
+    public void AShieldPickupSwirlsAroundItsSpawnPoint()
+    {
+        mCreated.Add(new GameObject("Run Camera"));
+        GameObject lRoot = new GameObject("Run Job Test PickUps");
+        mCreated.Add(lRoot);
+        PickUp lShield = PickUp.Create(lRoot, PickUp.Type.Shield);
+        lShield.OnSpawn(Vector3.zero, Vector3.zero, 0f);
+
+        // Spawned at the angle 0, it goes off that line to both sides.
+        List<float> lSides = new List<float>();
+        for (int i = 0; i < 60; i++)
+        {
+            lShield.UpdatePickUp(1f / 60f);
+            lSides.Add(lShield.position.z);
+        }
+        Assert.True(lSides.Min() < -0.01f && lSides.Max() > 0.01f, "from " + lSides.Min() + " to " + lSides.Max());
+    }
+
     // ==== Rules, on the booted game ==========================================================
 
     [Collection(BootedGame.Collection)]
