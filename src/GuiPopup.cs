@@ -214,7 +214,7 @@ public abstract class GuiPopup
             mTouchBegan = false;
             // A click fires only when the pointer ends within 0.075 of viewport space from where
             // the touch began; farther counts as a drag.
-            var viewPortPointMouse = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
+            var viewPortPointMouse = mGuiCamera.ScreenToViewportPoint(iTouch.position);
             if ((mInitialTouchPosition - new Vector2(viewPortPointMouse.x, viewPortPointMouse.y)).magnitude <= InputClickPositionTolerance)
             {
                 OnInputClick(touchRay);

@@ -89,9 +89,7 @@ public abstract class MenuWindow
         else if (iTouch.phase == TouchPhase.Ended)
         {
             mTouchBegan = false;
-            // The end point is read from Input.mousePosition rather than from the touch, unlike
-            // the start point.
-            Vector3 lFinalPosition = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
+            Vector3 lFinalPosition = mGuiCamera.ScreenToViewportPoint(iTouch.position);
 
             // The click fires before OnInputEnded, so a subclass sees the click first.
             if ((mInitialTouchPosition - new Vector2(lFinalPosition.x, lFinalPosition.y)).magnitude <= InputMapClickPositionTolerance)
