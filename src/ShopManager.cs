@@ -320,9 +320,7 @@ public static class ShopManager {
     /// </summary>
     /// <returns></returns>
     public static bool TryPurchaseMonsterCharges() {
-        // 5 is the full charge count here and in GetMonsterFullRechargePrice; both places must
-        // change together.
-        if(ProfileManager.profile.monsterCharges >= 5) {
+        if(ProfileManager.profile.monsterCharges >= MonsterComponent.MaxCharges) {
             return false;
         }
 
@@ -332,7 +330,7 @@ public static class ShopManager {
         }
 
         ProfileManager.profile.gems -= monsterChargeGemPrice;
-        ProfileManager.profile.monsterCharges = 5;
+        ProfileManager.profile.monsterCharges = MonsterComponent.MaxCharges;
         ProfileManager.SaveActiveProfile();
         AnalyticsManager.RecordResource(AnalyticsManager.FlowType.Sink, Resource.Gems, monsterChargeGemPrice, "Monster", "Buy Charges");
         return true;
@@ -460,7 +458,7 @@ public static class ShopManager {
     public static int GetMonsterFullRechargePrice() {
         // With 2 charges left: (5 - 2) * 8 = 24 gems. With more than 5 charges the result is
         // negative.
-        int iMonsterChargesToBuy = 5 - ProfileManager.profile.monsterCharges;
+        int iMonsterChargesToBuy = MonsterComponent.MaxCharges - ProfileManager.profile.monsterCharges;
         int monsterChargeGemPrice = iMonsterChargesToBuy * MonsterChargeGemPrice;
         return monsterChargeGemPrice;
     }
