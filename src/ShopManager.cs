@@ -458,9 +458,8 @@ public static class ShopManager {
     public static int GetMonsterFullRechargePrice() {
         // With 2 charges left: (5 - 2) * 8 = 24 gems. With more than 5 charges the result is
         // negative.
-        int iMonsterChargesToBuy = MonsterComponent.MaxCharges - ProfileManager.profile.monsterCharges;
-        int monsterChargeGemPrice = iMonsterChargesToBuy * MonsterChargeGemPrice;
-        return monsterChargeGemPrice;
+        int monsterChargesToBuy = MonsterComponent.MaxCharges - ProfileManager.profile.monsterCharges;
+        return monsterChargesToBuy * MonsterChargeGemPrice;
     }
 
     /// <summary>
