@@ -36,7 +36,7 @@ public static class AnalyticsManager
 
             newGameAnalytics.name = gameAnalyticsPrefab.name;
 
-            mGameAnalytics = newGameAnalytics.GetComponent<GameAnalytics>() as GameAnalytics;
+            mGameAnalytics = newGameAnalytics.GetComponent<GameAnalytics>();
         }
     }
 
