@@ -29,22 +29,21 @@ public class ExceptionTracker : MonoBehaviour
         {
             return;
         }
-        string text = string.Empty;
+        string header = string.Empty;
         IPAddress ipaddress = this.LocalIPAddress();
         if (ipaddress != null)
         {
-            text = text + "Recived from IP: " + ipaddress.ToString() + "\n";
+            header = header + "Recived from IP: " + ipaddress.ToString() + "\n";
         }
         else
         {
-            text += "Unable to determine IP.\n";
+            header += "Unable to determine IP.\n";
         }
-        string str = text;
-        text = str + "Time since startup: " + Time.realtimeSinceStartup + "\n";
-        text += "\n";
+        header = header + "Time since startup: " + Time.realtimeSinceStartup + "\n";
+        header += "\n";
         // Header first, then every queued message in arrival order, sent as one upload.
         string exceptionMessage = (from item in this.mMessageList
-                                   select item).Aggregate(text, (string _current, string item) => _current + item);
+                                   select item).Aggregate(header, (string _current, string item) => _current + item);
         FTPReporter.UploadErrorLogAsync(exceptionMessage);
         // Cleared after the upload request, so each message is sent once.
         this.mMessageList.Clear();
@@ -55,10 +54,9 @@ public class ExceptionTracker : MonoBehaviour
         // Only errors and exceptions are queued; warnings and plain logs are dropped.
         if (type == LogType.Exception || type == LogType.Error)
         {
-            string text = type.ToString() + "\n";
-            string str = text;
-            text = str + logString + "\n" + stackTrace + "\n\n";
-            this.mMessageList.Add(text);
+            string message = type.ToString() + "\n";
+            message = message + logString + "\n" + stackTrace + "\n\n";
+            this.mMessageList.Add(message);
         }
     }
 
