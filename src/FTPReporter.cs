@@ -55,16 +55,16 @@ public class FTPReporter
         }
 
         // There should now be a folder containing all the error logs.
-        string lTodaysErrorFile = ZRLogsFolder + GetTodaysFolderName() + "/";
-        lFolderExists = FolderExists(lTodaysErrorFile);
+        string lTodaysFolder = ZRLogsFolder + GetTodaysFolderName() + "/";
+        lFolderExists = FolderExists(lTodaysFolder);
         if (!lFolderExists)
         {
             // Create a new folder for today's folder.
-            CreateFolder(lTodaysErrorFile.TrimEnd('/'));
+            CreateFolder(lTodaysFolder.TrimEnd('/'));
         }
 
         // There should now exist a folder for today's error log.
-        string lNewFilePath = lTodaysErrorFile + GetLogFileName();
+        string lNewFilePath = lTodaysFolder + GetLogFileName();
         // Ensure we are not overriding any files.
         string lActualFilePath = lNewFilePath;
         int lFileCount = 0;
@@ -135,12 +135,12 @@ public class FTPReporter
         {
             lRequest.GetResponse().Close();
         }
-        catch (WebException iException)
+        catch (WebException lException)
         {
-            FtpWebResponse lException = (FtpWebResponse) iException.Response;
+            FtpWebResponse lResponse = (FtpWebResponse) lException.Response;
             // Only status 550 means absent; any other failure (a refused command or login, or no
             // answer at all) is thrown on, as a failed create or upload is.
-            if (lException != null && lException.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+            if (lResponse != null && lResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
             {
                 // status code 550 (ActionNotTakenFileUnavailable) - the requested file could not be found.
                 return false;
