@@ -53,7 +53,7 @@ namespace AzureServicesForUnity.AppService
 
         /// <summary>
         /// Sends body as JSON to the API at path; the callback gets the answer as a one-element
-        /// array in Result and its text in downloadHeader.
+        /// array in Result and its text in downloadText.
         /// </summary>
         public void CallAPISingle<TResult, TBody>(string path, HttpMethod method, Action<CallbackResponse<TResult[]>> onCompleted, TBody body)
         {
@@ -92,18 +92,18 @@ namespace AzureServicesForUnity.AppService
         private static CallbackResponse<TResult[]> BuildResponse<TResult>(UnityWebRequest request)
         {
             CallbackResponse<TResult[]> response = new CallbackResponse<TResult[]>();
-            response.downloadHeader = request.downloadHandler.text;
+            response.downloadText = request.downloadHandler.text;
 
             if (request.isNetworkError || request.isHttpError)
             {
                 response.Status = request.responseCode == 404 ? CallBackResult.NotFound : CallBackResult.Failure;
-                response.Exception = new Exception(string.IsNullOrEmpty(response.downloadHeader) ? request.error : request.error + ": " + response.downloadHeader);
+                response.Exception = new Exception(string.IsNullOrEmpty(response.downloadText) ? request.error : request.error + ": " + response.downloadText);
                 return response;
             }
 
             try
             {
-                response.Result = new TResult[] { JsonConvert.DeserializeObject<TResult>(response.downloadHeader) };
+                response.Result = new TResult[] { JsonConvert.DeserializeObject<TResult>(response.downloadText) };
                 response.Status = CallBackResult.Success;
             }
             catch (JsonException exception)

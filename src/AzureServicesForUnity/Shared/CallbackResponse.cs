@@ -23,6 +23,6 @@ namespace AzureServicesForUnity.Shared
         /// <summary>
         /// The event callbacks deserialize their packet from this string, not from Result.
         /// </summary>
-        public string downloadHeader;
+        public string downloadText;
     }
 }

@@ -135,8 +135,8 @@ namespace Assets.Scripts.Network {
             if( iCallbackResponse.Status == CallBackResult.Success ) {
                 EventData clientsideEventData = ProfileManager.profile.eventData;
                 if( clientsideEventData != null ) {
-                    // The reply packet is read from downloadHeader, not from Result.
-                    EventDataPacket packet = JsonConvert.DeserializeObject<EventDataPacket>( iCallbackResponse.downloadHeader );
+                    // The reply packet is read from downloadText, not from Result.
+                    EventDataPacket packet = JsonConvert.DeserializeObject<EventDataPacket>( iCallbackResponse.downloadText );
 
                     // This is the amount the server approved, and it must be taken before Update
                     // overwrites serverContribution. For example, stored 120 and reply 150 reports
@@ -165,7 +165,7 @@ namespace Assets.Scripts.Network {
 
         private void ProcessEventRequestCallback(CallbackResponse<EventDataPacket[]> iCallbackResponse) {
             if( iCallbackResponse.Status == CallBackResult.Success ) {
-                EventDataPacket packet = JsonConvert.DeserializeObject<EventDataPacket>( iCallbackResponse.downloadHeader );
+                EventDataPacket packet = JsonConvert.DeserializeObject<EventDataPacket>( iCallbackResponse.downloadText );
                 InitializeEvent( packet );
             }
             else {
