@@ -97,7 +97,6 @@ namespace Assets.Scripts.Network {
             else {
                 eventData = EventData.CreateFromPacket( iDataPacket );
             }
-            bool eventCompleted = eventData.isEventCompleted;
 
             ProfileManager.profile.eventData = eventData;
             // ProcessContribution sends nothing until this is true.
