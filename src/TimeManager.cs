@@ -23,10 +23,10 @@ public static class TimeManager
 	{
 		get
 		{
-			int num = 5 - ProfileManager.profile.monsterCharges;
-			TimeSpan totalTimeForCharges = TimeManager.GetTotalTimeForCharges(num);
-			TimeSpan timeSpan = DateTimeOffset.UtcNow - ProfileManager.profile.mMonsterRechargeTimestamp;
-			return TimeSpan.FromSeconds(totalTimeForCharges.TotalSeconds - timeSpan.TotalSeconds);
+			int missingCharges = MonsterComponent.MaxCharges - ProfileManager.profile.monsterCharges;
+			TimeSpan totalTimeForCharges = TimeManager.GetTotalTimeForCharges(missingCharges);
+			TimeSpan elapsed = DateTimeOffset.UtcNow - ProfileManager.profile.mMonsterRechargeTimestamp;
+			return TimeSpan.FromSeconds(totalTimeForCharges.TotalSeconds - elapsed.TotalSeconds);
 		}
 	}
 
@@ -34,8 +34,8 @@ public static class TimeManager
 	{
 		get
 		{
-			TimeSpan timeSpan = DateTimeOffset.UtcNow - ProfileManager.profile.mFreeChestRechargeTimestamp;
-			return TimeSpan.FromSeconds(TimeManager.FreeChestRechargeTime.TotalSeconds - timeSpan.TotalSeconds);
+			TimeSpan elapsed = DateTimeOffset.UtcNow - ProfileManager.profile.mFreeChestRechargeTimestamp;
+			return TimeSpan.FromSeconds(TimeManager.FreeChestRechargeTime.TotalSeconds - elapsed.TotalSeconds);
 		}
 	}
 
@@ -54,9 +54,8 @@ public static class TimeManager
 		{
 			return;
 		}
-		DateTimeOffset t = DateTimeOffset.UtcNow;
-		TimeSpan timeSpan = t - ProfileManager.profile.mFreeChestRechargeTimestamp;
-		if (timeSpan >= TimeManager.FreeChestRechargeTime)
+		TimeSpan elapsed = DateTimeOffset.UtcNow - ProfileManager.profile.mFreeChestRechargeTimestamp;
+		if (elapsed >= TimeManager.FreeChestRechargeTime)
 		{
 			ProfileManager.profile.freeChestCharged = true;
 		}
@@ -64,12 +63,12 @@ public static class TimeManager
 
 	private static TimeSpan GetTotalTimeForCharges(int iCharge)
 	{
-		TimeSpan zero = TimeSpan.Zero;
+		TimeSpan total = TimeSpan.Zero;
 		for (int i = 0; i < iCharge; i++)
 		{
-			zero += TimeManager.GetMonsterRechargeTime(i + 1);
+			total += TimeManager.GetMonsterRechargeTime(i + 1);
 		}
-		return zero;
+		return total;
 	}
 
 	private static TimeSpan GetMonsterRechargeTime(int iCharge)
@@ -95,29 +94,29 @@ public static class TimeManager
 	{
 		if (!ProfileManager.profile.monsterRechargeEnabled)
 		{
-			if (ProfileManager.profile.monsterCharges >= 5)
+			if (ProfileManager.profile.monsterCharges >= MonsterComponent.MaxCharges)
 			{
 				return;
 			}
 			ProfileManager.profile.monsterRechargeEnabled = true;
 			ProfileManager.profile.mMonsterRechargeTimestamp = DateTimeOffset.UtcNow;
 		}
-		DateTimeOffset t = DateTimeOffset.UtcNow;
-		if (ProfileManager.profile.monsterRechargeEnabled && ProfileManager.profile.monsterCharges == 5)
+		DateTimeOffset now = DateTimeOffset.UtcNow;
+		if (ProfileManager.profile.monsterRechargeEnabled && ProfileManager.profile.monsterCharges == MonsterComponent.MaxCharges)
 		{
 			ProfileManager.profile.monsterRechargeEnabled = false;
-			ProfileManager.profile.mMonsterRechargeTimestamp = t;
+			ProfileManager.profile.mMonsterRechargeTimestamp = now;
 		}
 		else
 		{
-			TimeSpan timeSpan = t - ProfileManager.profile.mMonsterRechargeTimestamp;
-			int num = 5 - ProfileManager.profile.monsterCharges;
-			TimeSpan monsterRechargeTime = TimeManager.GetMonsterRechargeTime(num);
-			if (timeSpan >= monsterRechargeTime)
+			TimeSpan elapsed = now - ProfileManager.profile.mMonsterRechargeTimestamp;
+			int missingCharges = MonsterComponent.MaxCharges - ProfileManager.profile.monsterCharges;
+			TimeSpan monsterRechargeTime = TimeManager.GetMonsterRechargeTime(missingCharges);
+			if (elapsed >= monsterRechargeTime)
 			{
 				ProfileManager.profile.mMonsterRechargeTimestamp += monsterRechargeTime;
 				ProfileManager.profile.monsterCharges++;
-				if (ProfileManager.profile.monsterCharges == 5)
+				if (ProfileManager.profile.monsterCharges == MonsterComponent.MaxCharges)
 				{
 					ProfileManager.profile.monsterRechargeEnabled = false;
 				}
