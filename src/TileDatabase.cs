@@ -80,26 +80,26 @@ public class TileDatabase
 
     private Dictionary<int, Tile> LoadTiles(out SetData[] outSetDatas, bool iIgnoreValidity = false)
     {
-        var engSetFiles = Resources.LoadAll(TileSetsPath, typeof(SetData));
+        var lSetFiles = Resources.LoadAll(TileSetsPath, typeof(SetData));
         // Loading continues after this error. An empty result simply yields no tiles.
-        if (engSetFiles == null || engSetFiles.Length == 0)
+        if (lSetFiles == null || lSetFiles.Length == 0)
         {
             Debug.LogError("TileDatabase: Unable to load SetDatas.");
         }
 
-        var engSetDatas = Array.ConvertAll(engSetFiles, item => (SetData)item);
+        var lSetDatas = Array.ConvertAll(lSetFiles, item => (SetData)item);
 
-        var engResult = new Dictionary<int, Tile>();
+        var lResult = new Dictionary<int, Tile>();
 
         // load tiles from all defined sets
-        foreach (var setData in engSetDatas)
+        foreach (var setData in lSetDatas)
         {
-            var engSetTileFiles = Resources.LoadAll(setData.tilesLocation, typeof(Tile));
+            var lSetTileFiles = Resources.LoadAll(setData.tilesLocation, typeof(Tile));
 
-            var engSetTiles = Array.ConvertAll(engSetTileFiles, item => (Tile)item);
+            var lSetTiles = Array.ConvertAll(lSetTileFiles, item => (Tile)item);
 
-            var engValidSetTiles = new List<Tile>(engSetTiles.Length);
-            foreach (var tile in engSetTiles)
+            var lValidSetTiles = new List<Tile>(lSetTiles.Length);
+            foreach (var tile in lSetTiles)
             {
                 string lMessage;
                 var lValid = tile.CheckValid(out lMessage);
@@ -121,11 +121,11 @@ public class TileDatabase
                 // been logged.
                 if (lValid || iIgnoreValidity)
                 {
-                    engValidSetTiles.Add(tile);
+                    lValidSetTiles.Add(tile);
                 }
             }
 
-            if (engValidSetTiles.Count == 0)
+            if (lValidSetTiles.Count == 0)
             {
                 Debug.LogError("TileDatabase: Unable to load set + " + setData.setName + ". Set has no valid tiles.");
             }
@@ -135,20 +135,20 @@ public class TileDatabase
             GenerateMaterials(setData);
             
             // add tiles to result dictionary
-            foreach (var tile in engValidSetTiles)
+            foreach (var tile in lValidSetTiles)
             {
                 // Ids are assigned sequentially across all sets in load order, starting at 0. They
                 // therefore change whenever set or tile load order changes, and keys always equal
                 // Tile.Id.
-                tile.Id = engResult.Count;
+                tile.Id = lResult.Count;
                 tile.Set = setData.setName;
-                engResult.Add(engResult.Count, tile);
+                lResult.Add(lResult.Count, tile);
             }
         }
         
-        outSetDatas = engSetDatas;
+        outSetDatas = lSetDatas;
         
-        return engResult;
+        return lResult;
     }
 
     private void GenerateMaterials(SetData iSetData)
@@ -242,7 +242,7 @@ public class TileDatabase
 
         }
 
-        var engCatalog = new TileCatalog()
+        var lCatalog = new TileCatalog()
         {
             sets = new Dictionary<string, TileCatalog.SetCollection>(),
             TilesDictionary = iTiles
@@ -250,24 +250,24 @@ public class TileDatabase
 
         foreach (var _setKey in setCollections.Keys)
         {
-            // If no SetData has this name, engSetData is null and is passed on as it is.
-            var engSetData = iSetDatas.FirstOrDefault(_set => _set.setName.Equals(_setKey));
-            var engCollection = new TileCatalog.SetCollection(setCollections[_setKey], engSetData);
+            // If no SetData has this name, lSetData is null and is passed on as it is.
+            var lSetData = iSetDatas.FirstOrDefault(_set => _set.setName.Equals(_setKey));
+            var lCollection = new TileCatalog.SetCollection(setCollections[_setKey], lSetData);
             string lMessage;
-            var engValid = engCollection.ValidateTileset(out lMessage);
+            var lValid = lCollection.ValidateTileset(out lMessage);
             if (!string.IsNullOrEmpty(lMessage))
             {
-                Debug.LogError("TileDatabase: Unable to validate tileset " + engCollection.data.setName + ". Validation message: " + lMessage);
+                Debug.LogError("TileDatabase: Unable to validate tileset " + lCollection.data.setName + ". Validation message: " + lMessage);
             }
             
             // Invalid sets are logged and left out of the catalogue unless validity is ignored.
             // Their tiles still remain in TilesDictionary.
-            if (engValid || iIgnoreValidity)
+            if (lValid || iIgnoreValidity)
             {
-                engCatalog.sets.Add(_setKey, engCollection);
+                lCatalog.sets.Add(_setKey, lCollection);
             }
         }
 
-        return engCatalog;
+        return lCatalog;
     }
 }
