@@ -18,13 +18,11 @@ namespace Utilities
         {
             get
             {
-                int index2 = this._convert(index);
-                return this._array[index2];
+                return this._array[this._convert(index)];
             }
             set
             {
-                int index2 = this._convert(index);
-                this._array[index2] = value;
+                this._array[this._convert(index)] = value;
             }
         }
 
