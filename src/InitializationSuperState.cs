@@ -81,11 +81,11 @@ public class InitializationSuperState : BaseGameSuperState
 		
 		GameObject splashPrefab = Resources.Load("Gui/Prorotype/Splash/Splash_Prefab") as GameObject;
 		
-		GameObject splashInstance = GameObject.Instantiate( splashPrefab ) as GameObject;
+		GameObject splashInstance = GameObject.Instantiate( splashPrefab );
 		
 		splashInstance.transform.parent = splashCamera.transform;
 		// Layer 5 is the only layer the splash camera renders (its culling mask is 1 << 5).
-		splashInstance.layer = 5;
+		splashInstance.layer = (int)Layers.GUI;
 		
 		splashInstance.transform.localScale = Vector3.one * 0.4210496f;
 		splashInstance.transform.localPosition = new Vector3(0f,0.04f,-0.13f);
@@ -104,7 +104,7 @@ public class InitializationSuperState : BaseGameSuperState
 		lNewCamera.clearFlags = CameraClearFlags.Depth;
 		lNewCamera.backgroundColor = new Color(0f,0f,0f,0f);
 		lNewCamera.orthographic = true;
-		lNewCamera.cullingMask = 1 << 5;
+		lNewCamera.cullingMask = 1 << (int)Layers.GUI;
 		lNewCamera.eventMask = 0;
 		lNewCamera.orthographicSize = 1f;
 		lNewCamera.farClipPlane = 1f;
@@ -119,7 +119,7 @@ public class InitializationSuperState : BaseGameSuperState
 	private void InitializeExceptionReporter()
 	{
 		GameObject lNewGameObject = new GameObject("Debug Exception Reporter");
-		ExceptionTracker lMonoBehFPS = lNewGameObject.AddComponent<ExceptionTracker>();
+		ExceptionTracker lExceptionTracker = lNewGameObject.AddComponent<ExceptionTracker>();
 	}
 	
 	private void InitializeGuiFPSCounter()
