@@ -39,9 +39,6 @@ public abstract class BaseGameSuperState
 		Initialized,
 		Running,
 		ShutDown,
-		/// <summary>
-		/// Used as an array length by callers, so new values must go above this one.
-		/// </summary>
 		StatesCount // Should be the last element
 	}
 }

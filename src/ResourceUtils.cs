@@ -86,7 +86,6 @@ public static class ResourceUtils {
     {
         // Create a new plane GameObject.
         GameObject lGameObject = new GameObject(iName);
-        // Assigning .mesh gives each object its own instance copy of the shared plane mesh.
         lGameObject.AddComponent<MeshFilter>().mesh = planeMesh;
 
         // Load the texture, where we take a stock material.
