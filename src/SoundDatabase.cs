@@ -113,11 +113,11 @@ public class SoundDatabase {
 			return;
 		}
 
-		foreach (AudioGroup iAudioGroup in iAudioGroups) {
-			foreach (AudioSubGroup iSubGroup in iAudioGroup.subGroups) {
-				foreach (String iClipName in iSubGroup.clipNames) {
-					if (!this.mAudioClipsDictionary.ContainsKey(iClipName)) {
-						Debug.LogError ("AudioGroup Validation error: " + iAudioGroup.name + "/" + iSubGroup + "/" + iClipName + " does not exist in Dictionary.");
+		foreach (AudioGroup audioGroup in iAudioGroups) {
+			foreach (AudioSubGroup subGroup in audioGroup.subGroups) {
+				foreach (String clipName in subGroup.clipNames) {
+					if (!this.mAudioClipsDictionary.ContainsKey(clipName)) {
+						Debug.LogError ("AudioGroup Validation error: " + audioGroup.name + "/" + subGroup + "/" + clipName + " does not exist in Dictionary.");
 					}
 				}
 			}
