@@ -183,9 +183,9 @@ public static class ProfileManager {
 				new ConfirmationPopup(iPopupCamera, TextManager.GetText("Popup_CloudSaveConfirmation"), ConfirmationOutcome);
 			};
 
-			string oldCloudMessage = TextManager.GetText("Popup_CloudSaveDifferent");
+			string differentCloudMessage = TextManager.GetText("Popup_CloudSaveDifferent");
 			string profileDescription = mConflictedProfile.GetPopupDescription();
-			string popupMessage = oldCloudMessage + profileDescription;
+			string popupMessage = differentCloudMessage + profileDescription;
 
 			new ConfirmationPopup(iPopupCamera, popupMessage, ConfirmationPopupDelegate);
 		}
