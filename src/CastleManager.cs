@@ -469,8 +469,7 @@ public static class CastleManager
     {
         // Counts nodes the player could build now: unlocked, not yet built, and affordable per
         // ShopManager.
-        var _count = mNodes.Count(_node => _node.isUnlocked && !_node.isBuilt && ShopManager.CheckCanPurchaseNode(_node));
-        return _count;
+        return mNodes.Count(_node => _node.isUnlocked && !_node.isBuilt && ShopManager.CheckCanPurchaseNode(_node));
     }
 
     /// <summary>

@@ -287,8 +287,7 @@ public class CharacterDatabase
 			}
 
 			// A direct cast is safe because LoadAll was filtered by type.
-			var result = Array.ConvertAll(loadedResources, item => (AnimationClip)item);
-			return result;
+			return Array.ConvertAll(loadedResources, item => (AnimationClip)item);
 		};
 
 		BaseAnimationsPlayer = loadBaseAnimations(locationPlayerBaseSet);

@@ -234,9 +234,7 @@ public static class TextManager
             return null;
         }
 
-        var fileContent = file.text;
-
-        return fileContent;
+        return file.text;
     }
 
     private static Stream GenerateStreamFromString(string iString)
