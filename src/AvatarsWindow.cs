@@ -167,7 +167,7 @@ public class AvatarsWindow : MenuWindow
 		private GameObject CreateRoot(GameObject iRoot, out BoxCollider OutCollider)
 		{
 			GameObject go = new GameObject("Slider Root");
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.parent = iRoot.transform;
 
 			OutCollider = go.AddComponent<BoxCollider>();
@@ -433,7 +433,7 @@ public class AvatarsWindow : MenuWindow
 			string textureLocation = "Gui/Prorotype/Menu Gui/AvatarSelection_SliderArrow";
 			GameObject arrow = ResourceUtils.AssemblePlaneGOFromTexture(textureLocation, ResourceUtils.MaterialType.GuiAlpha, "Arrow");
 			arrow.transform.parent = iRoot.transform;
-			arrow.layer = 5;
+			arrow.layer = Layer;
 			arrow.transform.localScale *= iScale;
 
 			outRenderer = arrow.GetComponent<MeshRenderer>();
@@ -630,7 +630,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Menu Gui/AvatarSelection_PurchasedBackground", ResourceUtils.MaterialType.Gui, "Avatar");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localScale = IconProportions;
 
 			outBoxCollider = go.AddComponent<BoxCollider>();
@@ -641,7 +641,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture(SelectedFrameTextureLocation, ResourceUtils.MaterialType.Gui, "Selected Frame");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localScale = Vector3.one * 1.01f;
 			go.transform.localPosition = new Vector3(0.0f, 0.1f, 0.005f);
 
@@ -659,7 +659,7 @@ public class AvatarsWindow : MenuWindow
 
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture(texture, ResourceUtils.MaterialType.GuiGrayScale, "Avatar Icon");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localScale = Vector3.one * 1.015f;
 			go.transform.localPosition = new Vector3(0.0f, 0.05f, 0.005f);
 
@@ -671,7 +671,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Menu Gui/AvatarSelection_PriceTagBackplate", ResourceUtils.MaterialType.Gui, "Avatar PriceTag");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localPosition = new Vector3(0.0f, -0.05f, 0.61f);
 			go.transform.localScale = new Vector3(0.9086125f, 0.2269698f, 0.2269698f);
 
@@ -780,7 +780,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			TextMesh textMesh = ResourceUtils.CreateTextMesh("Gui/Font/GOTHICB");
 			textMesh.name = "PriceTag Text";
-			textMesh.gameObject.layer = 5;
+			textMesh.gameObject.layer = Layer;
 			textMesh.transform.parent = iRoot.transform;
 
 			return textMesh;
@@ -789,7 +789,7 @@ public class AvatarsWindow : MenuWindow
 		private GameObject CreateCurrencyIcon(GameObject iRoot, string iTextureLocation)
 		{
 			GameObject going = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.Gui, "PriceTag CurrencyIcon");
-			going.layer = 5;
+			going.layer = Layer;
 			going.transform.parent = iRoot.transform;
 			going.transform.localScale *= 0.15f;
 			return going;
@@ -883,7 +883,7 @@ public class AvatarsWindow : MenuWindow
 
 		private GameObject CreateRoot(GameObject iRoot)
 		{
-			return new GameObject("Avatar Display Root") {layer = 5, transform = { parent = iRoot.transform }};
+			return new GameObject("Avatar Display Root") {layer = Layer, transform = { parent = iRoot.transform }};
 		}
 
 		protected Camera CreateAvatarCamera(GameObject iRoot)
@@ -897,7 +897,7 @@ public class AvatarsWindow : MenuWindow
 			camera.backgroundColor = new Color(0, 0, 0, 0);
 			camera.orthographic = true;
 			camera.orthographicSize = 1.0f;
-			camera.cullingMask = 1 << 5;
+			camera.cullingMask = 1 << Layer;
 			camera.eventMask = 0;
 			camera.farClipPlane = 10;
 			// A negative near plane also renders geometry behind the orthographic camera, so
@@ -998,10 +998,10 @@ public class AvatarsWindow : MenuWindow
 
 			avatarPrefab.transform.parent = mAvatarCamera.transform;
 			avatarPrefab.transform.localEulerAngles = AvatarCameraSpaceRotation;
-			avatarPrefab.layer = 5;
+			avatarPrefab.layer = Layer;
 			foreach (Transform child in avatarPrefab.transform)
 			{
-				child.gameObject.layer = 5;
+				child.gameObject.layer = Layer;
 			}
 			// Calling Update(1.0f) after Play advances the run animation at once, so the pose is
 			// set when the height is measured.
@@ -1245,14 +1245,14 @@ public class AvatarsWindow : MenuWindow
 		mLowerMenuTextBackplate = AssamblePlaneGameObject(mGuiCamera, mScale * 0.1f, "Gui/Prorotype/Shop Gui/GroupHeaderBackplate");
 
 		mUpperMenuTextTM = new TextMeshShadow();
-		mUpperMenuTextTM.layer = 5;
+		mUpperMenuTextTM.layer = Layer;
 		mUpperMenuTextTM.parent = mGuiCamera.transform;
 		mUpperMenuTextTM.anchor = TextAnchor.MiddleCenter;
 		mUpperMenuTextTM.localScale = new Vector3(0.016f, 0.016f, 0.016f) * mScale;
 		mUpperMenuTextTM.text = TextManager.GetText("CHOOSE_ZOMBIE");
 
 		mLowerMenuTextTM = new TextMeshShadow();
-		mLowerMenuTextTM.layer = 5;
+		mLowerMenuTextTM.layer = Layer;
 		mLowerMenuTextTM.parent = mGuiCamera.transform;
 		mLowerMenuTextTM.anchor = TextAnchor.MiddleCenter;
 		mLowerMenuTextTM.localScale = new Vector3(0.016f, 0.016f, 0.016f) * mScale;

@@ -220,7 +220,7 @@ public partial class CastleWindow : MenuWindow
         {
             var root = new GameObject { name = "Castle Slider" };
             root.transform.parent = iRoot.transform;
-            root.layer = 5;
+            root.layer = Layer;
 
             return root;
         }

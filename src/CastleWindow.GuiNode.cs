@@ -52,7 +52,7 @@ public partial class CastleWindow : MenuWindow
             mBackplate = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Castle Gui/NodeIcon_Background",
                                                                   ResourceUtils.MaterialType.GuiGrayScaleAlpha,
                                                                   "Gui Node");
-            mBackplate.layer = 5;
+            mBackplate.layer = Layer;
             mBackplate.transform.parent = mRoot.transform;
             mBackplate.transform.localPosition = Vector3.zero;
             // Size also sets the gap that links leave at each node, so changing it changes link
@@ -67,7 +67,7 @@ public partial class CastleWindow : MenuWindow
             nodeIcon = Resources.Load(iNode.menuIcon) as Texture2D;
             mIcon = ResourceUtils.AssemblePlaneGOFromTexture(nodeIcon, ResourceUtils.MaterialType.GuiGrayScaleAlpha,
                                                              "Gui Icon Node");
-            mIcon.layer = 5;
+            mIcon.layer = Layer;
             mIcon.transform.parent = mRoot.transform;
             mIcon.transform.localPosition = new Vector3(0.0047f, 0.0023f, -0.03f);
             mIcon.transform.localScale *= 0.3456f;
@@ -76,7 +76,7 @@ public partial class CastleWindow : MenuWindow
             mSelectionGlow =
                 ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Castle Gui/TempCastleIconSelectionGlow",
                                                          ResourceUtils.MaterialType.Gui, "Gui Node Selection Glow");
-            mSelectionGlow.layer = 5;
+            mSelectionGlow.layer = Layer;
             mSelectionGlow.transform.parent = mRoot.transform;
             mSelectionGlow.transform.localPosition = new Vector3(0, 0, -0.015f);
             mSelectionGlow.transform.localScale *= 0.29500002f;
@@ -210,7 +210,7 @@ public partial class CastleWindow : MenuWindow
             var linkTexture = Resources.Load("GUI/Prorotype/Castle Gui/Link Texture") as Texture2D;
 
             var root = new GameObject("Node Connection");
-            root.layer = 5;
+            root.layer = Layer;
             root.transform.parent = mRoot.transform;
             root.transform.localPosition = new Vector3(0, 0, 0.05f);
 
@@ -299,7 +299,7 @@ public partial class CastleWindow : MenuWindow
         {
             var root = new GameObject { name = "Gui Node" };
             root.transform.parent = iRoot.transform;
-            root.layer = 5;
+            root.layer = Layer;
 
             return root;
         }
@@ -316,7 +316,7 @@ public partial class CastleWindow : MenuWindow
                 textMesh = ResourceUtils.CreateTextMesh(iFontLocation);
             }
 
-            textMesh.gameObject.layer = 5;
+            textMesh.gameObject.layer = Layer;
             textMesh.transform.parent = iRoot.transform;
             textMesh.transform.localScale = Vector3.one * 0.0155f;
 

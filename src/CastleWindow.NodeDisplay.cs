@@ -50,7 +50,7 @@ public partial class CastleWindow : MenuWindow
             mNodeNameText.alignment = TextAlignment.Center;
             mNodeNameText.anchor = TextAnchor.MiddleCenter;
             mNodeNameText.transform.localScale = Vector3.one * 0.022f;
-            mNodeNameText.gameObject.layer = 5;
+            mNodeNameText.gameObject.layer = Layer;
 
             mNodeIconBackground = ResourceUtils.AssemblePlaneGOFromTexture(
                                                                            "Gui/Prorotype/Castle Gui/NodeIcon_Background",
@@ -59,14 +59,14 @@ public partial class CastleWindow : MenuWindow
                                                                            "Node Icon Display");
             mNodeIconBackground.transform.parent = mRoot.transform;
             mNodeIconBackground.transform.localScale = Vector3.one * 0.35f;
-            mNodeIconBackground.layer = 5;
+            mNodeIconBackground.layer = Layer;
             mNodeIconBackgroundRenderer = mNodeIconBackground.GetComponent<MeshRenderer>();
 
             mNodeIcon = ResourceUtils.AssemblePlaneGOFromTexture(
                 "Gui/Prorotype/Castle Gui/NodeIcons/CastleNodeIcon_CastleLv1",
                 ResourceUtils.MaterialType.GuiGrayScaleAlpha,
                 "Gui Icon Node");
-            mNodeIcon.layer = 5;
+            mNodeIcon.layer = Layer;
             mNodeIcon.transform.parent = mRoot.transform;
             mNodeIcon.transform.localScale = new Vector3(0.4555084f, 0.4555083f, 0.4555083f);
             mNodeIconRenderer = mNodeIcon.GetComponent<MeshRenderer>();
@@ -74,17 +74,17 @@ public partial class CastleWindow : MenuWindow
             mHeaderBackplate = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Shop Gui/GroupHeaderBackplate",
                                                                         ResourceUtils.MaterialType.Gui,
                                                                         "Header Backplate");
-            mHeaderBackplate.layer = 5;
+            mHeaderBackplate.layer = Layer;
             mHeaderBackplate.transform.parent = mRoot.transform;
 
             mHeaderText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-            mHeaderText.layer = 5;
+            mHeaderText.layer = Layer;
             mHeaderText.parent = mRoot.transform;
             mHeaderText.anchor = TextAnchor.MiddleCenter;
             mHeaderText.localScale = Vector3.one * 0.01f;
 
             mHeaderTextSuffix = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-            mHeaderTextSuffix.layer = 5;
+            mHeaderTextSuffix.layer = Layer;
             mHeaderTextSuffix.parent = mRoot.transform;
             mHeaderTextSuffix.anchor = TextAnchor.MiddleCenter;
             mHeaderTextSuffix.localScale = Vector3.one * 0.01f;
@@ -94,7 +94,7 @@ public partial class CastleWindow : MenuWindow
                                                                         "Gui Node");
             mCheckIndication.transform.localScale *= 0.19f;
             mCheckIndication.transform.localPosition = new Vector3(-0.0885f, -0.033f, -0.0224f);
-            mCheckIndication.layer = 5;
+            mCheckIndication.layer = Layer;
             mCheckIndication.transform.parent = mRoot.transform;
 
             UpdateGuiPositions();
@@ -305,7 +305,7 @@ public partial class CastleWindow : MenuWindow
                                   {
                                       parent = iRoot.transform
                                   },
-                                  layer = 5,
+                                  layer = Layer,
                               };
             return root;
         }

@@ -22,7 +22,7 @@ public class GuiFlyingKey
 		// is skewed right (-0.35 to 0.5), y is symmetric.
 		mCurvePointPosition = (iOriginalPosition + iTargetPosition) * 0.5f + new Vector3(UnityEngine.Random.Range(-0.35f, 0.5f), UnityEngine.Random.Range(-0.45f, 0.45f), 0);
 		mKeyGo = ResourceUtils.AssemblePlaneGOFromTexture(TextureLocation, ResourceUtils.MaterialType.GuiAlpha, "Gui Flying Key");
-		mKeyGo.layer = 5;
+		mKeyGo.layer = (int)Layers.GUI;
 		mKeyGo.transform.parent = mRoot.transform;
 		// Shrinks the plane built from the texture to GUI size; the result is kept as the base
 		// that the scale curve multiplies.

@@ -50,7 +50,7 @@ public class GuiRewardIcon
 				mIndicationIcon.transform.localScale *= iScale * 0.5f;
 				mIndicationIcon.transform.localPosition = new Vector3(-0.0885f, -0.033f, -0.0224f);
 			}
-			mIndicationIcon.layer = 5;
+			mIndicationIcon.layer = (int)Layers.GUI;
 			mIndicationIcon.transform.parent = mRoot.transform;
 		}
 	}
@@ -137,7 +137,7 @@ public class GuiRewardIcon
 	{
 		return new GameObject("Gui Reward Icon")
 		{
-			layer = 5,
+			layer = (int)Layers.GUI,
 			transform = { parent = iRoot.transform }
 		};
 	}
@@ -145,7 +145,7 @@ public class GuiRewardIcon
 	private GameObject LoadIcon(GameObject iRoot, NodeEffect iEffect, float iScale, bool iAlphaShader, out MeshRenderer outMeshRenderer)
 	{
 		GameObject gameObject = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTexture(iEffect), (!iAlphaShader) ? ResourceUtils.MaterialType.Gui : ResourceUtils.MaterialType.GuiAlpha, "Gui Price Icon Backpalte");
-		gameObject.layer = 5;
+		gameObject.layer = (int)Layers.GUI;
 		gameObject.transform.parent = iRoot.transform;
 		gameObject.transform.localPosition = Vector3.zero;
 		gameObject.transform.localScale *= iScale;

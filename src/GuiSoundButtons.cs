@@ -174,7 +174,7 @@ public class GuiSoundButtons
     {
         return new GameObject("Sound Buttons Root")
         {
-            layer = 5,
+            layer = Layer,
             transform =
             {
                 parent = iRoot.transform,

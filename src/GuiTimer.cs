@@ -62,7 +62,7 @@ public class GuiTimer
 		mFrameBackplate = ResourceUtils.AssemblePlaneGOFromTexture(FrameTextureLocation, ResourceUtils.MaterialType.Gui, "Timer Frame Backplate");
 		mFrameBackplate.transform.parent = mRoot.transform;
 		mFrameBackplate.transform.localScale *= 0.115f;
-		mFrameBackplate.layer = 5;
+		mFrameBackplate.layer = (int)Layers.GUI;
 		mFrameRenderer = mFrameBackplate.GetComponent<MeshRenderer>();
 
 		mTextMesh = CreateTextMesh();
@@ -176,7 +176,7 @@ public class GuiTimer
 			{
 				parent = iRoot.transform
 			},
-			layer = 5
+			layer = (int)Layers.GUI
 		};
 	}
 
@@ -191,7 +191,7 @@ public class GuiTimer
 		{
 			tMesh = ResourceUtils.CreateTextMesh(iFountLocation);
 		}
-		tMesh.gameObject.layer = 5;
+		tMesh.gameObject.layer = (int)Layers.GUI;
 		tMesh.transform.parent = mRoot.transform;
 		tMesh.transform.localScale = Vector3.one * 0.0155f;
 		tMesh.alignment = TextAlignment.Center;

@@ -128,7 +128,7 @@ using UnityEngine;
         private GameObject CreateRoot()
         {
             var wRoot = new GameObject("Main Menu Root");
-            wRoot.layer = 5;
+            wRoot.layer = (int)Layers.GUI;
 
             return wRoot;
         }

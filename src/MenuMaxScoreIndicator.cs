@@ -15,11 +15,11 @@ using UnityEngine;
 			                                    ResourceUtils.MaterialType.Gui, "Gui Score Backplate");
 			
 			mBackplate.transform.parent = iGuiCamera.transform;
-			mBackplate.layer = 5;
+			mBackplate.layer = (int)Layers.GUI;
 			mBackplate.transform.localScale *= 0.095f;
 
 			mMultiplier = new GuiScoreMultiplier("Gui/Font/GOTHICB HiRes");
-			mMultiplier.layer = 5;
+			mMultiplier.layer = (int)Layers.GUI;
 			mMultiplier.parent = mGuiCamera.transform;
 			mMultiplier.localScale = Vector3.one * 0.012f;
 			mMultiplier.backOffset *= 0.7f;
@@ -81,7 +81,7 @@ using UnityEngine;
 		private TextMesh CreateTextMesh(GameObject iRoot)
 		{
 	        var wTextMesh = ResourceUtils.CreateTextMesh("Gui/Font/GOTHICB");
-	        wTextMesh.gameObject.layer = 5;
+	        wTextMesh.gameObject.layer = (int)Layers.GUI;
 	        wTextMesh.transform.parent = iRoot.transform;
 	        wTextMesh.transform.localScale = Vector3.one * 0.0155f;
 	        wTextMesh.text = "0";

@@ -140,7 +140,7 @@ public abstract class MenuWindow
         lCamera.backgroundColor      = new Color(0, 0, 0, 0);
         lCamera.orthographic         = true;
         // Matches Layer (5), so these cameras render only the GUI objects built here.
-        lCamera.cullingMask          = 1 << 5; //gui layer
+        lCamera.cullingMask          = 1 << Layer; //gui layer
         lCamera.eventMask            = 0;
         lCamera.orthographicSize     = 1.0f;
         lCamera.farClipPlane         = 1;

@@ -30,14 +30,14 @@ public class SuggestionPopup : GuiPopup
         var lSuggestionStrategy = SuggestionStrategy.CreateStrategy( iPrice, iInRunSuggestion );
 
         mHeaderText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mHeaderText.layer = 5;
+        mHeaderText.layer = Layer;
         mHeaderText.parent = mRoot.transform;
         mHeaderText.localScale = Vector3.one * 0.010f;
         mHeaderText.anchor = TextAnchor.MiddleCenter;
         mHeaderText.text = "Get More:";
 
         mDescriptionText = new TextMeshShadow();
-        mDescriptionText.layer = 5;
+        mDescriptionText.layer = Layer;
         mDescriptionText.parent = mRoot.transform;
         mDescriptionText.localScale = Vector3.one * 0.012f;
         mDescriptionText.anchor = TextAnchor.MiddleCenter;
@@ -197,11 +197,11 @@ public class SuggestionPopup : GuiPopup
             suggestionAction = iSuggestionAction;
 
             mRoot = new GameObject( "Suggesting Action Root" );
-            mRoot.layer = 5;
+            mRoot.layer = Layer;
             mRoot.transform.parent = iRoot.transform;
 
             mDescriptionText = new TextMeshShadow();
-            mDescriptionText.layer = 5;
+            mDescriptionText.layer = Layer;
             mDescriptionText.parent = mRoot.transform;
             mDescriptionText.localScale = Vector3.one * 0.011f;
             mDescriptionText.anchor = TextAnchor.MiddleLeft;
@@ -214,7 +214,7 @@ public class SuggestionPopup : GuiPopup
                 new TextElement( iSuggestionAction.actionText ) { scale =  0.0123f } );
 
             mSeparator = ResourceUtils.AssemblePlaneGOFromTexture( "Gui/Prorotype/Popup Gui/Suggestion_Separator", ResourceUtils.MaterialType.Gui, "Suggestion Separator" );
-            mSeparator.layer = 5;
+            mSeparator.layer = Layer;
             mSeparator.transform.parent = mRoot.transform;
             mSeparator.transform.localScale = new Vector3( 0.8f, 0.015f, 0.01f );
             
@@ -279,7 +279,7 @@ public class SuggestionPopup : GuiPopup
         public SuggestingActionDebugResource( GameObject iRoot, SuggestionDebugResourceDisplay iSuggestionAction ) : base( iRoot, iSuggestionAction )
         {
             mCurrentResText = new TextMeshShadow();
-            mCurrentResText.layer = 5;
+            mCurrentResText.layer = Layer;
             mCurrentResText.parent = mRoot.transform;
             mCurrentResText.localScale = Vector3.one * 0.011f;
             mCurrentResText.anchor = TextAnchor.MiddleLeft;
@@ -335,7 +335,7 @@ public class SuggestionPopup : GuiPopup
             mCurrentResText.text = "Avalible:\n" + lPlayerResValue;
 
             mRequiedResText = new TextMeshShadow();
-            mRequiedResText.layer = 5;
+            mRequiedResText.layer = Layer;
             mRequiedResText.parent = mRoot.transform;
             mRequiedResText.localScale = Vector3.one * 0.011f;
             mRequiedResText.anchor = TextAnchor.MiddleLeft;
@@ -344,7 +344,7 @@ public class SuggestionPopup : GuiPopup
             mRequiedResText.color = new Color32( 255, 200, 200, 255 );
 
             mLastSessionResText = new TextMeshShadow();
-            mLastSessionResText.layer = 5;
+            mLastSessionResText.layer = Layer;
             mLastSessionResText.parent = mRoot.transform;
             mLastSessionResText.localScale = Vector3.one * 0.011f;
             mLastSessionResText.anchor = TextAnchor.MiddleLeft;
