@@ -103,12 +103,12 @@ public class CastleNoResourcesPopup : GuiPopup
 
         // Viewport corners (0,0) and (1,1) give the visible world width and height at the camera's
         // plane.
-        Vector3 leftTopViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));
-        Vector3 rightDownViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 1, 0));
-        float width = Mathf.Abs(leftTopViewportPoint.x - rightDownViewportPoint.x);
+        Vector3 bottomLeftViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));
+        Vector3 topRightViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 1, 0));
+        float width = Mathf.Abs(bottomLeftViewportPoint.x - topRightViewportPoint.x);
        
         // The backplate spans the full screen width and 45% of the screen height.
-        Vector2 backPlateSize = new Vector2(width, Mathf.Abs(leftTopViewportPoint.y - rightDownViewportPoint.y) * 0.45f);
+        Vector2 backPlateSize = new Vector2(width, Mathf.Abs(bottomLeftViewportPoint.y - topRightViewportPoint.y) * 0.45f);
 
         mBackplate.transform.position = backPlateSize * 0.5f;
         mBackplate.transform.position += new Vector3(0, 0, -0.5f);

@@ -38,9 +38,9 @@ public class ConfirmationPopup : GuiPopup
     {
         base.UpdateGuiPositions();
 
-        Vector3 leftTopViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));
-        Vector3 rightDownViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 1, 0));
-        float width = Mathf.Abs(leftTopViewportPoint.x - rightDownViewportPoint.x);
+        Vector3 bottomLeftViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));
+        Vector3 topRightViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 1, 0));
+        float width = Mathf.Abs(bottomLeftViewportPoint.x - topRightViewportPoint.x);
 
         // The message is positioned first so its renderer bounds reflect its current size before
         // shrinking.

@@ -163,14 +163,14 @@ public abstract class GuiPopup
 
     private void UpdateBackgroundScale()
     {
-        Vector3 leftTopViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));        
+        Vector3 bottomLeftViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));        
 
         if(mBackground != null)
         {
             // The bottom-left viewport corner is negative half the screen size, so 2.01 times it
             // covers the whole screen with a small overlap; y goes into z for the plane's
             // orientation.
-            mBackground.transform.localScale = new Vector3(leftTopViewportPoint.x, 0, leftTopViewportPoint.y) * 2.01f;
+            mBackground.transform.localScale = new Vector3(bottomLeftViewportPoint.x, 0, bottomLeftViewportPoint.y) * 2.01f;
         }
     }
 

@@ -58,11 +58,11 @@ public class NotificationPopup : GuiPopup
     {
         base.UpdateGuiPositions();
 
-        Vector3 leftTopViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));
-        Vector3 rightDownViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 1, 0));
-        float width = Mathf.Abs(leftTopViewportPoint.x - rightDownViewportPoint.x);
+        Vector3 bottomLeftViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));
+        Vector3 topRightViewportPoint = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 1, 0));
+        float width = Mathf.Abs(bottomLeftViewportPoint.x - topRightViewportPoint.x);
 
-        Vector2 backPlateSize = new Vector2(width, Mathf.Abs(leftTopViewportPoint.y - rightDownViewportPoint.y) * backplateHeight);
+        Vector2 backPlateSize = new Vector2(width, Mathf.Abs(bottomLeftViewportPoint.y - topRightViewportPoint.y) * backplateHeight);
 
         mBackplate.transform.position = backPlateSize * 0.5f;
         mBackplate.transform.position += new Vector3(0, 0, -0.5f);

@@ -51,12 +51,12 @@ public class ShopPlaceholderPopup : GuiPopup
 	{
 		base.UpdateGuiPositions();
 
-		Vector3 lViewPortTopLeftPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 0.0f, 0.0f,0.0f ) );
-		Vector3 lViewPortBottomRightPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 1.0f, 1.0f,0.0f ) );
-		float lViewPortWidth = Mathf.Abs( lViewPortTopLeftPos.x - lViewPortBottomRightPos.x );
+		Vector3 lViewPortBottomLeftPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 0.0f, 0.0f,0.0f ) );
+		Vector3 lViewPortTopRightPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 1.0f, 1.0f,0.0f ) );
+		float lViewPortWidth = Mathf.Abs( lViewPortBottomLeftPos.x - lViewPortTopRightPos.x );
 		// Backplate spans the full viewport width and 45% of its height; for a 10 by 6 world-unit
 		// view that is 10 by 2.7.
-		Vector2 lBackplaneSize = new Vector2( lViewPortWidth, Mathf.Abs( lViewPortTopLeftPos.y - lViewPortBottomRightPos.y ) * 0.45f );
+		Vector2 lBackplaneSize = new Vector2( lViewPortWidth, Mathf.Abs( lViewPortBottomLeftPos.y - lViewPortTopRightPos.y ) * 0.45f );
 		
 		mBackplate.transform.position = lBackplaneSize * 0.5f;
 		mBackplate.transform.position += new Vector3( 0.0f, 0.0f, - 0.5f );

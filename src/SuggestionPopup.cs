@@ -70,9 +70,9 @@ public class SuggestionPopup : GuiPopup
 	{
 		base.UpdateGuiPositions();
 
-        Vector3 lViewPortTopLeftPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 0.0f, 0.0f,0.0f ) );
-        Vector3 lViewPortBottomRightPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 1.0f, 1.0f,0.0f ) );
-        float lViewPortWidth = Mathf.Abs( lViewPortTopLeftPos.x - lViewPortBottomRightPos.x );
+        Vector3 lViewPortBottomLeftPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 0.0f, 0.0f,0.0f ) );
+        Vector3 lViewPortTopRightPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 1.0f, 1.0f,0.0f ) );
+        float lViewPortWidth = Mathf.Abs( lViewPortBottomLeftPos.x - lViewPortTopRightPos.x );
 
 		// Layout is built top-down from y = 0 with a running pointer that only decreases;
 		// everything is re-centred on y = 0 once the total height is known.

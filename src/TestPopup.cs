@@ -28,11 +28,11 @@ public class TestPopup : GuiPopup
 	{
 		base.UpdateGuiPositions();
 
-		Vector3 lViewPortTopLeftPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 0.0f, 0.0f,0.0f ) );
-		Vector3 lViewPortBottomRightPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 1.0f, 1.0f,0.0f ) );
-		float lViewPortWidth = Mathf.Abs( lViewPortTopLeftPos.x - lViewPortBottomRightPos.x );
+		Vector3 lViewPortBottomLeftPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 0.0f, 0.0f,0.0f ) );
+		Vector3 lViewPortTopRightPos = mGuiCamera.ViewportToWorldPoint( new Vector3( 1.0f, 1.0f,0.0f ) );
+		float lViewPortWidth = Mathf.Abs( lViewPortBottomLeftPos.x - lViewPortTopRightPos.x );
 		// Backplate is 30% of the viewport in both directions.
-		Vector2 lViewPortSize = new Vector2( lViewPortWidth, Mathf.Abs( lViewPortTopLeftPos.y - lViewPortBottomRightPos.y ) ) * 0.3f;
+		Vector2 lViewPortSize = new Vector2( lViewPortWidth, Mathf.Abs( lViewPortBottomLeftPos.y - lViewPortTopRightPos.y ) ) * 0.3f;
 		
 		mBackplate.transform.position = lViewPortSize * 0.5f;
 		mBackplate.transform.position += new Vector3( 0.0f, 0.0f, - 0.5f );
