@@ -142,8 +142,8 @@ public class AvatarsWindow : MenuWindow
 		{
 			if (mIcons != null && mIcons.Length > 0)
 			{
-				foreach (var iIcon in mIcons)
-					iIcon.Destroy();
+				foreach (var icon in mIcons)
+					icon.Destroy();
 
 				mIcons = null;
 			}
@@ -1508,11 +1508,11 @@ public class AvatarsWindow : MenuWindow
 
 		if (avatarStatus == AvatarStatus.RequireCastleUpgrade && mStateSwitch != null)
 		{
-			string iTargetUpgrade = selectedCharacterData.castleUpgradeName;
+			string targetUpgrade = selectedCharacterData.castleUpgradeName;
 			mStateSwitch(MainMenuGui.State.Castle);
 			// The state is switched to the castle window before asking it to focus the upgrade
 			// that unlocks this avatar.
-			mCastleWindow.TryFocusNode(iTargetUpgrade);
+			mCastleWindow.TryFocusNode(targetUpgrade);
 		}
 
 		// This refreshes the button for whatever status resulted from the press.

@@ -45,15 +45,15 @@ public class ConfirmationPopup : GuiPopup
         // The message is positioned first so its renderer bounds reflect its current size before
         // shrinking.
         mMessageText.transform.position = new Vector3(0, 0, -0.6f);
-        var iBounds = mMessageText.GetComponent<MeshRenderer>().bounds;
+        var messageBounds = mMessageText.GetComponent<MeshRenderer>().bounds;
         // A zero-width message, such as empty text, is left unscaled to avoid dividing by zero.
-        if (Mathf.Abs(iBounds.size.x) > 0f)
+        if (Mathf.Abs(messageBounds.size.x) > 0f)
         {
             // Text wider than the screen minus a 0.1 margin is scaled down uniformly; a 3.0-wide
             // text on a 2.0-wide screen is scaled by 1.9 / 3.0.
-            if (iBounds.size.x > width - 0.1f)
+            if (messageBounds.size.x > width - 0.1f)
             {
-                var difference = (width - 0.1f) / iBounds.size.x;
+                var difference = (width - 0.1f) / messageBounds.size.x;
                 mMessageText.transform.localScale *= difference;
             }
         }

@@ -46,7 +46,7 @@ public class DebugChallangesWindow : MenuWindow
         mChallengeDisplayGO.AddComponent<DebugGui_ChallengeDisplay>().DisplayChallenges(CommonObjects.challengeController.activeChallenges);
         // The display is moved up by 20% of the screen height. For example, at 1080 px tall that
         // is -216 px.
-        mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().iPixelPosModifier = new Vector2(0, -(Screen.height * 0.2f));
+        mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().mPixelPosModifier = new Vector2(0, -(Screen.height * 0.2f));
         mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().menuMode = true;
         // Back in the display goes to the main menu state.
         mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().SwitchToMainWindow = () => { mStateSwitch(MainMenuGui.State.Main); };

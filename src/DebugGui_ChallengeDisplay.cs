@@ -13,7 +13,7 @@ public class DebugGui_ChallengeDisplay : MonoBehaviour
 
 	public Action SwitchToMainWindow;
 
-	public Vector2 iPixelPosModifier = Vector2.zero;
+	public Vector2 mPixelPosModifier = Vector2.zero;
 
 	private void OnGUI()
 	{
@@ -22,8 +22,8 @@ public class DebugGui_ChallengeDisplay : MonoBehaviour
 
 		// Centres the title and rows as a block of 50-pixel rows; with 4 rows on a 1080-high
 		// screen the top is 540 - 100 = 440.
-		int lYPos = (int)iPixelPosModifier.y + (Mathf.FloorToInt(Screen.height * 0.5f - mChallengesStrings.Length * 50 * 0.5f));
-		int lXPos = (int)iPixelPosModifier.x + Mathf.FloorToInt(Screen.width * 0.5f - 250);
+		int lYPos = (int)mPixelPosModifier.y + (Mathf.FloorToInt(Screen.height * 0.5f - mChallengesStrings.Length * 50 * 0.5f));
+		int lXPos = (int)mPixelPosModifier.x + Mathf.FloorToInt(Screen.width * 0.5f - 250);
 
 		// The shared box style is changed for this draw and put back after, so other IMGUI code
 		// keeps its font and alignment.

@@ -40,17 +40,17 @@ public class Debug_NetworkStatusGui : MonoBehaviour
             GUI.skin.box.alignment = TextAnchor.MiddleLeft;
             GUI.skin.box.fontSize = 15;
 
-            Network.Api.Data.EventData _EventData = ProfileManager.profile.eventData;
+            Network.Api.Data.EventData lEventData = ProfileManager.profile.eventData;
 
             GUI.Box(new Rect(lXpos, lYpos, lWSpace, 46*4), "Event Data:\n"
-                + "ID: " + _EventData.id + "\n"
-                + "Name: " + _EventData.name + "\n"
-                + "Type: " + _EventData.type + "\n"
-                + "Target Value: " + _EventData.eventTargetContribution + "\n"
-                + "Accumulated Value: " + _EventData.eventAccumulatedContribution + "\n\n"
-                + "Key: " + _EventData.contributorKey + "\n"
-                + "Player Local Contribution: " + _EventData.localContribution + "\n"
-                + "Player Server Contribution: " + _EventData.serverContribution);
+                + "ID: " + lEventData.id + "\n"
+                + "Name: " + lEventData.name + "\n"
+                + "Type: " + lEventData.type + "\n"
+                + "Target Value: " + lEventData.eventTargetContribution + "\n"
+                + "Accumulated Value: " + lEventData.eventAccumulatedContribution + "\n\n"
+                + "Key: " + lEventData.contributorKey + "\n"
+                + "Player Local Contribution: " + lEventData.localContribution + "\n"
+                + "Player Server Contribution: " + lEventData.serverContribution);
 
             // Moves down six row heights though the box is four high, which leaves a gap before
             // the save button.

@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class GuiFlyingKey
 {
-	public GuiFlyingKey(GameObject mRoot, Vector3 iOriginalPosition, Vector3 iTargetPosition)
+	public GuiFlyingKey(GameObject iRoot, Vector3 iOriginalPosition, Vector3 iTargetPosition)
 	{
 		// The scale curve is static, so it is loaded once and shared by every flying key.
 		if(mScaleAnimation == null)
@@ -23,7 +23,7 @@ public class GuiFlyingKey
 		mCurvePointPosition = (iOriginalPosition + iTargetPosition) * 0.5f + new Vector3(UnityEngine.Random.Range(-0.35f, 0.5f), UnityEngine.Random.Range(-0.45f, 0.45f), 0);
 		mKeyGo = ResourceUtils.AssemblePlaneGOFromTexture(TextureLocation, ResourceUtils.MaterialType.GuiAlpha, "Gui Flying Key");
 		mKeyGo.layer = (int)Layers.GUI;
-		mKeyGo.transform.parent = mRoot.transform;
+		mKeyGo.transform.parent = iRoot.transform;
 		// Shrinks the plane built from the texture to GUI size; the result is kept as the base
 		// that the scale curve multiplies.
 		mKeyGo.transform.localScale *= 0.11f;
@@ -44,14 +44,14 @@ public class GuiFlyingKey
 		{
 			// Alpha is clamped to 0..1 and the shader is only touched when the clamped value
 			// changes.
-			float iValue = Mathf.Clamp01(value);
-			if(mTransparency == iValue)
+			float wValue = Mathf.Clamp01(value);
+			if(mTransparency == wValue)
 			{
 				return;
 			}
 			
-			mTransparency = iValue;
-			mKeyRenderer.material.SetFloat("_Alpha", iValue);			
+			mTransparency = wValue;
+			mKeyRenderer.material.SetFloat("_Alpha", wValue);			
 		}
 	}
 	

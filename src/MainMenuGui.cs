@@ -63,9 +63,9 @@ using UnityEngine;
             
             // Initial layout of all windows, including hidden ones, so they are in place when
             // first shown.
-            foreach (var iWindow in mMenuWindows)
+            foreach (var wWindow in mMenuWindows)
             {
-                iWindow.UpdateGuiPositions();
+                wWindow.UpdateGuiPositions();
             }
 
             mLastScreenSize = new Vector2(Screen.width, Screen.height);
@@ -141,9 +141,9 @@ using UnityEngine;
             {
                 mUpdateGuiElementsPositions = false;
 
-                foreach (var iWindow in mMenuWindows)
+                foreach (var wWindow in mMenuWindows)
                 {
-                    iWindow.UpdateGuiPositions();
+                    wWindow.UpdateGuiPositions();
                 }
             }
 
@@ -162,9 +162,9 @@ using UnityEngine;
 
         private void OnDisable()
         {
-            foreach (var iWindow in mMenuWindows)
+            foreach (var wWindow in mMenuWindows)
             {
-                iWindow.enable = false;
+                wWindow.enable = false;
             }
 
             mRoot.SetActive(false);
@@ -183,9 +183,9 @@ using UnityEngine;
         private void OnStateChange(State iState)
         {
             // Every window is switched off first, so only the target window ends up enabled.
-            foreach (var iWindow in mMenuWindows)
+            foreach (var wWindow in mMenuWindows)
             {
-                iWindow.enable = false;
+                wWindow.enable = false;
             }
 
             if(iState == State.Main)

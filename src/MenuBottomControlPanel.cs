@@ -229,14 +229,14 @@ using UnityEngine;
 				Debug.LogError("RunGui: Unable to load Button texture at " + iTextureLocation);
 			}
 
-			var iButton = new GuiButton(iCamera.gameObject, null)
+			var wButton = new GuiButton(iCamera.gameObject, null)
 			{
 				texture = wTexture,
 				size = iSize,
 				layer = Layer,
 			};
-			iButton.ApplyTextureProportionalSize();
-			return iButton;
+			wButton.ApplyTextureProportionalSize();
+			return wButton;
 		}
 
 		private readonly Camera mCamera;

@@ -645,7 +645,7 @@ public class MenuEnvironment
         return iZombieTables[castleSpriteLevel];
     }
 
-    private GameObject LoadBallGlow(GameObject iRoot, out MeshRenderer iIgorBallRenderer)
+    private GameObject LoadBallGlow(GameObject iRoot, out MeshRenderer outBallGlowRenderer)
     {
         GameObject glowPlane = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Popup Gui/RewardGlow_1", ResourceUtils.MaterialType.GuiColorAlpha, "Reward Glow");
         glowPlane.transform.parent = iRoot.transform;
@@ -653,10 +653,10 @@ public class MenuEnvironment
         glowPlane.transform.position = new Vector3(0.03f, -0.02f, 0f);
         glowPlane.transform.localScale = Vector3.one * 0.2f;
 
-        iIgorBallRenderer = glowPlane.GetComponent<MeshRenderer>() as MeshRenderer;
+        outBallGlowRenderer = glowPlane.GetComponent<MeshRenderer>() as MeshRenderer;
 
         // Set color
-        iIgorBallRenderer.material.SetColor("_Color", new Color32(174, 238, 255, 255));
+        outBallGlowRenderer.material.SetColor("_Color", new Color32(174, 238, 255, 255));
 
         return glowPlane;
     }
@@ -806,17 +806,17 @@ public class MenuEnvironment
         return skyDome;
     }
 
-    private GameObject LoadIgorBallAsCoin(GameObject iRoot, out MeshRenderer iIgorBallRenderer)
+    private GameObject LoadIgorBallAsCoin(GameObject iRoot, out MeshRenderer outIgorBallRenderer)
     {
         // The ball is drawn with a coin object, scaled to 0.3 and with its wind and shininess
         // overridden.
         var igorBallCoin = Coin.Create(iRoot);
 
-        iIgorBallRenderer = igorBallCoin.GetComponent<MeshRenderer>();
+        outIgorBallRenderer = igorBallCoin.GetComponent<MeshRenderer>();
 
         // Set wind
-        iIgorBallRenderer.material.SetVector("_Wind", new Vector4(0.25f, -0.05f, 0f, 1f));
-        iIgorBallRenderer.material.SetFloat("_Shininess", 0.0011f);
+        outIgorBallRenderer.material.SetVector("_Wind", new Vector4(0.25f, -0.05f, 0f, 1f));
+        outIgorBallRenderer.material.SetFloat("_Shininess", 0.0011f);
 
         igorBallCoin.gameObject.transform.localScale = Vector3.one * 0.3f;
 

@@ -316,8 +316,8 @@ public class ShopWindow : MenuWindow
             if (!mSliderDrag) { return; }
             // The offset is the current ray's y minus the last one. Dragging up gives a positive
             // offset and raises the list; the clamp in sliderShift keeps it inside the content.
-            var iScreenYOffset = -(mLastDragPosition.y - iRay.origin.y);
-            sliderShift += iScreenYOffset;
+            var screenYOffset = -(mLastDragPosition.y - iRay.origin.y);
+            sliderShift += screenYOffset;
             mLastDragPosition = iRay.origin;
             UpdateIconPositions();
         }
@@ -328,8 +328,8 @@ public class ShopWindow : MenuWindow
             mSliderDrag = false;
             // The fling speed is the movement since the last drag event, applied once per frame in
             // Update. Units are world units per frame, not per second.
-            var iScreenYOffset = -(mLastDragPosition.y - iRay.origin.y);
-            mSliderDragInertia = iScreenYOffset;
+            var screenYOffset = -(mLastDragPosition.y - iRay.origin.y);
+            mSliderDragInertia = screenYOffset;
         }
 
         public ShopItem OnInputClick(Ray iRay)
