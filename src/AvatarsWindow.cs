@@ -281,23 +281,23 @@ public class AvatarsWindow : MenuWindow
 		public void UpdateIconPositions()
 		{
 			float leftMargin = -mWidth * 0.5f;
-			float sShiftValue = 0.0f;
+			float shiftValue = 0.0f;
 			if (!mSliderShiftDisabled)
 			{
-				sShiftValue = sliderShift;
+				shiftValue = sliderShift;
 			}
 			else
 			{
-				sShiftValue = mDisabledSliderOffset;
+				shiftValue = mDisabledSliderOffset;
 			}
 
 			// This is the offset from the strip's left edge to the centre of the first icon: half
 			// an icon width plus one gap.
-			float spaceBetweenIcons = mIconWidth * 0.5f + SpaceBetweenIcons;
+			float firstIconOffset = mIconWidth * 0.5f + SpaceBetweenIcons;
 			for (int i = 0; i < mIcons.Length; i++)
 			{
 				float iconPosition = (mIconWidth + SpaceBetweenIcons) * i;
-				mIcons[i].position = new Vector3(leftMargin + spaceBetweenIcons + iconPosition + sShiftValue, mYPosition - mIconHeight * 0.5f, -0.2f);
+				mIcons[i].position = new Vector3(leftMargin + firstIconOffset + iconPosition + shiftValue, mYPosition - mIconHeight * 0.5f, -0.2f);
 			}
 
 			UpdateArrowIndicators();
@@ -788,11 +788,11 @@ public class AvatarsWindow : MenuWindow
 
 		private GameObject CreateCurrencyIcon(GameObject iRoot, string iTextureLocation)
 		{
-			GameObject going = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.Gui, "PriceTag CurrencyIcon");
-			going.layer = Layer;
-			going.transform.parent = iRoot.transform;
-			going.transform.localScale *= 0.15f;
-			return going;
+			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.Gui, "PriceTag CurrencyIcon");
+			go.layer = Layer;
+			go.transform.parent = iRoot.transform;
+			go.transform.localScale *= 0.15f;
+			return go;
 		}
 	}
 
@@ -1024,18 +1024,16 @@ public class AvatarsWindow : MenuWindow
 
 			iAvatar.transform.position = mAvatarCamera.ViewportToWorldPoint(AvatarViewportSpacePosition);
 
-			// Despite the names, minYPoint collects the highest point and maxYPoint the lowest,
-			// because ScanTransformHierarchy takes its parameters in the order highest, lowest.
-			float minYPoint = float.NegativeInfinity;
-			float maxYPoint = float.PositiveInfinity;
-			ScanTransformHierarchy(iAvatar.transform, ref minYPoint, ref maxYPoint);
+			float highestYPoint = float.NegativeInfinity;
+			float lowestYPoint = float.PositiveInfinity;
+			ScanTransformHierarchy(iAvatar.transform, ref highestYPoint, ref lowestYPoint);
 
 			// Subtracting the camera's offset brings the heights back towards the origin. Only
 			// their difference is used, so the height is taken from transform pivots, not mesh
 			// bounds.
-			minYPoint -= AvatarCameraWorldSpacePosition.y;
-			maxYPoint -= AvatarCameraWorldSpacePosition.y;
-			float avatarSize = Mathf.Abs(minYPoint - maxYPoint);
+			highestYPoint -= AvatarCameraWorldSpacePosition.y;
+			lowestYPoint -= AvatarCameraWorldSpacePosition.y;
+			float avatarSize = Mathf.Abs(highestYPoint - lowestYPoint);
 			float requiredSpace = Mathf.Abs( iUpperYBound - iLowerYBound );
 			// The model is scaled so its pivot span fits between the bounds, then shrunk by 0.75
 			// for players or 0.85 for monsters. Example: a span of 2 and free space of 1 give 0.5,

@@ -23,7 +23,7 @@ public partial class CastleWindow : MenuWindow
 
         public CastleSlider(GameObject iRoot)
         {
-            mRoot = CreateCamera(iRoot);
+            mRoot = CreateRoot(iRoot);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ public partial class CastleWindow : MenuWindow
             return node;
         }
 
-        private GameObject CreateCamera(GameObject iRoot)
+        private GameObject CreateRoot(GameObject iRoot)
         {
             var root = new GameObject { name = "Castle Slider" };
             root.transform.parent = iRoot.transform;

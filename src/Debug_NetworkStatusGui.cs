@@ -20,8 +20,8 @@ public class Debug_NetworkStatusGui : MonoBehaviour
         GUI.skin.box.alignment = TextAnchor.MiddleCenter;
         GUI.skin.box.fontSize = 25;
 
-        string lIsTimeVerified = (NetworkController.isNetworkVerified) ? "<color=green>Online</color>" : "<color=red>Offline</color>";
-        GUI.Box(new Rect(lXpos, lYpos, lWSpace, 46), "Network Status: " + lIsTimeVerified);
+        string lNetworkStatus = (NetworkController.isNetworkVerified) ? "<color=green>Online</color>" : "<color=red>Offline</color>";
+        GUI.Box(new Rect(lXpos, lYpos, lWSpace, 46), "Network Status: " + lNetworkStatus);
 
         lYpos += 46 + 5;
         GUI.skin.box.fontSize = 18;

@@ -151,8 +151,8 @@ public class GuiComplexButton
 
 	private GuiButton AssembleButton(GameObject iRoot, ButtonTexture iTextureType, float iSize)
 	{
-		string textureType = GetButtonTexture(iTextureType);
-		Texture2D texture = ResourceUtils.LoadTexture(textureType);
+		string textureLocation = GetButtonTexture(iTextureType);
+		Texture2D texture = ResourceUtils.LoadTexture(textureLocation);
 
 		GuiButton button = new GuiButton(iRoot);
 		button.material = ResourceUtils.LoadMaterial(ResourceUtils.MaterialType.GuiAlpha);

@@ -144,46 +144,46 @@ public class GuiRewardIcon
 
 	private GameObject LoadIcon(GameObject iRoot, NodeEffect iEffect, float iScale, bool iAlphaShader, out MeshRenderer outMeshRenderer)
 	{
-		GameObject gameObject = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTexture(iEffect), (!iAlphaShader) ? ResourceUtils.MaterialType.Gui : ResourceUtils.MaterialType.GuiAlpha, "Gui Price Icon Backpalte");
-		gameObject.layer = (int)Layers.GUI;
-		gameObject.transform.parent = iRoot.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale *= iScale;
-		outMeshRenderer = gameObject.GetComponent<MeshRenderer>();
-		return gameObject;
+		GameObject meshObject = ResourceUtils.AssemblePlaneGOFromTexture(GetIconTexture(iEffect), (!iAlphaShader) ? ResourceUtils.MaterialType.Gui : ResourceUtils.MaterialType.GuiAlpha, "Gui Price Icon Backpalte");
+		meshObject.layer = (int)Layers.GUI;
+		meshObject.transform.parent = iRoot.transform;
+		meshObject.transform.localPosition = Vector3.zero;
+		meshObject.transform.localScale *= iScale;
+		outMeshRenderer = meshObject.GetComponent<MeshRenderer>();
+		return meshObject;
 	}
 
 	private Texture2D GetIconTexture(NodeEffect iEffect)
 	{
-		string text = string.Empty;
+		string textureLocation = string.Empty;
 		if (iEffect is AddBoostLevel)
 		{
 			AddBoostLevel addBoostLevel = (AddBoostLevel)iEffect;
 			switch (addBoostLevel.mBoost)
 			{
 				case AddBoostLevel.Boost.Magnet:
-					text = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Magnet";
+					textureLocation = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Magnet";
 					break;
 				case AddBoostLevel.Boost.Enchanter:
-					text = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Enchanter";
+					textureLocation = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Enchanter";
 					break;
 				case AddBoostLevel.Boost.Shield:
-					text = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Shield";
+					textureLocation = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Shield";
 					break;
 				case AddBoostLevel.Boost.Score:
-					text = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Score";
+					textureLocation = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Score";
 					break;
 			}
 		}
 		else if (iEffect is AddMultiplier)
 		{
-			text = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Multiplier";
+			textureLocation = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Multiplier";
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(textureLocation))
 		{
-			text = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Unknown";
+			textureLocation = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Unknown";
 		}
-		Texture2D result = ResourceUtils.LoadTexture(text);
+		Texture2D result = ResourceUtils.LoadTexture(textureLocation);
 		return result;
 	}
 }

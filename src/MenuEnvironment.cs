@@ -234,34 +234,34 @@ public class MenuEnvironment
     /// Returns null with null outputs when the prefab is missing. Enable later enables the chosen
     /// belt renderer without a null check.
     /// </summary>
-    private GameObject LoadBelt(GameObject iRoot, MenuSetData iSetData, string iPrefabLocation, out SkinnedMeshRenderer outBeltSmallRenderer, out Animation outBeltSmallAnimation)
+    private GameObject LoadBelt(GameObject iRoot, MenuSetData iSetData, string iPrefabLocation, out SkinnedMeshRenderer outBeltRenderer, out Animation outBeltAnimation)
     {
-        GameObject igorBallPrefab = Resources.Load(iPrefabLocation) as GameObject;
+        GameObject beltPrefab = Resources.Load(iPrefabLocation) as GameObject;
 
-        if (igorBallPrefab == null)
+        if (beltPrefab == null)
         {
             Debug.LogError("Menu Environment: Unable to load belt prefab at " + iPrefabLocation);
-            outBeltSmallRenderer = null;
-            outBeltSmallAnimation = null;
+            outBeltRenderer = null;
+            outBeltAnimation = null;
             return null;
         }
 
         const float IgorBallRadius = 0.018f;
 
-        GameObject beltSmall = GameObject.Instantiate(igorBallPrefab);
-        beltSmall.transform.parent = iRoot.transform;
+        GameObject belt = GameObject.Instantiate(beltPrefab);
+        belt.transform.parent = iRoot.transform;
 
         // The z offset reuses the ball radius, the same 0.018 that the ball root gets at the catch
         // character.
-        beltSmall.transform.position = iSetData.PlayerCharacterLocation + new Vector3(0.057f, 0.12f, IgorBallRadius);
-        beltSmall.transform.eulerAngles = new Vector3(0f, iSetData.PlayerCharacterRotation, 0f);
+        belt.transform.position = iSetData.PlayerCharacterLocation + new Vector3(0.057f, 0.12f, IgorBallRadius);
+        belt.transform.eulerAngles = new Vector3(0f, iSetData.PlayerCharacterRotation, 0f);
 
-        outBeltSmallRenderer = beltSmall.GetComponentInChildren<SkinnedMeshRenderer>() as SkinnedMeshRenderer;
-        outBeltSmallRenderer.enabled = false;
-        outBeltSmallAnimation = beltSmall.GetComponent<Animation>();
-        outBeltSmallAnimation.Stop();
+        outBeltRenderer = belt.GetComponentInChildren<SkinnedMeshRenderer>() as SkinnedMeshRenderer;
+        outBeltRenderer.enabled = false;
+        outBeltAnimation = belt.GetComponent<Animation>();
+        outBeltAnimation.Stop();
 
-        return beltSmall;
+        return belt;
     }
 
     /// <summary>

@@ -70,10 +70,10 @@ using UnityEngine;
 			      
 			// Invariant culture with a comma separator, so 1234567 always shows as "1,234,567" in
 			// any locale.
-			NumberFormatInfo wShortenedCyriosInfo =
+			NumberFormatInfo wNumberFormat =
 					(NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
-			wShortenedCyriosInfo.NumberGroupSeparator = ",";
-			mScoreCounterTM.text = ProfileManager.profile.scoreRecord.ToString("#,0", wShortenedCyriosInfo);
+			wNumberFormat.NumberGroupSeparator = ",";
+			mScoreCounterTM.text = ProfileManager.profile.scoreRecord.ToString("#,0", wNumberFormat);
 			// New text changes the width, so the layout and shrink are redone.
 			UpdateGuiPositions();
 		}

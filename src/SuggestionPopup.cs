@@ -165,13 +165,13 @@ public class SuggestionPopup : GuiPopup
             return;
         }
         
-        foreach ( SuggestingActionElement aStoreButton in mSuggestingActionElements )
+        foreach ( SuggestingActionElement suggestingActionElement in mSuggestingActionElements )
 		{
-			if ( aStoreButton.Raycast( iTouchRay ) )
+			if ( suggestingActionElement.Raycast( iTouchRay ) )
             {
                 // The action is read before Disable so it is still at hand when the handler runs
                 // with the popup already closed.
-                SuggestionAction suggestionActionCache = aStoreButton.suggestionAction;
+                SuggestionAction suggestionActionCache = suggestingActionElement.suggestionAction;
                 Disable();
                 mActionHandler.Invoke( suggestionActionCache );
             }
