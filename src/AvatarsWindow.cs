@@ -193,8 +193,7 @@ public class AvatarsWindow : MenuWindow
 			mWidth = iWidth;
 			// If the strip is narrower than one icon plus its gap, iconNumber is zero and the size
 			// division gives infinity. Callers must pass a width that fits at least one icon.
-			float number	= mWidth / (icon.defaultIconWidth + SpaceBetweenIcons);
-			int iconNumber	= Mathf.FloorToInt(number);
+			int iconNumber	= Mathf.FloorToInt(mWidth / (icon.defaultIconWidth + SpaceBetweenIcons));
 			// Each visible icon gets the width divided evenly among iconNumber slots, less the gap
 			// between icons. This shrinks icons from their default width so a whole number fills
 			// the strip.

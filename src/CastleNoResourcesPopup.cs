@@ -81,8 +81,7 @@ public class CastleNoResourcesPopup : GuiPopup
                 }
 
                 // Equal amounts count as enough, so 200 / 200 is shown in green.
-                var passedText = totalAmmount >= requeriedAmmount;
-                if (passedText)
+                if (totalAmmount >= requeriedAmmount)
                 {
                     element.textOverride = "<color=green> " + totalAmmount + " / " + requeriedAmmount + "</color>";
                 }

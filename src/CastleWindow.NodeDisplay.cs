@@ -179,8 +179,7 @@ public partial class CastleWindow : MenuWindow
             Vector3 linePoint = mGuiCamera.ViewportToWorldPoint(new Vector3(0, 0, 0));
             Bounds nodeIconBounds = mNodeIconBackground.GetComponent<MeshRenderer>().bounds;
 
-            var x = linePoint + new Vector3(0.25f, 0.21f, -0.1f);
-            mNodeIconBackground.transform.position = x;
+            mNodeIconBackground.transform.position = linePoint + new Vector3(0.25f, 0.21f, -0.1f);
             // The icon's local position is set from a world position. This matches only while the
             // root stays at the camera origin.
             mNodeIcon.transform.localPosition = mNodeIconBackground.transform.position + new Vector3(0.0047f, 0.0023f, -0.015f);
@@ -258,11 +257,10 @@ public partial class CastleWindow : MenuWindow
             float headerTextSizeSuffixX = mHeaderTextSuffix.bounds.size.x;
 
             float headerTotalSize = headerTextSizeX + headerTextSizeSuffixX;
-            var y = backplatePos;
             // Centres the title and suffix together as one line. The suffix is placed by its own
             // centre relative to the title width.
-            mHeaderText.localPosition = new Vector3(headerTextSizeX * 0.5f - headerTotalSize * 0.5f, y, -0.1f);
-            mHeaderTextSuffix.localPosition = new Vector3(headerTextSizeX * 0.5f + headerTotalSize * 0.5f - headerTotalSize * 0.5f, y, -0.1f);
+            mHeaderText.localPosition = new Vector3(headerTextSizeX * 0.5f - headerTotalSize * 0.5f, backplatePos, -0.1f);
+            mHeaderTextSuffix.localPosition = new Vector3(headerTextSizeX * 0.5f + headerTotalSize * 0.5f - headerTotalSize * 0.5f, backplatePos, -0.1f);
 
             return headerHeight - 0.05f;
         }

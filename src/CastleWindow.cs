@@ -214,8 +214,7 @@ public partial class CastleWindow : MenuWindow
         }
         else if (buildResult == CastleManager.BuildResult.NoResources)
         {
-            // The popup is created for its side effects; the local variable is never read.
-            SuggestionPopup popup = new SuggestionPopup(mGuiCamera, mSelectedNode.mNode.price, ProcessSuggestedAction, false);
+            new SuggestionPopup(mGuiCamera, mSelectedNode.mNode.price, ProcessSuggestedAction, false);
         }
     }
 }

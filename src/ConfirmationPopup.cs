@@ -53,8 +53,7 @@ public class ConfirmationPopup : GuiPopup
             // text on a 2.0-wide screen is scaled by 1.9 / 3.0.
             if (messageBounds.size.x > width - 0.1f)
             {
-                var difference = (width - 0.1f) / messageBounds.size.x;
-                mMessageText.transform.localScale *= difference;
+                mMessageText.transform.localScale *= (width - 0.1f) / messageBounds.size.x;
             }
         }
 

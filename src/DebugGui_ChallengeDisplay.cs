@@ -45,12 +45,11 @@ public class DebugGui_ChallengeDisplay : MonoBehaviour
 
 		for (int i = 0; i < mChallengesStrings.Length; ++i)
 		{
-			string iCString = mChallengesStrings[i];
 			int prevSize2 = GUI.skin.box.fontSize;
 			TextAnchor prevAlignment2 = GUI.skin.box.alignment;
 			GUI.skin.box.alignment = TextAnchor.MiddleCenter;
 			GUI.skin.box.fontSize = 25;
-			GUI.Box(new Rect(lXPos, lYPos, 500, 50), iCString);
+			GUI.Box(new Rect(lXPos, lYPos, 500, 50), mChallengesStrings[i]);
 
 			if (menuMode)
 			{

@@ -183,7 +183,6 @@ public class GuiRewardIcon
 		{
 			textureLocation = "Gui/Prorotype/Castle Gui/RewardIcons/RewardIcon_Unknown";
 		}
-		Texture2D result = ResourceUtils.LoadTexture(textureLocation);
-		return result;
+		return ResourceUtils.LoadTexture(textureLocation);
 	}
 }

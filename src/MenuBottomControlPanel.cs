@@ -139,7 +139,7 @@ using UnityEngine;
 			
 			// The width from the left screen edge to the start button's left edge; the absolute
 			// value assumes the camera centres x on 0.
-			float wTotalPanelWidth = (float)(Math.Abs(wBottomLeftPoint.x) + wEdgeOfStartButton);
+			float wTotalPanelWidth = Math.Abs(wBottomLeftPoint.x) + wEdgeOfStartButton;
 			// Splits the free width into three gaps; the left gap gets 15% more and the middle gap
 			// 30% less.
 			float wSpaceWidth = (wTotalPanelWidth - (mAvatarButton.bounds.size.x + mCastleButton.bounds.size.x)) * 0.33333f;

@@ -256,7 +256,7 @@ public class MenuEnvironment
         belt.transform.position = iSetData.PlayerCharacterLocation + new Vector3(0.057f, 0.12f, IgorBallRadius);
         belt.transform.eulerAngles = new Vector3(0f, iSetData.PlayerCharacterRotation, 0f);
 
-        outBeltRenderer = belt.GetComponentInChildren<SkinnedMeshRenderer>() as SkinnedMeshRenderer;
+        outBeltRenderer = belt.GetComponentInChildren<SkinnedMeshRenderer>();
         outBeltRenderer.enabled = false;
         outBeltAnimation = belt.GetComponent<Animation>();
         outBeltAnimation.Stop();
@@ -347,8 +347,7 @@ public class MenuEnvironment
         {
             // Maps avatar time 0.2 to about 0.845 onto the ball clip 0 to 1. For example, time 0.5
             // gives (0.3 × 1.55) = 0.465. Before 0.2 the value clamps to 0.
-            float tmp = (catchRunnerAvatar.stateNormalizedTime - 0.2f) * 1.55f;
-            ballAnimationOffset = Mathf.Clamp01(tmp);
+            ballAnimationOffset = Mathf.Clamp01((catchRunnerAvatar.stateNormalizedTime - 0.2f) * 1.55f);
         }
         else
         {
@@ -379,9 +378,7 @@ public class MenuEnvironment
             Vector3 coinPosition = mMenuSetData.CatchCharacterLocation + new Vector3(0.04f, 0.105f, 0.05f);
             // The 0.9 factor stops the slide short of coinPosition: at normalized time 1 it is 90%
             // of the way.
-            Vector3 pos = Vector3.Lerp(igorPosition, coinPosition, normalizedTime * 0.9f);
-
-            mIgorBallAnimationGo.transform.position = pos;
+            mIgorBallAnimationGo.transform.position = Vector3.Lerp(igorPosition, coinPosition, normalizedTime * 0.9f);
 
             Vector3 animationBonePosition = mIgorBallAnimationBone.transform.position;
 
@@ -653,7 +650,7 @@ public class MenuEnvironment
         glowPlane.transform.position = new Vector3(0.03f, -0.02f, 0f);
         glowPlane.transform.localScale = Vector3.one * 0.2f;
 
-        outBallGlowRenderer = glowPlane.GetComponent<MeshRenderer>() as MeshRenderer;
+        outBallGlowRenderer = glowPlane.GetComponent<MeshRenderer>();
 
         // Set color
         outBallGlowRenderer.material.SetColor("_Color", new Color32(174, 238, 255, 255));
@@ -709,7 +706,7 @@ public class MenuEnvironment
 
         for (int i = 0; i < castleSpritesPrefabs.Length; ++i)
         {
-            castleSprites[i] = GameObject.Instantiate(castleSpritesPrefabs[i]) as GameObject;
+            castleSprites[i] = GameObject.Instantiate(castleSpritesPrefabs[i]);
             castleSprites[i].SetActive(false);
             castleSprites[i].transform.parent = iRoot.transform;
         }
@@ -731,7 +728,7 @@ public class MenuEnvironment
 
         for (int i = 0; i < zombieTablesPrefabs.Length; ++i)
         {
-            zombieTables[i] = GameObject.Instantiate(zombieTablesPrefabs[i]) as GameObject;
+            zombieTables[i] = GameObject.Instantiate(zombieTablesPrefabs[i]);
             zombieTables[i].SetActive(false);
             zombieTables[i].transform.parent = iRoot.transform;
         }
@@ -748,7 +745,7 @@ public class MenuEnvironment
         moonGlowPlane.transform.localPosition = new Vector3(-18.94f, 16.35f, 21.53f);
         moonGlowPlane.transform.localEulerAngles = new Vector3(73.97777f, 315.3438f, 180f);
 
-        outMoonGlowRenderer = moonGlowPlane.GetComponent<MeshRenderer>() as MeshRenderer;
+        outMoonGlowRenderer = moonGlowPlane.GetComponent<MeshRenderer>();
 
         return moonGlowPlane;
     }
@@ -776,7 +773,7 @@ public class MenuEnvironment
         root.transform.position = iSetData.CatchCharacterLocation + new Vector3(0.057f, 0.12f, IgorBallRadius);
         root.transform.eulerAngles = new Vector3(0f, iSetData.CatchCharacterRotation, 0f);
 
-        MeshRenderer renderer = igorBall.GetComponentInChildren<MeshRenderer>() as MeshRenderer;
+        MeshRenderer renderer = igorBall.GetComponentInChildren<MeshRenderer>();
         renderer.enabled = false;
         outAnimationBone = igorBall;
         outIgorBallAnimation = igorBall.GetComponent<Animation>();
@@ -801,7 +798,7 @@ public class MenuEnvironment
         skyDome.transform.position = SkyDomePosition;
         skyDome.transform.eulerAngles = SkyDomeRotation;
 
-        outSkyDomeRenderer = skyDome.GetComponent<MeshRenderer>() as MeshRenderer;
+        outSkyDomeRenderer = skyDome.GetComponent<MeshRenderer>();
 
         return skyDome;
     }

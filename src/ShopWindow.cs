@@ -121,7 +121,6 @@ public class ShopWindow : MenuWindow
         }
         if (iClickedItem is PackItem)
         {
-            var packItem = (PackItem)iClickedItem;
             new ShopPlaceholderPopup(mGuiCamera, "Pack content description\n Buy confirmation\n");
         }
         if (iClickedItem is InAppItem)
@@ -383,16 +382,6 @@ public class ShopWindow : MenuWindow
 
         private void UpdateIconPositions()
         {
-            var extraShiftThing = 0f;
-            if (!mSliderShiftDisabled)
-            {
-                extraShiftThing = sliderShift;
-            }
-            else
-            {
-                extraShiftThing = 0f;
-            }
-
             // The list is positioned from the stored base plus the clamped shift, never from the
             // current position, so repeated updates do not accumulate drift.
             mRoot.transform.position = mBasePosition + new Vector3(0f, sliderShift, 0f);
