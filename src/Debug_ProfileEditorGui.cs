@@ -62,8 +62,8 @@ public class Debug_ProfileEditorGui : MonoBehaviour
         if (GUI.Button(new Rect(lXCoord, lYCoord, 200, 46), "Tutorial State:\n" + (profile.tutorialState)))
         {
             // Cycles the state forward and wraps back to Controls once the next value would be
-            // above 3.
-            if ((int)(profile.tutorialState + 1) > 3)
+            // above Completed.
+            if ((int)(profile.tutorialState + 1) > (int)TutorialController.TutorialState.Completed)
             {
                 profile.tutorialState = TutorialController.TutorialState.Controls;
             }

@@ -1036,7 +1036,7 @@ public class ShopWindow : MenuWindow
     {
         public KeyChestItem(GameObject iRoot, float iWidth) : base(iRoot, iWidth)
         {
-            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Key), new TextElement(5.ToString()));
+            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Key), new TextElement(ShopManager.KeyChestPrice.ToString()));
             ResetSize(iWidth);
             UpdateGuiPosition();
         }
@@ -1071,7 +1071,7 @@ public class ShopWindow : MenuWindow
     {
         public GemChestItem(GameObject iRoot, float iWidth) : base(iRoot, iWidth)
         {
-            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Gem), new TextElement(100.ToString()));
+            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Gem), new TextElement(ShopManager.GoldChestPrice.ToString()));
             ResetSize(iWidth);
             UpdateGuiPosition();
         }
