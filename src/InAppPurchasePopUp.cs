@@ -8,7 +8,7 @@ public class InAppPurchasePopUp : GuiPopup
     /// </summary>
     private const float MaxTime = 12;
     private readonly Action mOnCompletionCallback;
-    private InAppProduct mProduct;
+    private InAppProduct iProduct;
 
     private float mTimer;
 
@@ -19,7 +19,7 @@ public class InAppPurchasePopUp : GuiPopup
 
     public InAppPurchasePopUp(Camera iGuiCamera, InAppProduct iProduct, Action iOnCompletionCallback) : base(iGuiCamera)
     {
-        mProduct = iProduct;
+        this.iProduct = iProduct;
         mOnCompletionCallback = iOnCompletionCallback;
         
 
@@ -48,7 +48,7 @@ public class InAppPurchasePopUp : GuiPopup
     {
         // Only a result whose platformSpecificMeta matches this popup's product closes it; with no
         // product stored, any result matches.
-        if (mProduct != null && !mProduct.platformSpecificMeta.Equals(iProduct.platformSpecificMeta))
+        if (this.iProduct != null && !this.iProduct.platformSpecificMeta.Equals(iProduct.platformSpecificMeta))
         {
             return false;
         }
