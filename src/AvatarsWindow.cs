@@ -142,8 +142,8 @@ public class AvatarsWindow : MenuWindow
 		{
 			if (mIcons != null && mIcons.Length > 0)
 			{
-				foreach (var iIcon in mIcons)
-					iIcon.Destroy();
+				foreach (var icon in mIcons)
+					icon.Destroy();
 
 				mIcons = null;
 			}
@@ -167,7 +167,7 @@ public class AvatarsWindow : MenuWindow
 		private GameObject CreateRoot(GameObject iRoot, out BoxCollider OutCollider)
 		{
 			GameObject go = new GameObject("Slider Root");
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.parent = iRoot.transform;
 
 			OutCollider = go.AddComponent<BoxCollider>();
@@ -193,8 +193,7 @@ public class AvatarsWindow : MenuWindow
 			mWidth = iWidth;
 			// If the strip is narrower than one icon plus its gap, iconNumber is zero and the size
 			// division gives infinity. Callers must pass a width that fits at least one icon.
-			float number	= mWidth / (icon.defaultIconWidth + SpaceBetweenIcons);
-			int iconNumber	= Mathf.FloorToInt(number);
+			int iconNumber	= Mathf.FloorToInt(mWidth / (icon.defaultIconWidth + SpaceBetweenIcons));
 			// Each visible icon gets the width divided evenly among iconNumber slots, less the gap
 			// between icons. This shrinks icons from their default width so a whole number fills
 			// the strip.
@@ -281,23 +280,23 @@ public class AvatarsWindow : MenuWindow
 		public void UpdateIconPositions()
 		{
 			float leftMargin = -mWidth * 0.5f;
-			float sShiftValue = 0.0f;
+			float shiftValue = 0.0f;
 			if (!mSliderShiftDisabled)
 			{
-				sShiftValue = sliderShift;
+				shiftValue = sliderShift;
 			}
 			else
 			{
-				sShiftValue = mDisabledSliderOffset;
+				shiftValue = mDisabledSliderOffset;
 			}
 
 			// This is the offset from the strip's left edge to the centre of the first icon: half
 			// an icon width plus one gap.
-			float spaceBetweenIcons = mIconWidth * 0.5f + SpaceBetweenIcons;
+			float firstIconOffset = mIconWidth * 0.5f + SpaceBetweenIcons;
 			for (int i = 0; i < mIcons.Length; i++)
 			{
 				float iconPosition = (mIconWidth + SpaceBetweenIcons) * i;
-				mIcons[i].position = new Vector3(leftMargin + spaceBetweenIcons + iconPosition + sShiftValue, mYPosition - mIconHeight * 0.5f, -0.2f);
+				mIcons[i].position = new Vector3(leftMargin + firstIconOffset + iconPosition + shiftValue, mYPosition - mIconHeight * 0.5f, -0.2f);
 			}
 
 			UpdateArrowIndicators();
@@ -433,7 +432,7 @@ public class AvatarsWindow : MenuWindow
 			string textureLocation = "Gui/Prorotype/Menu Gui/AvatarSelection_SliderArrow";
 			GameObject arrow = ResourceUtils.AssemblePlaneGOFromTexture(textureLocation, ResourceUtils.MaterialType.GuiAlpha, "Arrow");
 			arrow.transform.parent = iRoot.transform;
-			arrow.layer = 5;
+			arrow.layer = Layer;
 			arrow.transform.localScale *= iScale;
 
 			outRenderer = arrow.GetComponent<MeshRenderer>();
@@ -630,7 +629,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Menu Gui/AvatarSelection_PurchasedBackground", ResourceUtils.MaterialType.Gui, "Avatar");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localScale = IconProportions;
 
 			outBoxCollider = go.AddComponent<BoxCollider>();
@@ -641,7 +640,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture(SelectedFrameTextureLocation, ResourceUtils.MaterialType.Gui, "Selected Frame");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localScale = Vector3.one * 1.01f;
 			go.transform.localPosition = new Vector3(0.0f, 0.1f, 0.005f);
 
@@ -659,7 +658,7 @@ public class AvatarsWindow : MenuWindow
 
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture(texture, ResourceUtils.MaterialType.GuiGrayScale, "Avatar Icon");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localScale = Vector3.one * 1.015f;
 			go.transform.localPosition = new Vector3(0.0f, 0.05f, 0.005f);
 
@@ -671,7 +670,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Menu Gui/AvatarSelection_PriceTagBackplate", ResourceUtils.MaterialType.Gui, "Avatar PriceTag");
 			go.transform.parent = iRoot.transform;
-			go.layer = 5;
+			go.layer = Layer;
 			go.transform.localPosition = new Vector3(0.0f, -0.05f, 0.61f);
 			go.transform.localScale = new Vector3(0.9086125f, 0.2269698f, 0.2269698f);
 
@@ -780,7 +779,7 @@ public class AvatarsWindow : MenuWindow
 		{
 			TextMesh textMesh = ResourceUtils.CreateTextMesh("Gui/Font/GOTHICB");
 			textMesh.name = "PriceTag Text";
-			textMesh.gameObject.layer = 5;
+			textMesh.gameObject.layer = Layer;
 			textMesh.transform.parent = iRoot.transform;
 
 			return textMesh;
@@ -788,11 +787,11 @@ public class AvatarsWindow : MenuWindow
 
 		private GameObject CreateCurrencyIcon(GameObject iRoot, string iTextureLocation)
 		{
-			GameObject going = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.Gui, "PriceTag CurrencyIcon");
-			going.layer = 5;
-			going.transform.parent = iRoot.transform;
-			going.transform.localScale *= 0.15f;
-			return going;
+			GameObject go = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.Gui, "PriceTag CurrencyIcon");
+			go.layer = Layer;
+			go.transform.parent = iRoot.transform;
+			go.transform.localScale *= 0.15f;
+			return go;
 		}
 	}
 
@@ -883,7 +882,7 @@ public class AvatarsWindow : MenuWindow
 
 		private GameObject CreateRoot(GameObject iRoot)
 		{
-			return new GameObject("Avatar Display Root") {layer = 5, transform = { parent = iRoot.transform }};
+			return new GameObject("Avatar Display Root") {layer = Layer, transform = { parent = iRoot.transform }};
 		}
 
 		protected Camera CreateAvatarCamera(GameObject iRoot)
@@ -897,7 +896,7 @@ public class AvatarsWindow : MenuWindow
 			camera.backgroundColor = new Color(0, 0, 0, 0);
 			camera.orthographic = true;
 			camera.orthographicSize = 1.0f;
-			camera.cullingMask = 1 << 5;
+			camera.cullingMask = 1 << Layer;
 			camera.eventMask = 0;
 			camera.farClipPlane = 10;
 			// A negative near plane also renders geometry behind the orthographic camera, so
@@ -998,10 +997,10 @@ public class AvatarsWindow : MenuWindow
 
 			avatarPrefab.transform.parent = mAvatarCamera.transform;
 			avatarPrefab.transform.localEulerAngles = AvatarCameraSpaceRotation;
-			avatarPrefab.layer = 5;
+			avatarPrefab.layer = Layer;
 			foreach (Transform child in avatarPrefab.transform)
 			{
-				child.gameObject.layer = 5;
+				child.gameObject.layer = Layer;
 			}
 			// Calling Update(1.0f) after Play advances the run animation at once, so the pose is
 			// set when the height is measured.
@@ -1024,18 +1023,16 @@ public class AvatarsWindow : MenuWindow
 
 			iAvatar.transform.position = mAvatarCamera.ViewportToWorldPoint(AvatarViewportSpacePosition);
 
-			// Despite the names, minYPoint collects the highest point and maxYPoint the lowest,
-			// because ScanTransformHierarchy takes its parameters in the order highest, lowest.
-			float minYPoint = float.NegativeInfinity;
-			float maxYPoint = float.PositiveInfinity;
-			ScanTransformHierarchy(iAvatar.transform, ref minYPoint, ref maxYPoint);
+			float highestYPoint = float.NegativeInfinity;
+			float lowestYPoint = float.PositiveInfinity;
+			ScanTransformHierarchy(iAvatar.transform, ref highestYPoint, ref lowestYPoint);
 
 			// Subtracting the camera's offset brings the heights back towards the origin. Only
 			// their difference is used, so the height is taken from transform pivots, not mesh
 			// bounds.
-			minYPoint -= AvatarCameraWorldSpacePosition.y;
-			maxYPoint -= AvatarCameraWorldSpacePosition.y;
-			float avatarSize = Mathf.Abs(minYPoint - maxYPoint);
+			highestYPoint -= AvatarCameraWorldSpacePosition.y;
+			lowestYPoint -= AvatarCameraWorldSpacePosition.y;
+			float avatarSize = Mathf.Abs(highestYPoint - lowestYPoint);
 			float requiredSpace = Mathf.Abs( iUpperYBound - iLowerYBound );
 			// The model is scaled so its pivot span fits between the bounds, then shrunk by 0.75
 			// for players or 0.85 for monsters. Example: a span of 2 and free space of 1 give 0.5,
@@ -1245,14 +1242,14 @@ public class AvatarsWindow : MenuWindow
 		mLowerMenuTextBackplate = AssamblePlaneGameObject(mGuiCamera, mScale * 0.1f, "Gui/Prorotype/Shop Gui/GroupHeaderBackplate");
 
 		mUpperMenuTextTM = new TextMeshShadow();
-		mUpperMenuTextTM.layer = 5;
+		mUpperMenuTextTM.layer = Layer;
 		mUpperMenuTextTM.parent = mGuiCamera.transform;
 		mUpperMenuTextTM.anchor = TextAnchor.MiddleCenter;
 		mUpperMenuTextTM.localScale = new Vector3(0.016f, 0.016f, 0.016f) * mScale;
 		mUpperMenuTextTM.text = TextManager.GetText("CHOOSE_ZOMBIE");
 
 		mLowerMenuTextTM = new TextMeshShadow();
-		mLowerMenuTextTM.layer = 5;
+		mLowerMenuTextTM.layer = Layer;
 		mLowerMenuTextTM.parent = mGuiCamera.transform;
 		mLowerMenuTextTM.anchor = TextAnchor.MiddleCenter;
 		mLowerMenuTextTM.localScale = new Vector3(0.016f, 0.016f, 0.016f) * mScale;
@@ -1508,11 +1505,11 @@ public class AvatarsWindow : MenuWindow
 
 		if (avatarStatus == AvatarStatus.RequireCastleUpgrade && mStateSwitch != null)
 		{
-			string iTargetUpgrade = selectedCharacterData.castleUpgradeName;
+			string targetUpgrade = selectedCharacterData.castleUpgradeName;
 			mStateSwitch(MainMenuGui.State.Castle);
 			// The state is switched to the castle window before asking it to focus the upgrade
 			// that unlocks this avatar.
-			mCastleWindow.TryFocusNode(iTargetUpgrade);
+			mCastleWindow.TryFocusNode(targetUpgrade);
 		}
 
 		// This refreshes the button for whatever status resulted from the press.

@@ -234,34 +234,34 @@ public class MenuEnvironment
     /// Returns null with null outputs when the prefab is missing. Enable later enables the chosen
     /// belt renderer without a null check.
     /// </summary>
-    private GameObject LoadBelt(GameObject iRoot, MenuSetData iSetData, string iPrefabLocation, out SkinnedMeshRenderer outBeltSmallRenderer, out Animation outBeltSmallAnimation)
+    private GameObject LoadBelt(GameObject iRoot, MenuSetData iSetData, string iPrefabLocation, out SkinnedMeshRenderer outBeltRenderer, out Animation outBeltAnimation)
     {
-        GameObject igorBallPrefab = Resources.Load(iPrefabLocation) as GameObject;
+        GameObject beltPrefab = Resources.Load(iPrefabLocation) as GameObject;
 
-        if (igorBallPrefab == null)
+        if (beltPrefab == null)
         {
             Debug.LogError("Menu Environment: Unable to load belt prefab at " + iPrefabLocation);
-            outBeltSmallRenderer = null;
-            outBeltSmallAnimation = null;
+            outBeltRenderer = null;
+            outBeltAnimation = null;
             return null;
         }
 
         const float IgorBallRadius = 0.018f;
 
-        GameObject beltSmall = GameObject.Instantiate(igorBallPrefab);
-        beltSmall.transform.parent = iRoot.transform;
+        GameObject belt = GameObject.Instantiate(beltPrefab);
+        belt.transform.parent = iRoot.transform;
 
         // The z offset reuses the ball radius, the same 0.018 that the ball root gets at the catch
         // character.
-        beltSmall.transform.position = iSetData.PlayerCharacterLocation + new Vector3(0.057f, 0.12f, IgorBallRadius);
-        beltSmall.transform.eulerAngles = new Vector3(0f, iSetData.PlayerCharacterRotation, 0f);
+        belt.transform.position = iSetData.PlayerCharacterLocation + new Vector3(0.057f, 0.12f, IgorBallRadius);
+        belt.transform.eulerAngles = new Vector3(0f, iSetData.PlayerCharacterRotation, 0f);
 
-        outBeltSmallRenderer = beltSmall.GetComponentInChildren<SkinnedMeshRenderer>() as SkinnedMeshRenderer;
-        outBeltSmallRenderer.enabled = false;
-        outBeltSmallAnimation = beltSmall.GetComponent<Animation>();
-        outBeltSmallAnimation.Stop();
+        outBeltRenderer = belt.GetComponentInChildren<SkinnedMeshRenderer>();
+        outBeltRenderer.enabled = false;
+        outBeltAnimation = belt.GetComponent<Animation>();
+        outBeltAnimation.Stop();
 
-        return beltSmall;
+        return belt;
     }
 
     /// <summary>
@@ -347,8 +347,7 @@ public class MenuEnvironment
         {
             // Maps avatar time 0.2 to about 0.845 onto the ball clip 0 to 1. For example, time 0.5
             // gives (0.3 × 1.55) = 0.465. Before 0.2 the value clamps to 0.
-            float tmp = (catchRunnerAvatar.stateNormalizedTime - 0.2f) * 1.55f;
-            ballAnimationOffset = Mathf.Clamp01(tmp);
+            ballAnimationOffset = Mathf.Clamp01((catchRunnerAvatar.stateNormalizedTime - 0.2f) * 1.55f);
         }
         else
         {
@@ -379,9 +378,7 @@ public class MenuEnvironment
             Vector3 coinPosition = mMenuSetData.CatchCharacterLocation + new Vector3(0.04f, 0.105f, 0.05f);
             // The 0.9 factor stops the slide short of coinPosition: at normalized time 1 it is 90%
             // of the way.
-            Vector3 pos = Vector3.Lerp(igorPosition, coinPosition, normalizedTime * 0.9f);
-
-            mIgorBallAnimationGo.transform.position = pos;
+            mIgorBallAnimationGo.transform.position = Vector3.Lerp(igorPosition, coinPosition, normalizedTime * 0.9f);
 
             Vector3 animationBonePosition = mIgorBallAnimationBone.transform.position;
 
@@ -645,7 +642,7 @@ public class MenuEnvironment
         return iZombieTables[castleSpriteLevel];
     }
 
-    private GameObject LoadBallGlow(GameObject iRoot, out MeshRenderer iIgorBallRenderer)
+    private GameObject LoadBallGlow(GameObject iRoot, out MeshRenderer outBallGlowRenderer)
     {
         GameObject glowPlane = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Popup Gui/RewardGlow_1", ResourceUtils.MaterialType.GuiColorAlpha, "Reward Glow");
         glowPlane.transform.parent = iRoot.transform;
@@ -653,10 +650,10 @@ public class MenuEnvironment
         glowPlane.transform.position = new Vector3(0.03f, -0.02f, 0f);
         glowPlane.transform.localScale = Vector3.one * 0.2f;
 
-        iIgorBallRenderer = glowPlane.GetComponent<MeshRenderer>() as MeshRenderer;
+        outBallGlowRenderer = glowPlane.GetComponent<MeshRenderer>();
 
         // Set color
-        iIgorBallRenderer.material.SetColor("_Color", new Color32(174, 238, 255, 255));
+        outBallGlowRenderer.material.SetColor("_Color", new Color32(174, 238, 255, 255));
 
         return glowPlane;
     }
@@ -709,7 +706,7 @@ public class MenuEnvironment
 
         for (int i = 0; i < castleSpritesPrefabs.Length; ++i)
         {
-            castleSprites[i] = GameObject.Instantiate(castleSpritesPrefabs[i]) as GameObject;
+            castleSprites[i] = GameObject.Instantiate(castleSpritesPrefabs[i]);
             castleSprites[i].SetActive(false);
             castleSprites[i].transform.parent = iRoot.transform;
         }
@@ -731,7 +728,7 @@ public class MenuEnvironment
 
         for (int i = 0; i < zombieTablesPrefabs.Length; ++i)
         {
-            zombieTables[i] = GameObject.Instantiate(zombieTablesPrefabs[i]) as GameObject;
+            zombieTables[i] = GameObject.Instantiate(zombieTablesPrefabs[i]);
             zombieTables[i].SetActive(false);
             zombieTables[i].transform.parent = iRoot.transform;
         }
@@ -748,7 +745,7 @@ public class MenuEnvironment
         moonGlowPlane.transform.localPosition = new Vector3(-18.94f, 16.35f, 21.53f);
         moonGlowPlane.transform.localEulerAngles = new Vector3(73.97777f, 315.3438f, 180f);
 
-        outMoonGlowRenderer = moonGlowPlane.GetComponent<MeshRenderer>() as MeshRenderer;
+        outMoonGlowRenderer = moonGlowPlane.GetComponent<MeshRenderer>();
 
         return moonGlowPlane;
     }
@@ -776,7 +773,7 @@ public class MenuEnvironment
         root.transform.position = iSetData.CatchCharacterLocation + new Vector3(0.057f, 0.12f, IgorBallRadius);
         root.transform.eulerAngles = new Vector3(0f, iSetData.CatchCharacterRotation, 0f);
 
-        MeshRenderer renderer = igorBall.GetComponentInChildren<MeshRenderer>() as MeshRenderer;
+        MeshRenderer renderer = igorBall.GetComponentInChildren<MeshRenderer>();
         renderer.enabled = false;
         outAnimationBone = igorBall;
         outIgorBallAnimation = igorBall.GetComponent<Animation>();
@@ -801,22 +798,22 @@ public class MenuEnvironment
         skyDome.transform.position = SkyDomePosition;
         skyDome.transform.eulerAngles = SkyDomeRotation;
 
-        outSkyDomeRenderer = skyDome.GetComponent<MeshRenderer>() as MeshRenderer;
+        outSkyDomeRenderer = skyDome.GetComponent<MeshRenderer>();
 
         return skyDome;
     }
 
-    private GameObject LoadIgorBallAsCoin(GameObject iRoot, out MeshRenderer iIgorBallRenderer)
+    private GameObject LoadIgorBallAsCoin(GameObject iRoot, out MeshRenderer outIgorBallRenderer)
     {
         // The ball is drawn with a coin object, scaled to 0.3 and with its wind and shininess
         // overridden.
         var igorBallCoin = Coin.Create(iRoot);
 
-        iIgorBallRenderer = igorBallCoin.GetComponent<MeshRenderer>();
+        outIgorBallRenderer = igorBallCoin.GetComponent<MeshRenderer>();
 
         // Set wind
-        iIgorBallRenderer.material.SetVector("_Wind", new Vector4(0.25f, -0.05f, 0f, 1f));
-        iIgorBallRenderer.material.SetFloat("_Shininess", 0.0011f);
+        outIgorBallRenderer.material.SetVector("_Wind", new Vector4(0.25f, -0.05f, 0f, 1f));
+        outIgorBallRenderer.material.SetFloat("_Shininess", 0.0011f);
 
         igorBallCoin.gameObject.transform.localScale = Vector3.one * 0.3f;
 

@@ -15,11 +15,11 @@ using UnityEngine;
 			                                    ResourceUtils.MaterialType.Gui, "Gui Score Backplate");
 			
 			mBackplate.transform.parent = iGuiCamera.transform;
-			mBackplate.layer = 5;
+			mBackplate.layer = (int)Layers.GUI;
 			mBackplate.transform.localScale *= 0.095f;
 
 			mMultiplier = new GuiScoreMultiplier("Gui/Font/GOTHICB HiRes");
-			mMultiplier.layer = 5;
+			mMultiplier.layer = (int)Layers.GUI;
 			mMultiplier.parent = mGuiCamera.transform;
 			mMultiplier.localScale = Vector3.one * 0.012f;
 			mMultiplier.backOffset *= 0.7f;
@@ -70,10 +70,10 @@ using UnityEngine;
 			      
 			// Invariant culture with a comma separator, so 1234567 always shows as "1,234,567" in
 			// any locale.
-			NumberFormatInfo wShortenedCyriosInfo =
+			NumberFormatInfo wNumberFormat =
 					(NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
-			wShortenedCyriosInfo.NumberGroupSeparator = ",";
-			mScoreCounterTM.text = ProfileManager.profile.scoreRecord.ToString("#,0", wShortenedCyriosInfo);
+			wNumberFormat.NumberGroupSeparator = ",";
+			mScoreCounterTM.text = ProfileManager.profile.scoreRecord.ToString("#,0", wNumberFormat);
 			// New text changes the width, so the layout and shrink are redone.
 			UpdateGuiPositions();
 		}
@@ -81,7 +81,7 @@ using UnityEngine;
 		private TextMesh CreateTextMesh(GameObject iRoot)
 		{
 	        var wTextMesh = ResourceUtils.CreateTextMesh("Gui/Font/GOTHICB");
-	        wTextMesh.gameObject.layer = 5;
+	        wTextMesh.gameObject.layer = (int)Layers.GUI;
 	        wTextMesh.transform.parent = iRoot.transform;
 	        wTextMesh.transform.localScale = Vector3.one * 0.0155f;
 	        wTextMesh.text = "0";

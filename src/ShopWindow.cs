@@ -121,7 +121,6 @@ public class ShopWindow : MenuWindow
         }
         if (iClickedItem is PackItem)
         {
-            var packItem = (PackItem)iClickedItem;
             new ShopPlaceholderPopup(mGuiCamera, "Pack content description\n Buy confirmation\n");
         }
         if (iClickedItem is InAppItem)
@@ -316,8 +315,8 @@ public class ShopWindow : MenuWindow
             if (!mSliderDrag) { return; }
             // The offset is the current ray's y minus the last one. Dragging up gives a positive
             // offset and raises the list; the clamp in sliderShift keeps it inside the content.
-            var iScreenYOffset = -(mLastDragPosition.y - iRay.origin.y);
-            sliderShift += iScreenYOffset;
+            var screenYOffset = -(mLastDragPosition.y - iRay.origin.y);
+            sliderShift += screenYOffset;
             mLastDragPosition = iRay.origin;
             UpdateIconPositions();
         }
@@ -328,8 +327,8 @@ public class ShopWindow : MenuWindow
             mSliderDrag = false;
             // The fling speed is the movement since the last drag event, applied once per frame in
             // Update. Units are world units per frame, not per second.
-            var iScreenYOffset = -(mLastDragPosition.y - iRay.origin.y);
-            mSliderDragInertia = iScreenYOffset;
+            var screenYOffset = -(mLastDragPosition.y - iRay.origin.y);
+            mSliderDragInertia = screenYOffset;
         }
 
         public ShopItem OnInputClick(Ray iRay)
@@ -383,16 +382,6 @@ public class ShopWindow : MenuWindow
 
         private void UpdateIconPositions()
         {
-            var extraShiftThing = 0f;
-            if (!mSliderShiftDisabled)
-            {
-                extraShiftThing = sliderShift;
-            }
-            else
-            {
-                extraShiftThing = 0f;
-            }
-
             // The list is positioned from the stored base plus the clamped shift, never from the
             // current position, so repeated updates do not accumulate drift.
             mRoot.transform.position = mBasePosition + new Vector3(0f, sliderShift, 0f);
@@ -1047,7 +1036,7 @@ public class ShopWindow : MenuWindow
     {
         public KeyChestItem(GameObject iRoot, float iWidth) : base(iRoot, iWidth)
         {
-            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Key), new TextElement(5.ToString()));
+            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Key), new TextElement(ShopManager.KeyChestPrice.ToString()));
             ResetSize(iWidth);
             UpdateGuiPosition();
         }
@@ -1082,7 +1071,7 @@ public class ShopWindow : MenuWindow
     {
         public GemChestItem(GameObject iRoot, float iWidth) : base(iRoot, iWidth)
         {
-            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Gem), new TextElement(100.ToString()));
+            mButton = new GuiComplexButton(mRoot, ButtonTexture.Green, new IconElement(IconElement.IconType.Gem), new TextElement(ShopManager.GoldChestPrice.ToString()));
             ResetSize(iWidth);
             UpdateGuiPosition();
         }
