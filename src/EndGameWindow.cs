@@ -462,10 +462,10 @@ public class EndGameWindow : MenuWindow
 					if (mDisplayedChallenges[i].keyAnimated)
 					{
 						const float shutdownSpeed = 1f;
-						float coefs = iDeltaTime * shutdownSpeed;
-						mDisplayedChallenges[i].backpalteGroupTransparency -= coefs;
-						mDisplayedChallenges[i].iconTransparency -= coefs;
-						mDisplayedChallenges[i].textTransparency -= coefs;
+						float fadeStep = iDeltaTime * shutdownSpeed;
+						mDisplayedChallenges[i].backpalteGroupTransparency -= fadeStep;
+						mDisplayedChallenges[i].iconTransparency -= fadeStep;
+						mDisplayedChallenges[i].textTransparency -= fadeStep;
 						// When a challenge's key has been taken and its display has faded out, it
 						// is replaced with a display that has no pickup button. The replacement
 						// takes its challenge from activeChallenges by the same index, so this
@@ -625,10 +625,10 @@ public class EndGameWindow : MenuWindow
 			// Each icon gets an equal slice of the state's progression and fades in across that
 			// slice. With 4 icons, icon 2 goes from 0 to 1 while progression runs from 0.5 to
 			// 0.75.
-			float conter = 1f / mResourcesIcons.Length;
+			float iconSlice = 1f / mResourcesIcons.Length;
 			for (int i = 0; i < mResourcesIcons.Length; i++)
 			{
-				float offset = Mathf.Clamp01((progression - conter * i) * mResourcesIcons.Length);
+				float offset = Mathf.Clamp01((progression - iconSlice * i) * mResourcesIcons.Length);
 				mResourcesIcons[i].enable = true;
 				mResourcesIcons[i].transparency = offset;
 				mResourcesIcons[i].scale = Vector3.one * mDisplayResourceIconsScaleAnimation.Evaluate(offset);
@@ -684,16 +684,15 @@ public class EndGameWindow : MenuWindow
         mBottomControlPanel.UpdateGuiPositions();
 		mResourceIndicator.UpdateGuiPositions(0f);
 		
-		// Viewport (0,1) is the top-left corner of the camera view in world space, despite the
-		// variable's name. Its x and y are doubled below to scale the backplate across the whole
-		// screen.
-		Vector3 bottomRightCorner = mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 1f, 0f));
+		// Viewport (0,1) is the top-left corner of the camera view in world space. Its x and y are
+		// doubled below to scale the backplate across the whole screen.
+		Vector3 topLeftCorner = mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 1f, 0f));
 		
 		mBackplate.transform.position = new Vector3(0f, 0f, .1f);
-		mBackplate.transform.localScale = new Vector3(bottomRightCorner.x * 2f, 0f, bottomRightCorner.y * 2f) * 1.001f;
+		mBackplate.transform.localScale = new Vector3(topLeftCorner.x * 2f, 0f, topLeftCorner.y * 2f) * 1.001f;
 		
 		mRedBackplate.transform.position = new Vector3(0f, 0.45f, 0.08f);
-		mRedBackplate.transform.localScale = new Vector3(bottomRightCorner.x * 2.001f, 0f, 0.2f);
+		mRedBackplate.transform.localScale = new Vector3(topLeftCorner.x * 2.001f, 0f, 0.2f);
 		
 		mGlowRaysGO.transform.position = mRedBackplate.transform.position + new Vector3(0f, 0f, 0.01f);
 		
@@ -704,7 +703,7 @@ public class EndGameWindow : MenuWindow
 		mGlowSparkleSprite.transform.position = mRedBackplate.transform.position + 
 													new Vector3(0f, -redBackplateBounds.extents.y + 0.01f, -0.05f);
 		
-		mGlowSparkleXBounds = bottomRightCorner.x * 1.5f;
+		mGlowSparkleXBounds = topLeftCorner.x * 1.5f;
 		
 		float challengesIconGroupBoundsMinY = 0f;
 		if (mDisplayedChallenges != null)
