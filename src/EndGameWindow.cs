@@ -112,7 +112,7 @@ public class EndGameWindow : MenuWindow
 		mGlowSparkleRenderer = mGlowSparkleSprite.GetComponent<MeshRenderer>();
 		
 		mMultiplierDisplay = new GuiScoreMultiplier("Gui/Font/GOTHICB HiRes");
-		mMultiplierDisplay.layer = 5;
+		mMultiplierDisplay.layer = Layer;
 		mMultiplierDisplay.parent = mGuiCamera.transform;
 		mMultiplierDisplay.localScale = Vector3.one * 0.023f;
 		mMultiplierDisplay.color = new Color32(172, 249, 21, 255);
@@ -123,7 +123,7 @@ public class EndGameWindow : MenuWindow
 		mPotionIcon = CreateIcon("Gui/Prorotype/Icons/Icon_Potion_Whiteframe", mGuiCamera.gameObject, out mPotionRenderer);
 		
 		mCoinsText			= new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-		mCoinsText.layer	= 5;
+		mCoinsText.layer	= Layer;
 		mCoinsText.parent	= mGuiCamera.transform;
 		mCoinsText.localScale	= Vector3.one * 0.019f;
 		mCoinsText.color		= new Color32(255, 239, 56, 255);
@@ -132,7 +132,7 @@ public class EndGameWindow : MenuWindow
 		mDistanceIcon = CreateIcon("Gui/Prorotype/Icons/Icon_Distance_White", mGuiCamera.gameObject, out mDistanceRenderer);
 		
 		mDistanceText			= new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-		mDistanceText.layer		= 5;
+		mDistanceText.layer		= Layer;
 		mDistanceText.parent	= mGuiCamera.transform;
 		mDistanceText.localScale	= Vector3.one * 0.019f;
 		mDistanceText.color			= new Color32(255, 255, 255, 255);
@@ -142,7 +142,7 @@ public class EndGameWindow : MenuWindow
 		distanceDisplayAlpha	= 0f;
 		
 		mScoreText			= new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-		mScoreText.layer	= 5;
+		mScoreText.layer	= Layer;
 		mScoreText.parent	= mGuiCamera.transform;
 		mScoreText.localScale	= Vector3.one * 0.023f;		
 		mScoreText.anchor		= TextAnchor.MiddleCenter;
@@ -150,7 +150,7 @@ public class EndGameWindow : MenuWindow
 		mGlowRaysAnimation = CurveConfig.LoadCurveConfig("Gui/Prorotype/EndGame Gui/Glow Rays/Glow Rays Animation");
 		var glowRaysAsset = Resources.Load("Gui/Prorotype/EndGame Gui/Glow Rays/Glow Rays Prefab") as GameObject;
 		mGlowRaysGO = GameObject.Instantiate(glowRaysAsset) as GameObject;
-		mGlowRaysGO.layer = 5;
+		mGlowRaysGO.layer = Layer;
 		mGlowRaysGO.transform.parent = mGuiCamera.transform;
 		mGlowRaysRenderer = mGlowRaysGO.GetComponent<MeshRenderer>();
 		
@@ -950,7 +950,7 @@ public class EndGameWindow : MenuWindow
 	{
 		var icon = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.GuiAlpha,
 															"PriceTag CurrencyIcon");
-		icon.layer = 5;
+		icon.layer = Layer;
 		
         icon.transform.parent = iRoot.transform; 
 		

@@ -347,7 +347,7 @@ public class NewRunGui
         lCamera.backgroundColor = new Color(0, 0, 0, 0);
         lCamera.orthographic = true;
         // The mask shows only layer 5, which is the Layer constant used by every HUD widget.
-        lCamera.cullingMask = 1 << 5;
+        lCamera.cullingMask = 1 << Layer;
         lCamera.eventMask = 0;
         lCamera.orthographicSize = 1;
         lCamera.farClipPlane = 1;

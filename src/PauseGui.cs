@@ -442,7 +442,7 @@ public class PauseGui
 		guiCamera.orthographic = true;
 		// Only Layer 5 renders; eventMask 0 stops Unity mouse events, because input arrives
 		// through ProcessInput.
-		guiCamera.cullingMask = (1 << 5); // Layer
+		guiCamera.cullingMask = (1 << Layer);
 		guiCamera.eventMask = 0;
 		guiCamera.orthographicSize = 1f;
 		guiCamera.farClipPlane = 1.1f;
