@@ -114,7 +114,7 @@ public class PauseMonsterIndicatorGui
 		mDisplayedCharges = CommonObjects.runnerController.mMonsterComponent.charges;
 		// Five charges counts as full; at full charge no buy button is made, and mBuyCharges
 		// refers to the destroyed button.
-		fullyCharged = CommonObjects.runnerController.mMonsterComponent.charges == 5;
+		fullyCharged = CommonObjects.runnerController.mMonsterComponent.charges == MonsterComponent.MaxCharges;
 
 		if (fullyCharged)
 		{
