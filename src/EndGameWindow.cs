@@ -149,7 +149,7 @@ public class EndGameWindow : MenuWindow
 		
 		mGlowRaysAnimation = CurveConfig.LoadCurveConfig("Gui/Prorotype/EndGame Gui/Glow Rays/Glow Rays Animation");
 		var glowRaysAsset = Resources.Load("Gui/Prorotype/EndGame Gui/Glow Rays/Glow Rays Prefab") as GameObject;
-		mGlowRaysGO = GameObject.Instantiate(glowRaysAsset) as GameObject;
+		mGlowRaysGO = GameObject.Instantiate(glowRaysAsset);
 		mGlowRaysGO.layer = Layer;
 		mGlowRaysGO.transform.parent = mGuiCamera.transform;
 		mGlowRaysRenderer = mGlowRaysGO.GetComponent<MeshRenderer>();

@@ -139,17 +139,17 @@ public class MonsterTapFxGui
 		// one alpha value drives all four.
 		mRaysOverlayUL.transform.localScale = new Vector3(-1f, 1f, 1f) * lScaleMultApplied;
 		
-		mRaysOverlayUR = UnityEngine.Object.Instantiate(lOverlay) as GameObject;
+		mRaysOverlayUR = UnityEngine.Object.Instantiate(lOverlay);
 		mRaysOverlayUR.name = "SwiftFxOverlay UR";
 		mRaysOverlayUR.transform.parent = iRoot.transform;
 		mRaysOverlayUR.transform.localScale = new Vector3(1f, 1f, 1f) * lScaleMultApplied;
 		
-		mRaysOverlayLL = UnityEngine.Object.Instantiate(lOverlay) as GameObject;
+		mRaysOverlayLL = UnityEngine.Object.Instantiate(lOverlay);
 		mRaysOverlayLL.name = "SwiftFxOverlay LL";
 		mRaysOverlayLL.transform.parent = iRoot.transform;
 		mRaysOverlayLL.transform.localScale = new Vector3(-1f, 1f, -1f) * lScaleMultApplied;
 		
-		mRaysOverlayLR = UnityEngine.Object.Instantiate(lOverlay) as GameObject;
+		mRaysOverlayLR = UnityEngine.Object.Instantiate(lOverlay);
 		mRaysOverlayLR.name = "SwiftFxOverlay LR";
 		mRaysOverlayLR.transform.parent = iRoot.transform;
 		mRaysOverlayLR.transform.localScale = new Vector3(1f, 1f, -1f) * lScaleMultApplied;
