@@ -130,12 +130,12 @@ public class MonsterButton
 		alpha = 1;
 	}
 
-	private Texture2D[] LoadTextures(out Texture2D[] iStateTextures)
+	private Texture2D[] LoadTextures(out Texture2D[] outStateTextures)
 	{
-		iStateTextures = new Texture2D[2];
+		outStateTextures = new Texture2D[2];
 
-		iStateTextures[0] = Resources.Load("Gui/Prorotype/Run Gui/MonsterBtnState_0") as Texture2D;
-		iStateTextures[1] = Resources.Load("Gui/Prorotype/Run Gui/MonsterBtnState_1") as Texture2D;
+		outStateTextures[0] = Resources.Load("Gui/Prorotype/Run Gui/MonsterBtnState_0") as Texture2D;
+		outStateTextures[1] = Resources.Load("Gui/Prorotype/Run Gui/MonsterBtnState_1") as Texture2D;
 
 		return new[]
 		{

@@ -348,16 +348,16 @@ public class MonsterModeIndicator
 	/// </summary>
 	private Mesh GenerateBackplateMesh(float iLength)
 	{
-		Mesh lOrigName = ResourceUtils.LoadMesh("Gui/Prorotype/Run Gui/Mesh/MonsterBarBackplate");
+		Mesh lTemplateMesh = ResourceUtils.LoadMesh("Gui/Prorotype/Run Gui/Mesh/MonsterBarBackplate");
 
-		if (lOrigName == null)
+		if (lTemplateMesh == null)
 		{
 			Debug.LogError("Gui Monster Indicator: Unable to load Mesh at Gui/Prorotype/Run Gui/Mesh/MonsterBarBackplate");
 			return null;
 		}
 		
-		Vector3[] lVertices = lOrigName.vertices;
-		Color[] lColors = lOrigName.colors;
+		Vector3[] lVertices = lTemplateMesh.vertices;
+		Color[] lColors = lTemplateMesh.colors;
 		
 		for (int i = 0; i < lVertices.Length; ++i)
 		{
@@ -372,8 +372,8 @@ public class MonsterModeIndicator
 		{
 			name = "Generated MonsterIndicator Backpalte Mesh",
 			vertices = lVertices,
-			triangles = lOrigName.triangles,
-			uv = lOrigName.uv
+			triangles = lTemplateMesh.triangles,
+			uv = lTemplateMesh.uv
 		};
 		
 		return lResult;

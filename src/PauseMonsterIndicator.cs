@@ -31,8 +31,8 @@ public class PauseMonsterIndicator
 
 	public void UpdateGuiPositions()
 	{
-		// Viewport (1, 0) is the bottom-right corner, despite the variable name.
-		Vector3 lUpperRightCorner = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 0, 0));
+		// Viewport (1, 0) is the bottom-right corner.
+		Vector3 lBottomRightCorner = mGuiCamera.ViewportToWorldPoint(new Vector3(1, 0, 0));
 		
 
 		/*
@@ -44,7 +44,7 @@ public class PauseMonsterIndicator
 
 		// Subtracting the negated y extents moves the button up from the bottom edge, so it ends
 		// up fully on screen.
-		mMonsterBtn.position = lUpperRightCorner - new Vector3(
+		mMonsterBtn.position = lBottomRightCorner - new Vector3(
 			lMonsterBounds.extents.x + lMargin.x,
 			-lMonsterBounds.extents.y - lMargin.y,
 			-0.1f);

@@ -253,9 +253,9 @@ public class ResurrectionGui
 		if ( iTouch.phase == TouchPhase.Ended )
 		{
 			mTouchBegan					= false;
-			Vector3 wInitialPosition 	= mGuiCamera.ScreenToViewportPoint( iTouch.position );
+			Vector3 wEndPosition 	= mGuiCamera.ScreenToViewportPoint( iTouch.position );
 						
-			if ( (mInitialTouchPosition - new Vector2(wInitialPosition.x, wInitialPosition.y)).magnitude <= InputMapClickPositionTolerance )
+			if ( (mInitialTouchPosition - new Vector2(wEndPosition.x, wEndPosition.y)).magnitude <= InputMapClickPositionTolerance )
 			{
 				Ray wRay = mGuiCamera.ScreenPointToRay( iTouch.position );
 				

@@ -401,12 +401,12 @@ public class RunNotificationsGui {
 			return backplate;
 		}
 		
-		GameObject CreateIcon(GameObject iRoot, int iLayer, float iScale, out MeshRenderer outBackplateRenderer) {
+		GameObject CreateIcon(GameObject iRoot, int iLayer, float iScale, out MeshRenderer outIconRenderer) {
 			GameObject icon = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Challange Display/Distance Display Icon", ResourceUtils.MaterialType.GuiAlpha, "Meter Notification Icon");
 			icon.layer = iLayer;
 			icon.transform.parent = iRoot.transform;
 			icon.transform.localScale *= IconScale * iScale;
-			outBackplateRenderer = icon.GetComponent<MeshRenderer>();
+			outIconRenderer = icon.GetComponent<MeshRenderer>();
 			return icon;
 		}
 		
