@@ -232,7 +232,7 @@ public class TutorialOverlayGui
         /// <summary>
         /// Seconds alive, advanced by the subclasses that use it.
         /// </summary>
-        protected float lc;
+        protected float mTimeAlive;
         public bool     isReadyForDestruction { get; protected set; }
 
         /// <summary>
@@ -285,10 +285,10 @@ public class TutorialOverlayGui
 
         public override void Update(float iDeltaTime)
         {
-            lc += iDeltaTime;
+            mTimeAlive += iDeltaTime;
 
             // The skip button uses its own 8 second lifetime instead of MaxLifetime.
-            if (lc > 8f)
+            if (mTimeAlive > 8f)
             {
                 isReadyForDestruction = true;
             }
@@ -382,9 +382,9 @@ public class TutorialOverlayGui
 
         public override void Update(float iDeltaTime)
         {
-            lc += iDeltaTime;
+            mTimeAlive += iDeltaTime;
             // Messages last MaxLifetime seconds of accumulated delta.
-            if (lc > MaxLifetime)
+            if (mTimeAlive > MaxLifetime)
             {
                 isReadyForDestruction = true;
             }
@@ -419,7 +419,7 @@ public class TutorialOverlayGui
     {
         /// <summary>
         /// Hides the base constant with the same 4 seconds; gesture objects count mLifetime rather
-        /// than lc.
+        /// than mTimeAlive.
         /// </summary>
         protected const     float   MaxLifetime = 4f;
 
@@ -605,8 +605,7 @@ public class TutorialOverlayGui
 
             // PingPong of time*8 over 0..1 turns the pointer on for the top half of each cycle,
             // blinking four times a second.
-            float v = Mathf.PingPong(Time.unscaledTime * 8f, 1f);
-            bool enablePointer = v > 0.5f;
+            bool enablePointer = Mathf.PingPong(Time.unscaledTime * 8f, 1f) > 0.5f;
             mGestureObject.SetActive(enablePointer);
         }
     }
