@@ -892,8 +892,7 @@ public class EndGameWindow : MenuWindow
 
 		// The starting key count includes only completed challenges, while every session challenge
 		// gets a display.
-		int completedChallengesCount = completedChallenges.Count(_item => _item.completed == true);
-        obscuredKeysValue = completedChallengesCount;
+        obscuredKeysValue = completedChallenges.Count(_item => _item.completed == true);
 		
 		if (mSessionStats.resources != null && mSessionStats.resources.Count > 0)
 		{

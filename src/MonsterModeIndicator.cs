@@ -181,9 +181,7 @@ public class MonsterModeIndicator
             {
                 float lBlendFactor = (NotifyMonsterEffectEndingAfter - mMonsterComponent.effectTimeLeft) / NotifyMonsterEffectEndingAfter;
                 float lOscilationFrequancy = mEffectEndNotificationCurve.Evaluate(lBlendFactor) * 70.0f;
-                float lValue = 0.85f + Mathf.Sin(lBlendFactor * lOscilationFrequancy) * 0.4f;
-
-                mMonsterBtn.alpha = lValue;
+                mMonsterBtn.alpha = 0.85f + Mathf.Sin(lBlendFactor * lOscilationFrequancy) * 0.4f;
             }
             else
 		    {
