@@ -112,7 +112,7 @@ public class EndGameWindow : MenuWindow
 		mGlowSparkleRenderer = mGlowSparkleSprite.GetComponent<MeshRenderer>();
 		
 		mMultiplierDisplay = new GuiScoreMultiplier("Gui/Font/GOTHICB HiRes");
-		mMultiplierDisplay.layer = 5;
+		mMultiplierDisplay.layer = Layer;
 		mMultiplierDisplay.parent = mGuiCamera.transform;
 		mMultiplierDisplay.localScale = Vector3.one * 0.023f;
 		mMultiplierDisplay.color = new Color32(172, 249, 21, 255);
@@ -123,7 +123,7 @@ public class EndGameWindow : MenuWindow
 		mPotionIcon = CreateIcon("Gui/Prorotype/Icons/Icon_Potion_Whiteframe", mGuiCamera.gameObject, out mPotionRenderer);
 		
 		mCoinsText			= new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-		mCoinsText.layer	= 5;
+		mCoinsText.layer	= Layer;
 		mCoinsText.parent	= mGuiCamera.transform;
 		mCoinsText.localScale	= Vector3.one * 0.019f;
 		mCoinsText.color		= new Color32(255, 239, 56, 255);
@@ -132,7 +132,7 @@ public class EndGameWindow : MenuWindow
 		mDistanceIcon = CreateIcon("Gui/Prorotype/Icons/Icon_Distance_White", mGuiCamera.gameObject, out mDistanceRenderer);
 		
 		mDistanceText			= new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-		mDistanceText.layer		= 5;
+		mDistanceText.layer		= Layer;
 		mDistanceText.parent	= mGuiCamera.transform;
 		mDistanceText.localScale	= Vector3.one * 0.019f;
 		mDistanceText.color			= new Color32(255, 255, 255, 255);
@@ -142,15 +142,15 @@ public class EndGameWindow : MenuWindow
 		distanceDisplayAlpha	= 0f;
 		
 		mScoreText			= new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-		mScoreText.layer	= 5;
+		mScoreText.layer	= Layer;
 		mScoreText.parent	= mGuiCamera.transform;
 		mScoreText.localScale	= Vector3.one * 0.023f;		
 		mScoreText.anchor		= TextAnchor.MiddleCenter;
 		
 		mGlowRaysAnimation = CurveConfig.LoadCurveConfig("Gui/Prorotype/EndGame Gui/Glow Rays/Glow Rays Animation");
 		var glowRaysAsset = Resources.Load("Gui/Prorotype/EndGame Gui/Glow Rays/Glow Rays Prefab") as GameObject;
-		mGlowRaysGO = GameObject.Instantiate(glowRaysAsset) as GameObject;
-		mGlowRaysGO.layer = 5;
+		mGlowRaysGO = GameObject.Instantiate(glowRaysAsset);
+		mGlowRaysGO.layer = Layer;
 		mGlowRaysGO.transform.parent = mGuiCamera.transform;
 		mGlowRaysRenderer = mGlowRaysGO.GetComponent<MeshRenderer>();
 		
@@ -462,10 +462,10 @@ public class EndGameWindow : MenuWindow
 					if (mDisplayedChallenges[i].keyAnimated)
 					{
 						const float shutdownSpeed = 1f;
-						float coefs = iDeltaTime * shutdownSpeed;
-						mDisplayedChallenges[i].backpalteGroupTransparency -= coefs;
-						mDisplayedChallenges[i].iconTransparency -= coefs;
-						mDisplayedChallenges[i].textTransparency -= coefs;
+						float fadeStep = iDeltaTime * shutdownSpeed;
+						mDisplayedChallenges[i].backpalteGroupTransparency -= fadeStep;
+						mDisplayedChallenges[i].iconTransparency -= fadeStep;
+						mDisplayedChallenges[i].textTransparency -= fadeStep;
 						// When a challenge's key has been taken and its display has faded out, it
 						// is replaced with a display that has no pickup button. The replacement
 						// takes its challenge from activeChallenges by the same index, so this
@@ -625,10 +625,10 @@ public class EndGameWindow : MenuWindow
 			// Each icon gets an equal slice of the state's progression and fades in across that
 			// slice. With 4 icons, icon 2 goes from 0 to 1 while progression runs from 0.5 to
 			// 0.75.
-			float conter = 1f / mResourcesIcons.Length;
+			float iconSlice = 1f / mResourcesIcons.Length;
 			for (int i = 0; i < mResourcesIcons.Length; i++)
 			{
-				float offset = Mathf.Clamp01((progression - conter * i) * mResourcesIcons.Length);
+				float offset = Mathf.Clamp01((progression - iconSlice * i) * mResourcesIcons.Length);
 				mResourcesIcons[i].enable = true;
 				mResourcesIcons[i].transparency = offset;
 				mResourcesIcons[i].scale = Vector3.one * mDisplayResourceIconsScaleAnimation.Evaluate(offset);
@@ -684,16 +684,15 @@ public class EndGameWindow : MenuWindow
         mBottomControlPanel.UpdateGuiPositions();
 		mResourceIndicator.UpdateGuiPositions(0f);
 		
-		// Viewport (0,1) is the top-left corner of the camera view in world space, despite the
-		// variable's name. Its x and y are doubled below to scale the backplate across the whole
-		// screen.
-		Vector3 bottomRightCorner = mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 1f, 0f));
+		// Viewport (0,1) is the top-left corner of the camera view in world space. Its x and y are
+		// doubled below to scale the backplate across the whole screen.
+		Vector3 topLeftCorner = mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 1f, 0f));
 		
 		mBackplate.transform.position = new Vector3(0f, 0f, .1f);
-		mBackplate.transform.localScale = new Vector3(bottomRightCorner.x * 2f, 0f, bottomRightCorner.y * 2f) * 1.001f;
+		mBackplate.transform.localScale = new Vector3(topLeftCorner.x * 2f, 0f, topLeftCorner.y * 2f) * 1.001f;
 		
 		mRedBackplate.transform.position = new Vector3(0f, 0.45f, 0.08f);
-		mRedBackplate.transform.localScale = new Vector3(bottomRightCorner.x * 2.001f, 0f, 0.2f);
+		mRedBackplate.transform.localScale = new Vector3(topLeftCorner.x * 2.001f, 0f, 0.2f);
 		
 		mGlowRaysGO.transform.position = mRedBackplate.transform.position + new Vector3(0f, 0f, 0.01f);
 		
@@ -704,7 +703,7 @@ public class EndGameWindow : MenuWindow
 		mGlowSparkleSprite.transform.position = mRedBackplate.transform.position + 
 													new Vector3(0f, -redBackplateBounds.extents.y + 0.01f, -0.05f);
 		
-		mGlowSparkleXBounds = bottomRightCorner.x * 1.5f;
+		mGlowSparkleXBounds = topLeftCorner.x * 1.5f;
 		
 		float challengesIconGroupBoundsMinY = 0f;
 		if (mDisplayedChallenges != null)
@@ -893,8 +892,7 @@ public class EndGameWindow : MenuWindow
 
 		// The starting key count includes only completed challenges, while every session challenge
 		// gets a display.
-		int completedChallengesCount = completedChallenges.Count(_item => _item.completed == true);
-        obscuredKeysValue = completedChallengesCount;
+        obscuredKeysValue = completedChallenges.Count(_item => _item.completed == true);
 		
 		if (mSessionStats.resources != null && mSessionStats.resources.Count > 0)
 		{
@@ -951,7 +949,7 @@ public class EndGameWindow : MenuWindow
 	{
 		var icon = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.GuiAlpha,
 															"PriceTag CurrencyIcon");
-		icon.layer = 5;
+		icon.layer = Layer;
 		
         icon.transform.parent = iRoot.transform; 
 		

@@ -181,9 +181,7 @@ public class MonsterModeIndicator
             {
                 float lBlendFactor = (NotifyMonsterEffectEndingAfter - mMonsterComponent.effectTimeLeft) / NotifyMonsterEffectEndingAfter;
                 float lOscilationFrequancy = mEffectEndNotificationCurve.Evaluate(lBlendFactor) * 70.0f;
-                float lValue = 0.85f + Mathf.Sin(lBlendFactor * lOscilationFrequancy) * 0.4f;
-
-                mMonsterBtn.alpha = lValue;
+                mMonsterBtn.alpha = 0.85f + Mathf.Sin(lBlendFactor * lOscilationFrequancy) * 0.4f;
             }
             else
 		    {
@@ -348,16 +346,16 @@ public class MonsterModeIndicator
 	/// </summary>
 	private Mesh GenerateBackplateMesh(float iLength)
 	{
-		Mesh lOrigName = ResourceUtils.LoadMesh("Gui/Prorotype/Run Gui/Mesh/MonsterBarBackplate");
+		Mesh lTemplateMesh = ResourceUtils.LoadMesh("Gui/Prorotype/Run Gui/Mesh/MonsterBarBackplate");
 
-		if (lOrigName == null)
+		if (lTemplateMesh == null)
 		{
 			Debug.LogError("Gui Monster Indicator: Unable to load Mesh at Gui/Prorotype/Run Gui/Mesh/MonsterBarBackplate");
 			return null;
 		}
 		
-		Vector3[] lVertices = lOrigName.vertices;
-		Color[] lColors = lOrigName.colors;
+		Vector3[] lVertices = lTemplateMesh.vertices;
+		Color[] lColors = lTemplateMesh.colors;
 		
 		for (int i = 0; i < lVertices.Length; ++i)
 		{
@@ -372,8 +370,8 @@ public class MonsterModeIndicator
 		{
 			name = "Generated MonsterIndicator Backpalte Mesh",
 			vertices = lVertices,
-			triangles = lOrigName.triangles,
-			uv = lOrigName.uv
+			triangles = lTemplateMesh.triangles,
+			uv = lTemplateMesh.uv
 		};
 		
 		return lResult;
