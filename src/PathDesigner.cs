@@ -463,10 +463,10 @@ public class PathDesigner
                 {
                     string lNextSetString = lSequenceData[1];
 
-                    int _lChunkLenght;
+                    int lChunkLength;
                     string lNextSetName;
 
-                    GetTilesetGenerationParametersFromSequenceString(lNextSetString, out lNextSetName, out _lChunkLenght);
+                    GetTilesetGenerationParametersFromSequenceString(lNextSetString, out lNextSetName, out lChunkLength);
 
                     string lRequestedTransitionSet = lNextSetName;
 
@@ -499,10 +499,10 @@ public class PathDesigner
                         {
                             string lNextNextSetString = lNextSequenceData[1];
 
-                            int _lNextChunkLenght;
+                            int lNextChunkLength;
                             string lNextNextSetName;
 
-                            GetTilesetGenerationParametersFromSequenceString(lNextNextSetString, out lNextNextSetName, out _lNextChunkLenght);
+                            GetTilesetGenerationParametersFromSequenceString(lNextNextSetString, out lNextNextSetName, out lNextChunkLength);
 
                             if (!string.IsNullOrEmpty(lNextNextSetName))
                             {
@@ -517,7 +517,7 @@ public class PathDesigner
 
                         // Each pass adds one full basic chunk. Count 0 or unparsable means a
                         // random 2 to 4 chunks.
-                        for (int i = 0; i < _lChunkLenght; i++)
+                        for (int i = 0; i < lChunkLength; i++)
                         {
                             GenerateBasicPath();
                         }
