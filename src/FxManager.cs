@@ -28,7 +28,7 @@ public class FxManager
 
         // One list per FxBase.FxType value; the size must match the enum count, since types are
         // used as indices here and in Release and GetPooled.
-        mPooledFxTypes = new List<FxBase>[4];
+        mPooledFxTypes = new List<FxBase>[(int) FxBase.FxType.TypeCount];
         
         for (int i = 0; i < mPooledFxTypes.Length; ++i)
         {
@@ -42,7 +42,7 @@ public class FxManager
     {
         // Creates one instance of each of the four types up front, so the first Spawn of a type
         // does not load prefabs mid-game.
-        for (int i = 0; i < 4; ++i)
+        for (int i = 0; i < (int) FxBase.FxType.TypeCount; ++i)
         {
             int preLoadCount = 1;
             for (int j = 0; j < preLoadCount; j++)
@@ -89,8 +89,7 @@ public class FxManager
             iFx.endCallback = null;
         }
         
-        List<FxBase> poolType = mPooledFxTypes[(int) iFx.type];
-        poolType.Add(iFx);
+        mPooledFxTypes[(int) iFx.type].Add(iFx);
     }
 
     /// <summary>
