@@ -102,12 +102,12 @@ public class RunSubstateRun : RunSubstate
             // Unscaled time keeps the ease-in one real second long, even while it slows the game.
             mTimeDilatationAnimationTime += Time.unscaledDeltaTime;
             // Progress through the one-second ease-in; after 0.25 s the curve is sampled at 0.25.
-            float time = mTimeDilatationAnimationTime / 1f;
+            float time = mTimeDilatationAnimationTime / TimeDilatationDuration;
             TimeScaleController.timeScale = TimeScaleController.TimeScaleType.ManualControl;
             TimeScaleController.manualControlTimeScale = mTimeDilationOut.Evaluate(time);
             // Once a second has passed, the next call hands control back to the Running time
             // scale.
-            if (mTimeDilatationAnimationTime >= 1f)
+            if (mTimeDilatationAnimationTime >= TimeDilatationDuration)
             {
                 mTimeDilatationActive = false;
             }
