@@ -95,9 +95,9 @@ public class PickUpDesigner
         }
         else if (iTile.instructions != null && iTile.instructions.FirstOrDefault(_instruction => _instruction.type == Instruction.Type.ForcePickups) != null)
         {
-            var fpi = (iTile.instructions.FirstOrDefault(_instruction => _instruction.type == Instruction.Type.ForcePickups) as ForcePickups);
-            var fp = fpi != null ? fpi.lane : ForcePickups.Lane.Center;
-            SpawnForced(mLastSpawnConfiguration, ref currentConfiguration, fp);
+            var forcePickups = (iTile.instructions.FirstOrDefault(_instruction => _instruction.type == Instruction.Type.ForcePickups) as ForcePickups);
+            var forcedLane = forcePickups != null ? forcePickups.lane : ForcePickups.Lane.Center;
+            SpawnForced(mLastSpawnConfiguration, ref currentConfiguration, forcedLane);
         }
         else if (iTile.instructions != null && iTile.instructions.FirstOrDefault(_instruction => _instruction.type == Instruction.Type.MileStonePickup) != null)
         {
@@ -555,7 +555,7 @@ public class PickUpDesigner
             outConfiguration.result = SpawnResult.TileSkipped;
             return;
         }
-        Func<PickupSpawn.Lane> mangetLane = () =>
+        Func<PickupSpawn.Lane> getRandomPossibleLane = () =>
         {
             int randomLane;
             do
@@ -569,7 +569,7 @@ public class PickUpDesigner
         {
             if (obstacleStart > MinimumLaneSwitchStep)
             {
-                lane = mangetLane();
+                lane = getRandomPossibleLane();
                 curLength = MinimumLaneSwitchStep;
             }
             else
@@ -584,7 +584,7 @@ public class PickUpDesigner
         {
             if (obstacleStart > MinimumLaneSwitchStep)
             {
-                lane = mangetLane();
+                lane = getRandomPossibleLane();
 
                 if (iLastSpawnConfiguration.result != SpawnResult.TileSkipped && lane != iLastSpawnConfiguration.lane)
                 {
@@ -677,16 +677,16 @@ public class PickUpDesigner
         // back from the reward, then left at 1.
         if (wasSetToJump && spawns.Count > 1)
         {
-            int realYOffsetDecline = 0;
-            for (int iPickUpIndex = spawns.Count - 2; iPickUpIndex >= 0; iPickUpIndex--)
+            int xOffsetDecline = 0;
+            for (int pickUpIndex = spawns.Count - 2; pickUpIndex >= 0; pickUpIndex--)
             {
-                float newRatio = 1f - (4 - realYOffsetDecline) * 0.25f; // not dependent on JumpingAnimationCurve!!!!!
+                float newRatio = 1f - (4 - xOffsetDecline) * 0.25f; // not dependent on JumpingAnimationCurve!!!!!
 
                 newRatio = Mathf.Clamp01(newRatio);
 
-                spawns[iPickUpIndex].xOffset *= newRatio;
+                spawns[pickUpIndex].xOffset *= newRatio;
 
-                realYOffsetDecline++;
+                xOffsetDecline++;
             }
         }
 
@@ -733,8 +733,8 @@ public class PickUpDesigner
     /// </summary>
     private PickUp.Type GetRandomPickUpType()
     {
-        bool mSpawnGem = UnityEngine.Random.Range(0, 3) == 0;
-        if (mSpawnGem && Time.time - mGemSpawnTimestamp >= GemDropTime)
+        bool spawnGem = UnityEngine.Random.Range(0, 3) == 0;
+        if (spawnGem && Time.time - mGemSpawnTimestamp >= GemDropTime)
         {
             mGemSpawnTimestamp = Time.time;
 
@@ -757,15 +757,15 @@ public class PickUpDesigner
         {
             mBoostSpawnTimestamp = Time.time;
 
-            PickUp.Type iType = (PickUp.Type)mPossiblePickUpTypes[0];
-            if(mLastBoostSpawnType == iType)
+            PickUp.Type boostType = (PickUp.Type)mPossiblePickUpTypes[0];
+            if(mLastBoostSpawnType == boostType)
             {
                 mLastBoostSpawnType = PickUp.Type.Coin;
                 return PickUp.Type.Coin;
             }
 
-            mLastBoostSpawnType = iType;
-            return iType;
+            mLastBoostSpawnType = boostType;
+            return boostType;
         }
 
         PickUp.Type randomType;
