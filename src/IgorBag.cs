@@ -40,13 +40,13 @@ public class IgorBag : FxBase
         get { return mRewardGlowTransparency; }
         set
         {
-            float helper = Mathf.Clamp01(value);
-            if (mRewardGlowTransparency == helper) return;
+            float transparency = Mathf.Clamp01(value);
+            if (mRewardGlowTransparency == transparency) return;
 
-            mRewardGlowTransparency = helper;
+            mRewardGlowTransparency = transparency;
             
-            mRewardGlowRenderer.material.SetFloat("_Alpha", helper * GlowMaxAlpha);
-            mRewardGlow.transform.localScale = Vector3.one * (Mathf.Lerp(0.3f, 0.53f, helper));
+            mRewardGlowRenderer.material.SetFloat("_Alpha", transparency * GlowMaxAlpha);
+            mRewardGlow.transform.localScale = Vector3.one * (Mathf.Lerp(0.3f, 0.53f, transparency));
         }
     }
 
@@ -127,8 +127,8 @@ public class IgorBag : FxBase
         }
         else if (animationState == AnimationState.Consumed)
         {
-            Vector3 avatarPos = new Vector3(0, 0.5f, 0);
-            bagPosition = Vector3.LerpUnclamped(attentionPoint, iWorkParameters.runnerController.avatarPosition + avatarPos, mPositionAnimationOut.Evaluate(animationStateProgression));
+            Vector3 avatarOffset = new Vector3(0, 0.5f, 0);
+            bagPosition = Vector3.LerpUnclamped(attentionPoint, iWorkParameters.runnerController.avatarPosition + avatarOffset, mPositionAnimationOut.Evaluate(animationStateProgression));
         }
         else
         {
@@ -198,8 +198,7 @@ public class IgorBag : FxBase
         Transform cameraTransform = iWorkParameters.sceneCamera.cameraSpaceTransform;
         // Converts the catch runner's world position into camera space so the start point moves
         // with the camera.
-        Vector3 avatarPoint = cameraTransform.InverseTransformPoint(iWorkParameters.catchRunner.avatarPosition);
-        mBagDropPoint = avatarPoint;
+        mBagDropPoint = cameraTransform.InverseTransformPoint(iWorkParameters.catchRunner.avatarPosition);
         animationState = AnimationState.Spawned;
         mBagRoot.SetActive(true);
         mRewardGlow.SetActive(true);
