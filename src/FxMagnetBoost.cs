@@ -230,13 +230,12 @@ internal class FxMagnetBoost : FxBase
         mStateTime += iDeltaTime;
         UpdatePosition(iDeltaTime, iWorkParameters);
 
-        var offset = AnimationOffset;
         for (int i = 0; i < mWaves.Length; i++)
         {
             // Each wave lags the previous by 0.2 s within a 1 s loop, so 5 waves are spread
             // evenly. Early in a level the time is negative and % returns a negative value, which
             // the clamp in animation turns into 0.
-            float animationTime = Time.timeSinceLevelLoad - offset * i;
+            float animationTime = Time.timeSinceLevelLoad - AnimationOffset * i;
             float animationLoop = animationTime % BrainWavesAnimationDuration;
             float animationNormalized = animationLoop / BrainWavesAnimationDuration;
 
@@ -277,9 +276,7 @@ internal class FxMagnetBoost : FxBase
 
     private void UpdatePosition(float iDeltaTime, FxManager.FxWorkParameters iWorkParameters)
     {
-        var headPosition = iWorkParameters.runnerController.avatar.headBoneTransform;
-
-        mRoot.transform.position = headPosition.position;
+        mRoot.transform.position = iWorkParameters.runnerController.avatar.headBoneTransform.position;
 
         // Faces the root toward the camera each frame so the waves stay billboarded around the
         // head.
