@@ -24,9 +24,6 @@ public abstract class FxBase
 
     private float mLiveTime;
 
-    /// <summary>
-    /// No caller is shown in this base class.
-    /// </summary>
     public System.Action endCallback { get; set; }
 
     /// <summary>
