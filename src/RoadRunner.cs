@@ -755,8 +755,7 @@ public class RoadRunner
         {
             // When both directions are open, auto turn picks one at random. Random.Range with ints
             // excludes the upper bound, so the result is 0 or 1.
-            int v = Random.Range(0, 2);
-            mTurnIntension = v == 0 ? RoadBuilder.RailTurn.Left : RoadBuilder.RailTurn.Right;
+            mTurnIntension = Random.Range(0, 2) == 0 ? RoadBuilder.RailTurn.Left : RoadBuilder.RailTurn.Right;
         }
         else if (mPathController.leftTurnAvalible)
         {
@@ -892,8 +891,7 @@ public class RoadRunner
 
     private float SmoothRailAngle(float iOriginalAngle, float iTargetAngle, float iDeltaTime)
     {
-        float result = Mathf.LerpAngle(iOriginalAngle, iTargetAngle, iDeltaTime * 10);
-        return result;
+        return Mathf.LerpAngle(iOriginalAngle, iTargetAngle, iDeltaTime * 10);
     }
 
     private void RailMovementRunning(float iDeltaTime)
@@ -1533,7 +1531,7 @@ public class RoadRunner
     #region CollisionLogic
     private CollisionLogicComponent.ProcessCollisionRequest GenerateCollisionRequest()
     {
-        var request = new CollisionLogicComponent.ProcessCollisionRequest
+        return new CollisionLogicComponent.ProcessCollisionRequest
         {
             debugImmortality = mUnkillable,
             runnerHasShieldBoost = isShieldBoostEnabled,
@@ -1546,8 +1544,6 @@ public class RoadRunner
             runnerTileLength = mActiveTileLength,
             runnerHasBeenJumpingBeforeCollision = Mathf.Abs(mLastLandingTime - Time.timeSinceLevelLoad) < 0.1f
         };
-
-        return request;
     }
 
     private void ApplyCollisionResult(CollisionResult iCollisionResult)
