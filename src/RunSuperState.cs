@@ -207,9 +207,9 @@ public class RunSuperState : BaseGameSuperState
 		SoundSystem.StopMusic();
 		
 		// Substates.
-		foreach( RunSubstate lSuperState in mGameStatesProcessors ) {
-			if (lSuperState != null) { // Null in case when last super state was known state.
-				lSuperState.Suspend();
+		foreach( RunSubstate lRunSubState in mGameStatesProcessors ) {
+			if (lRunSubState != null) { // Null in case when last super state was known state.
+				lRunSubState.Suspend();
 			}
 		}
 		
@@ -269,7 +269,7 @@ public class RunSuperState : BaseGameSuperState
 		nextSubstate = SubState.Run;
 		
 		// Check tutorial state.
-		bool tutorialEnabled = !CommonObjects.tutorialController.enabled;
+		bool tutorialDisabled = !CommonObjects.tutorialController.enabled;
 		
 		// Hide tutorial canvas - if active.
 		CommonObjects.tutorialController.OnAfterResurrection();
@@ -281,7 +281,7 @@ public class RunSuperState : BaseGameSuperState
 		CommonObjects.sceneCamera.state = SceneCamera.State.Run;
 		
 		// Track.
-		CommonObjects.pathDesigner.ResurrectionReset(tutorialEnabled);
+		CommonObjects.pathDesigner.ResurrectionReset(tutorialDisabled);
 		// Passing null means the path is rebuilt without the menu environment tile that the first
 		// start uses.
 		CommonObjects.pathController.InitializePath(null);
