@@ -257,8 +257,7 @@ public partial class SceneCamera
 
         // Shake is applied in the camera's local space after the absolute position is set, so it
         // never accumulates between frames.
-        Vector3 shakingOffset = UpdateCameraShake(iDeltaTime);
-        mCamera.transform.Translate(shakingOffset);
+        mCamera.transform.Translate(UpdateCameraShake(iDeltaTime));
     }
 
     /// <summary>
@@ -306,9 +305,7 @@ public partial class SceneCamera
         }
         else if (mMenuTransitionAnimationTime > blendStart)
         {
-            float t = mMenuTransitionAnimationTime - blendStart;
-            float correctedTime = t / CameraMenuRunTransitionTimeOffset;
-            runCameraBlend = correctedTime;
+            runCameraBlend = (mMenuTransitionAnimationTime - blendStart) / CameraMenuRunTransitionTimeOffset;
         }
         else
         {
@@ -490,11 +487,8 @@ public partial class SceneCamera
 
         outPointPosition = mRunnerPointTransformer.TransformPoint(Vector3.Lerp(mPresetPosition, mDivePosition, diveBlend));
 
-        var r0 = mPresetRotation;
-        var r1 = mDiveRotation;
-
-        var presetQuaternion = Quaternion.Euler(r0);
-        var diveQuaternion = Quaternion.Euler(r1);
+        var presetQuaternion = Quaternion.Euler(mPresetRotation);
+        var diveQuaternion = Quaternion.Euler(mDiveRotation);
         // Blending as quaternions avoids Euler wrap-around jumps between the preset and dive
         // angles.
         var blendedQuaternion = Quaternion.Lerp(presetQuaternion, diveQuaternion, diveBlend);
@@ -525,18 +519,15 @@ public partial class SceneCamera
     private CameraPreset[] LoadPresets()
     {
         UnityEngine.Object[] loadedObj = Resources.LoadAll(CameraPresetsLocation, typeof(CameraPreset));
-        CameraPreset[] cameraPresets = Array.ConvertAll(loadedObj, item =>
+        return Array.ConvertAll(loadedObj, item =>
             {
                 return (CameraPreset)item;
             });
-
-        return cameraPresets;
     }
 
     private GameObject CreateRoot()
     {
-        GameObject root = new GameObject("Run Camera Root");
-        return root;
+        return new GameObject("Run Camera Root");
     }
 
     private void LoadDefaultCameraSetup()
