@@ -266,7 +266,7 @@ public partial class SceneCamera
     /// </summary>
     private void UpdateMenuRunFogAnimation(float iDeltaTime)
     {
-        SetData catalogSetMenu = Database.Tiles.catalog.sets["Menu Enviroment"].data;
+        SetData catalogSetMenu = Database.Tiles.catalog.sets[PathDesigner.MenuSetName].data;
         SetData catalogSetRun = Database.Tiles.catalog.sets[CommonObjects.pathController.activeTileset].data;
 
         float time = mMenuTransitionAnimationTime / mTransitionAnimationDuration;
