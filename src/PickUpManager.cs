@@ -210,16 +210,14 @@ public class PickUpManager
 
 	private GameObject CreateRoot()
 	{
-		var root = new GameObject("PickUps Root");
-		return root;
+		return new GameObject("PickUps Root");
 	}
 
 	private void Release(PickUp iPickUp)
 	{
 		mActivePickUps.Remove(iPickUp);
 		iPickUp.OnRelease();
-		List<PickUp> pool = mPooledPickUpsTypes[(int)iPickUp.type];
-		pool.Add(iPickUp);
+		mPooledPickUpsTypes[(int)iPickUp.type].Add(iPickUp);
 	}
 
 	private PickUp GetPooled(PickUp.Type iType)
