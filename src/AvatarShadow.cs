@@ -139,15 +139,13 @@ public class AvatarShadow : MonoBehaviour
             }
 
 
-            var generatedMesh = new Mesh()
+            result[i] = new Mesh()
             {
                 name = "Generated Shadow Mesh " + i,
                 vertices = vertices,
                 triangles = indices,
                 colors = generatedColor
             };
-
-            result[i] = generatedMesh;
         }
 
 
@@ -165,9 +163,7 @@ public class AvatarShadow : MonoBehaviour
         }
 
         // Assumes the prototype has a MeshFilter. Without one this line throws.
-        var mesh = prototype.GetComponent<MeshFilter>().sharedMesh;
-
-        return mesh;
+        return prototype.GetComponent<MeshFilter>().sharedMesh;
     }
     
     private Material LoadMaterial()
