@@ -135,7 +135,6 @@ public class StaticObstacle : Obstacle
     {
         get
         {
-            ObstacleType type = this.type;
             switch (type)
             {
                 case ObstacleType.MineUnderpass:
@@ -414,7 +413,7 @@ public class StaticObstacle : Obstacle
         }
 
         GameObject prefab   = Resources.Load(obstaclePath) as GameObject;
-        GameObject obstacle = GameObject.Instantiate(prefab) as GameObject;
+        GameObject obstacle = GameObject.Instantiate(prefab);
 
         obstacle.transform.parent        = transform;
         obstacle.transform.localPosition = Vector3.zero;

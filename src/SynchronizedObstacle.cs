@@ -225,7 +225,7 @@ public class SynchronizedObstacle : Obstacle
         }
 
         GameObject prefab   = Resources.Load(obstaclePath) as GameObject;
-        GameObject obstacle = Instantiate(prefab) as GameObject;
+        GameObject obstacle = Instantiate(prefab);
 
         obstacle.transform.parent        = transform;
         obstacle.transform.localPosition = Vector3.zero;
@@ -245,9 +245,7 @@ public class SynchronizedObstacle : Obstacle
         
         mLastSampleValue = iValue;
 
-        float time = mActiveAnimationTime * iValue;
-
-        mAnimator[mActiveAnimationName].time = time;
+        mAnimator[mActiveAnimationName].time = mActiveAnimationTime * iValue;
 
         mAnimator[mActiveAnimationName].enabled = true;
         mAnimator[mActiveAnimationName].weight  = 1.0f;

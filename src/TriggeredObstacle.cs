@@ -258,8 +258,8 @@ public class TriggeredObstacle : Obstacle
                 throw new ArgumentOutOfRangeException("iType", iType, null);
         }
 
-        var loadObstacle = Resources.Load(path) as GameObject;
-        var obstacle = Instantiate(loadObstacle);
+        var prefab = Resources.Load(path) as GameObject;
+        var obstacle = Instantiate(prefab);
         obstacle.transform.parent = transform;
         obstacle.transform.localPosition = Vector3.zero;
         return obstacle;
