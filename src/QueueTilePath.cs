@@ -60,7 +60,6 @@ public class QueueTilePath
     // Must be called in context of Update loop
     public void UpdateTiles(float iDeltaTime)
     {
-        //demagnitize tiles & prefabs logic
         foreach (TileRailPair _pair in mTiles)
         {
             // A tile stored for several rails (a turn and its exit) is updated once, at its newest.
@@ -82,7 +81,6 @@ public class QueueTilePath
         // Shifting references to back obtaining empty zero possition.
         Array.Copy(mTiles, 0, mTiles, 1, mTiles.Length - 1);
 
-        // mHeadIndex can be -1 for turn tiles for some reason...
         mTiles[0] = new TileRailPair(iTile, iRail, iPickupSpawns);
         iTile.position = mHeadPosition;
         iTile.rotation = new Vector3(0f, mHeadAngle, 0f);
